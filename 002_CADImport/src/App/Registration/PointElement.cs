@@ -1,0 +1,10 @@
+using b;
+namespace App.Registration
+{
+	internal class PointElement : ElementBase
+	{
+		public PointElement() : base()
+		{
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace App.Registration
+{
+	using CADImport;
+
+	internal class PolyPolygonWrapper : EntityProperties
+	{
+		internal PolyPolygonWrapper(CADPolyPolygon entity)
+			: base(entity)
+		{
+
+		}
+	}
+}

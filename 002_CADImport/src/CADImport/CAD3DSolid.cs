@@ -1,0 +1,14 @@
+using System;
+
+using DN = CADImport.FaceModule;
+
+namespace CADImport
+{
+	///<summary>GRX Solid 3D (3DSOLID)</summary>
+	[Serializable]
+	public class CAD3DSolid : CADACISEntity
+	{
+		///<summary>ENTITY TYPE: Solid 3D</summary>
+		public override CADEntity.EntityType EntType { get { return CADEntity.EntityType._3DSolid; } }
+	}
+}

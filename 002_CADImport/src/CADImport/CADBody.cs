@@ -1,0 +1,14 @@
+using System;
+
+using DN = CADImport.FaceModule;
+
+namespace CADImport
+{
+	///<summary>GRX Body (BODY)</summary>
+	[Serializable]
+	public class CADBody : CADACISEntity
+	{
+		///<summary>ENTITY TYPE: Body</summary>
+		public override CADEntity.EntityType EntType { get { return CADEntity.EntityType.Body; } }
+	}
+}

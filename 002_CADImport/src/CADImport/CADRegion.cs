@@ -1,0 +1,15 @@
+using System;
+using System.Drawing;
+
+using DN = CADImport.FaceModule;
+
+namespace CADImport
+{
+	///<summary>GRX Region (REGION &amp; PLANESURFACE)</summary>
+	[Serializable]
+	public class CADRegion : CADACISEntity
+	{
+		///<summary>ENTITY TYPE: Region</summary>
+		public override CADEntity.EntityType EntType { get { return CADEntity.EntityType.Region; } }
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+using CADImport;
+
+namespace CadDrawing
+{
+    /// <summary>
+    /// Дуга
+    /// </summary>
+    [Serializable]
+    internal class EqualParamArc : CADArc
+    {
+        protected override bool paramEq { get => ajo == ajp; }
+
+    }
+
+}

@@ -1,0 +1,25 @@
+using CADImport;
+using System;
+
+namespace DwgObjects
+{
+    [Serializable]
+    internal class ShapeObject : TextObject
+	{
+		internal override void ReadEntityFields(DwgHandleReader r)
+		{
+			CADShape shape = this.Entity as CADShape;
+			if (shape != null)
+			{
+				shape.Point = r.Read3D(ref r.pointer);
+				shape.Height = r.ReadBD(ref r.pointer);
+				shape.Rotation = (float)(r.ReadBD(ref r.pointer) * 180.0 / 3.141592653589793);
+				shape.Scale = (float)r.ReadBD(ref r.pointer);
+				shape.ObliqueAngle = (float)(r.ReadBD(ref r.pointer) * 180.0 / 3.141592653589793);
+				r.ReadBD(ref r.pointer);
+				shape.ShapeNumber = (ushort)r.ReadBS(ref r.pointer);
+				shape.Extrusion = r.Read3D(ref r.pointer);
+			}
+		}
+	}
+}

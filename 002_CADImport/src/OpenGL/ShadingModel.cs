@@ -1,0 +1,8 @@
+namespace OpenGL
+{
+    public enum ShadingModel
+    {
+        Flat = 0x1D00,
+        Smooth = 0x1D01
+    }
+}

@@ -1,0 +1,9 @@
+namespace OpenGL
+{
+    public enum StencilFace
+    {
+        Front         = 0x0404,
+        Back          = 0x0405,
+        FrontAndBack  = 0x0408
+    };
+}
