@@ -9,6 +9,6 @@ namespace CADImport
 	public class CAD3DSolid : CADACISEntity
 	{
 		///<summary>ENTITY TYPE: Solid 3D</summary>
-		public override CADEntity.EntityType EntType { get { return CADEntity.EntityType._3DSolid; } }
+		public override EntityType EntType { get { return EntityType._3DSolid; } }
 	}
 }

@@ -9,6 +9,6 @@ namespace CADImport
 	public class CADBody : CADACISEntity
 	{
 		///<summary>ENTITY TYPE: Body</summary>
-		public override CADEntity.EntityType EntType { get { return CADEntity.EntityType.Body; } }
+		public override EntityType EntType { get { return EntityType.Body; } }
 	}
 }

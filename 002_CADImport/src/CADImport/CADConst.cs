@@ -261,4 +261,11 @@ namespace CADImport
             return new DPoint(-P.X, -P.Y, -P.Z);
         }
 	}
+
+	/// <summary>
+	/// Константы и общие функции библиотеки
+	/// </summary>
+	public static partial class CADConst
+	{
+	}
 }

@@ -280,7 +280,7 @@ namespace CADImport
 		}
 
 		///<summary>ENTITY TYPE: Multiline entity</summary>
-		public override CADEntity.EntityType EntType {get {return CADEntity.EntityType.MLine;}}
+		public override EntityType EntType {get {return EntityType.MLine;}}
 
 		private CADPolyLine GetLine(int i)
 		{

@@ -61,7 +61,7 @@ namespace CADImport
 		public override int Count { get {return entitiesRes.Count;} }
 
 		///<summary>ENTITY TYPE: Proxy Entity</summary>
-		public override CADEntity.EntityType EntType {get {return     CADEntity.EntityType.Proxy;}}
+		public override EntityType EntType {get {return     EntityType.Proxy;}}
 
 		///<summary>Assign/Explode transformed entity </summary>
 		internal override void Traverse(CADConverter aConverter, CADEntityProc ForTransf, CADEntityProc ForContainer)
@@ -133,9 +133,9 @@ namespace CADImport
 
 
 		///<summary>ENTITY TYPE: Mesh</summary>
-		public override CADEntity.EntityType EntType 
+		public override EntityType EntType 
 		{
-			get { return CADEntity.EntityType.Mesh; }
+			get { return EntityType.Mesh; }
 		}
 
 		/// <summary>
@@ -290,7 +290,7 @@ namespace CADImport
 		}
 
 		///<summary>ENTITY TYPE: OLE 2.0 Frame</summary>
-		public override CADEntity.EntityType EntType {get {return CADEntity.EntityType.Ole2Frame;}}
+		public override EntityType EntType {get {return EntityType.Ole2Frame;}}
 		///<summary>Loaded</summary>
 		public override void Loaded(CADConverter AConverter)
 		{
@@ -365,7 +365,7 @@ namespace CADImport
 	public class CADAcadTable : CADInsert
 	{
 		///<summary>ENTITY TYPE: ACAD 2011 table entity</summary>
-		public override CADEntity.EntityType EntType { get {return CADEntity.EntityType.ACADTable;} }
+		public override EntityType EntType { get {return EntityType.ACADTable;} }
 		///<summary>Loaded</summary>
 		public override void Loaded(CADConverter AConverter)
 		{

@@ -10,6 +10,6 @@ namespace CADImport
 	public class CADRegion : CADACISEntity
 	{
 		///<summary>ENTITY TYPE: Region</summary>
-		public override CADEntity.EntityType EntType { get { return CADEntity.EntityType.Region; } }
+		public override EntityType EntType { get { return EntityType.Region; } }
 	}
 }

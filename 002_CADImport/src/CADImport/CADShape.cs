@@ -43,7 +43,7 @@ namespace CADImport
 		}
 
 		///<summary>ENTITY TYPE: GRX Shape</summary>
-		public override CADEntity.EntityType EntType {get {return CADEntity.EntityType.Shape;}}
+		public override EntityType EntType {get {return EntityType.Shape;}}
 		///<summary>Is void</summary>
 		internal override bool IsVoid { get { return false; } }
 		

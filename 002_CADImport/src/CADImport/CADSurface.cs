@@ -9,6 +9,6 @@ namespace CADImport
 	public class CADSurface : CADACISEntity
 	{
 		///<summary>ENTITY TYPE: Surface</summary>
-		public override CADEntity.EntityType EntType { get { return CADEntity.EntityType.Surface; } }
+		public override EntityType EntType { get { return EntityType.Surface; } }
 	}
 }

@@ -169,6 +169,6 @@ namespace CADImport
 		}
 
 		///<summary>ENTITY TYPE: Tolerance</summary>
-		public override CADEntity.EntityType EntType { get {return CADEntity.EntityType.Tolerance;} }
+		public override EntityType EntType { get {return EntityType.Tolerance;} }
 	}
 }

@@ -81,7 +81,7 @@ namespace CADImport
 		///<summary>Get/Set indban</summary>
 		public CADCollection<int> Counts { get { return counts; } }
 		///<summary>ENTITY TYPE: Flat Object</summary>
-		public override CADEntity.EntityType EntType {get {return     CADEntity.EntityType.FlatEntity;}}
+		public override EntityType EntType {get {return     EntityType.FlatEntity;}}
 		///<summary>Set Handle</summary>
 		protected override void SetHandle(ulong handle)
 		{
@@ -166,7 +166,7 @@ namespace CADImport
 		}
 
 		///<summary>ENTITY TYPE: Flat Polygon Object</summary>
-		public override CADEntity.EntityType EntType { get {return CADEntity.EntityType.FlatPoly;} }
+		public override EntityType EntType { get {return EntityType.FlatPoly;} }
 	}
 
 	///<summary>Flat Hatch Object</summary>
@@ -234,7 +234,7 @@ namespace CADImport
 		}
 
 		///<summary>ENTITY TYPE: Flat Hatch Object</summary>
-		public override CADEntity.EntityType EntType {get {return     CADEntity.EntityType.FlatHatch;}}
+		public override EntityType EntType {get {return     EntityType.FlatHatch;}}
 		///<summary>Get/Set filling flag</summary>
 		public bool Filled
 		{

@@ -1,0 +1,9 @@
+namespace CADImport
+{
+    public enum Axes
+    {
+        X,
+        Y,
+        Z
+    }
+}

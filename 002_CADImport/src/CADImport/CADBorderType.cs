@@ -1,0 +1,9 @@
+namespace CADImport
+{
+    public enum CADBorderType
+    {
+        BorderNone,
+        BorderGlobal,
+        BorderRatio
+    }
+}

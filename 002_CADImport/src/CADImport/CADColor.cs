@@ -1,0 +1,9 @@
+using System;
+
+namespace CADImport
+{
+    [Serializable]
+    public struct CADColor
+    {
+    }
+}

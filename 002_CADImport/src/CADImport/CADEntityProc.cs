@@ -1,0 +1,4 @@
+namespace CADImport
+{
+    public delegate void CADEntityProc(CADEntity entity);
+}

@@ -1,0 +1,7 @@
+namespace CADImport
+{
+    public enum CADHatchStyle
+    {
+        Solid, SolidFill, PatternData, Horizontal, Vertical, FDiagonal, BDiagonal
+    }
+}

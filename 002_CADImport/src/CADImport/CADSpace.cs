@@ -1,0 +1,8 @@
+namespace CADImport
+{
+    public enum CADSpace
+    {
+        Undefined,
+        S2D
+    }
+}

@@ -1,0 +1,4 @@
+namespace CADImport
+{
+    public delegate void CADXRefResolver(ref string path);
+}

@@ -1,0 +1,4 @@
+namespace CADImport
+{
+    public delegate bool IntPredicate(int code);
+}

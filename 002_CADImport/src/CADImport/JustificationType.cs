@@ -1,0 +1,7 @@
+namespace CADImport
+{
+    public enum JustificationType
+    {
+        None, Left, Center, Right, Justified, Distributed, ForcedNone
+    }
+}

@@ -1,0 +1,7 @@
+namespace CADImport
+{
+    public enum SHXKinds
+    {
+        NormSHX, BigSHX, UnicodeSHX
+    }
+}

@@ -1,0 +1,7 @@
+namespace CADImport
+{
+    public enum SHXSymbolType
+    {
+        Undefined, Normal, Encoded
+    }
+}

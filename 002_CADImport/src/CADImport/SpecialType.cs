@@ -1,0 +1,12 @@
+namespace CADImport
+{
+    /// <summary>
+    /// Тип неграфического объекта
+    /// </summary>
+    public enum SpecialType
+    {
+        None,
+        Dictionary,
+        Xrecord
+    }
+}
