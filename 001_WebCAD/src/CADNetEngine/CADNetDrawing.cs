@@ -57,16 +57,16 @@ namespace CADNetEngine
         }
         public override bool Load(System.IO.Stream stream, string file)
         {
-            this.bb = stream;
-            this.ba = file;
+            this.m_OriginalStream = stream;
+            this.m_file = file;
             try {
                 cadImage = CADImage.CreateImageByExtension(file);
                 if (cadImage == null)
                 {
-                    throw new WebCAD.CADEngineError(9);
+                    throw new WebCAD.CADEngineError(6);
                 }
             } catch (Exception ex) {
-                throw new WebCAD.CADEngineError(9, ex.Message);
+                throw new WebCAD.CADEngineError(6, ex.Message);
             }
             cadImage.SelectionMode = SelectionEntityMode.Enabled;
             cadImage.BorderType = CADBorderType.BorderNone;
@@ -218,7 +218,7 @@ namespace CADNetEngine
         public override void ApplyViewMode(int v)
         {
         }
-        internal override void ft(CADPoint point, System.Drawing.Point mousePos, System.Drawing.RectangleF wnd)
+        internal override void ImportRedlineFigure(CADPoint point, System.Drawing.Point mousePos, System.Drawing.RectangleF wnd)
         {
             ApplyWindow(wnd, null);
             DPoint fv = new DPoint(point.X, point.Y, point.Z);
@@ -253,7 +253,7 @@ namespace CADNetEngine
                 {
                     ClearSavedDrawMatrx(!isInit);
 
-                    var newrect = be(new SizeF((float)cadImage.AbsWidth, (float)cadImage.AbsHeight), new Size((int)size.Width, (int)size.Height));
+                    var newrect = GetImageDrawRectangle(new SizeF((float)cadImage.AbsWidth, (float)cadImage.AbsHeight), new Size((int)size.Width, (int)size.Height));
                     this.ApplyWindow(newrect, null);
                 }
             }
@@ -316,7 +316,7 @@ namespace CADNetEngine
             min = new double[] { box.left, box.bottom, box.z1 };
             max = new double[] { box.right, box.top, box.z2 };
         }
-        public List<WebCAD.LayoutData> GetLayouts()
+        public override List<WebCAD.LayoutData> GetLayouts()
         {
             List<WebCAD.LayoutData> layouts = new List<WebCAD.LayoutData>();
             int count = cadImage.LayoutsCount;
@@ -408,7 +408,7 @@ namespace CADNetEngine
         }
         public override void SetViewMode(int index)
         {
-            ClearSavedDrawMatrxes();
+            ClearSavedDrawMatrxes(null);
             if (index > 0 && index <= viewDirections.Length)
                 cadImage.Painter.RotToView(viewDirections[index - 1]);
             else

@@ -15,7 +15,7 @@ namespace ErrorView
 
         private System.Collections.Generic.Dictionary<string, Object> m_Data;
 
-        public Exception Error
+        public override Exception Error
         {
             get { return this.m_error; }
             set
@@ -43,8 +43,8 @@ namespace ErrorView
 
         public override bool Load(Stream stream, String file)
         {
-            this.m_Stream = stream;
-            this.m_File = file;
+            this.m_OriginalStream = stream;
+            this.m_file = file;
             return true;
         }
 
@@ -185,7 +185,7 @@ namespace ErrorView
             return false;
         }
 
-        public List<WebCAD.LayoutData> GetLayouts()
+        public override List<WebCAD.LayoutData> GetLayouts()
         {
             List<WebCAD.LayoutData> layouts = new List<WebCAD.LayoutData>();
 

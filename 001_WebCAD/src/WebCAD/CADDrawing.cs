@@ -173,6 +173,10 @@ namespace WebCAD
         }
 
         public virtual Object GetInstance() { return null;}
+        /// <summary>
+        /// Why the drawing could not be opened (null when it opened)
+        /// </summary>
+        public virtual Exception Error { get; set; }
         public virtual string ProcessXML(string xml) { return null; }
         public virtual ClientSnapData GetSnapData(Rectangle r, Point p)
         {
@@ -418,6 +422,7 @@ namespace WebCAD
         public abstract bool GetLayerVisible(string name);
         public abstract int GetLayoutsCount();
         public abstract string GetLayoutName(int index);
+        public abstract List<LayoutData> GetLayouts();
 
         public abstract int GetCurrentLayoutInternal();
         public abstract void SetCurrentLayoutInternal(int index);

@@ -87,7 +87,7 @@ namespace WebCAD
             HttpResponse res = context.Response;
 
             var ds = DrawingManager.Get(drawing_id);
-            if (e == null && ds != null && ds.Drawing is CADDrawing && !(((CADDrawing)ds.Drawing).Error is CADEngineError))
+            if (e == null && ds != null && ds.Drawing is CADDrawing && ((CADDrawing)ds.Drawing).Error != null && !(((CADDrawing)ds.Drawing).Error is CADEngineError))
                 e = new CADHandlerError(((CADDrawing)ds.Drawing).Error);
             if (e == null)
                 return false;
@@ -168,6 +168,8 @@ namespace WebCAD
                         else
                             ProcessError(context, new CADHandlerError("Method does not support"), drawing_id);
                     }
+                    else
+                        ProcessError(context, new CADHandlerError("Unknown command"), drawing_id);
                 }
             }
             catch (Exception e)

@@ -247,7 +247,7 @@ namespace WebCAD
     /// Getter and Setter of Point attribute value (from XML)
     /// </summary>
     [XmlAttribute("Point")]
-    public string PointCAD { get { return base.getPoint(); } set { base.setPoint(value); } }
+    public string PointCAD { get { return base.entGetPoint(); } set { base.entSetPoint(value); } }
 
     /// <summary>
     /// Getter and Setter of layer name attribute value 
@@ -455,7 +455,7 @@ namespace WebCAD
       TextValue = jsonObj.Text.Replace("\n", "\\P");
       if (!EntPoint.Equals(EntPoint1)) 
       { 
-        FRect Rect = getRectPoints();
+        FRect Rect = entGetBBox();
         EntPoint = Rect.TopLeft;
         EntPoint1 = Rect.BottomRight;
       }
@@ -471,7 +471,7 @@ namespace WebCAD
     /// Getter and Setter of Color attribute value
     /// </summary>
     [XmlAttribute("Color")]
-    public string ColorCAD { get { return base.getColor(); } set { base.setColor(value); } }
+    public string ColorCAD { get { return base.entGetColor(); } set { base.entSetColor(value); } }
 
     /// <summary>
     /// Getter and Setter of Height attribute value 
@@ -493,7 +493,7 @@ namespace WebCAD
     /// Getter and Setter of Point attribute value 
     /// </summary>
     [XmlAttribute("Point")]
-    public string PointXML { get { return base.getPoint(); } set { base.setPoint(value); } }
+    public string PointXML { get { return base.entGetPoint(); } set { base.entSetPoint(value); } }
 
     /// <summary>
     /// Getter and Setter of TextValue attribute value 
@@ -568,7 +568,7 @@ namespace WebCAD
       {
           if (!EntPoint.Equals(EntPoint1))
           {
-              FRect Rect = getRectPoints();
+              FRect Rect = entGetBBox();
               EntPoint = Rect.TopLeft;
               EntPoint1 = Rect.TopLeft;
           }
@@ -586,7 +586,7 @@ namespace WebCAD
     /// Getter and Setter of Color attribute value
     /// </summary>
     [XmlAttribute("Color")]
-    public string ColorCAD { get { return getColor(); } set { setColor(value); } }
+    public string ColorCAD { get { return entGetColor(); } set { entSetColor(value); } }
 
     /// <summary>
     /// Height of text 
@@ -613,13 +613,13 @@ namespace WebCAD
     /// Getter and Setter of Point attribute value 
     /// </summary>
     [XmlAttribute("Point")]
-    public string PointXML { get { return getPoint(); } set { setPoint(value); } }
+    public string PointXML { get { return entGetPoint(); } set { entSetPoint(value); } }
 
     /// <summary>
     /// Getter and Setter of Point1 attribute value 
     /// </summary>
     [XmlAttribute("Point1")]
-    public string Point1XML { get { return getPoint1(); } set { setPoint1(value); } }
+    public string Point1XML { get { return entGetPoint1(); } set { entSetPoint1(value); } }
 
     /// <summary>
     /// Alignment of text. horizontal

@@ -294,7 +294,7 @@ namespace WebCAD.Engines
             return gi.GetLayoutName(index);
         }
 
-        public List<LayoutData> GetLayouts()
+        public override List<LayoutData> GetLayouts()
         {
             var res = new List<LayoutData>();
             var count = gi.CADLayoutsCount();

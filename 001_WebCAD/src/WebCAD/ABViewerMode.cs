@@ -1,0 +1,8 @@
+namespace WebCAD
+{
+    public enum ABViewerMode
+    {
+        Viewer,
+        OpenGL
+    }
+}

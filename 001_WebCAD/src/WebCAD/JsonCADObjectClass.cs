@@ -1,0 +1,14 @@
+namespace WebCAD
+{
+    public enum JsonCADObjectClass
+    {
+        Undefined,
+        Composite,
+        Text,
+        MText,
+        Polyline,
+        Insert,
+        Block,
+        Redline
+    }
+}

@@ -1,0 +1,10 @@
+namespace WebCAD
+{
+    public enum OpenGLMode : short
+    {
+        Wireframe,
+        HiddenLines,
+        SmoothShading,
+        FlatShading
+    }
+}

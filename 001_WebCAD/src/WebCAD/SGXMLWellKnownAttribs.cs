@@ -1,0 +1,11 @@
+namespace WebCAD
+{
+    public enum SGXMLWellKnownAttribs
+    {
+        Color,
+        Layer,
+        Name,
+        Point,
+        Point1
+    }
+}

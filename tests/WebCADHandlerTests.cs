@@ -1,0 +1,45 @@
+using System.IO;
+using System.Web;
+using WebCAD;
+using Xunit;
+
+public class WebCADHandlerTests
+{
+    private static string Run(string command, string query, out int status)
+    {
+        StringWriter output = new StringWriter();
+        HttpContext context = new HttpContext(new HttpRequest("", "http://localhost/draw/" + command, query), new HttpResponse(output));
+        new CADHandler().ProcessRequest(context);
+        status = context.Response.StatusCode;
+        return output.ToString();
+    }
+
+    [Fact]
+    public void IsAliveAnswersTrue()
+    {
+        int status;
+        Assert.Equal("true", Run("isalive", "", out status));
+        Assert.Equal(200, status);
+    }
+
+    [Fact]
+    public void SourcesListsTheDrawingsFolder()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "plan.dxf"), "0\nEOF\n");
+        DrawingManager.SourcesDir = dir;
+        int status;
+        Assert.Equal("[\"plan.dxf\"]", Run("sources", "", out status));
+    }
+
+    [Fact]
+    public void UnknownDrawingAnswers400()
+    {
+        int status;
+        string body = Run("layers", "id=nosuchdrawing", out status);
+        Assert.Equal(400, status);
+        Assert.Contains("Unknown drawing id", body);
+        Assert.Contains("\"StackTrace\":[", body);
+    }
+}
