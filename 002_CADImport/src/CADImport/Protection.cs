@@ -6,6 +6,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Globalization;
 using Microsoft.Win32;
+using B;
+using d;
 
 namespace CADImport
 {

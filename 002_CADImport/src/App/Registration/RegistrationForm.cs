@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 namespace App.Registration
 {
-    internal class RegistrationForm : System.Windows.Forms.Form
+    public class RegistrationForm : System.Windows.Forms.Form
     {
         private int daysLeft;
         private System.ComponentModel.IContainer components;

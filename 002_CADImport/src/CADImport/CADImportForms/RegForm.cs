@@ -1,0 +1,9 @@
+namespace CADImport.CADImportForms
+{
+    /// <summary>
+    /// Окно регистрации библиотеки (имя, e-mail, ключ)
+    /// </summary>
+    public class RegForm : App.Registration.RegistrationForm
+    {
+    }
+}
