@@ -242,6 +242,40 @@ namespace CADImport
             set { quickCalculation = value; }
         }
 
+        /// <summary>
+        /// Истек ли пробный период незарегистрированной библиотеки
+        /// </summary>
+        public static bool ExpiratedLicense()
+        {
+            return !Protection.Registered && Protection.IsTrialExpired(Protection.ExpiryDate);
+        }
+
+        /// <summary>
+        /// Правка объектов маркерами недоступна (истек пробный период)
+        /// </summary>
+        internal static bool fzu()
+        {
+            return ExpiratedLicense();
+        }
+
+        /// <summary>
+        /// Библиотека работает в пробном режиме (не зарегистрирована)
+        /// </summary>
+        internal static bool fzw()
+        {
+            return !Protection.Registered;
+        }
+
+        internal static bool IsTest()
+        {
+            return fzw();
+        }
+
+        internal static bool IsLoadingRestricted()
+        {
+            return fzw();
+        }
+
         internal static bool MarkersHidden()
         {
             return markersHidden;
