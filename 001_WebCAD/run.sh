@@ -23,6 +23,8 @@ start() {
     stop
     mkdir -p "$RUN"/{body,fastcgi,proxy,scgi,uwsgi} "$SITE/bin"
     chmod 777 "$RUN"/{body,fastcgi,proxy,scgi,uwsgi}
+    mkdir -p "$HERE/../stubs/cadview/build"
+    gcc -shared -fPIC -O2 -o "$HERE/../stubs/cadview/build/libcadview.so" "$HERE/../stubs/cadview/cadview.c" -lm
     dotnet build "$HERE/WebCAD.csproj" -c Release -o "$RUN/build" -nologo -v q
     cp "$RUN/build/WebCAD.dll" "$RUN/build/CADImport.dll" "$SITE/bin/"
     if [ -f "$RUN/build/WebCAD.dll.config" ]; then cp "$RUN/build/WebCAD.dll.config" "$SITE/bin/"; fi

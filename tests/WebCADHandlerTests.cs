@@ -5,7 +5,7 @@ using Xunit;
 
 public class WebCADHandlerTests
 {
-    private static string Run(string command, string query, out int status)
+    internal static string Run(string command, string query, out int status)
     {
         StringWriter output = new StringWriter();
         HttpContext context = new HttpContext(new HttpRequest("", "http://localhost/draw/" + command, query), new HttpResponse(output));

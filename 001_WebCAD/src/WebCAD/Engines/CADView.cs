@@ -157,16 +157,16 @@ namespace WebCAD.Engines
         /// </summary>
         private void CheckError()
         {
-            var assemblyError = new string(' ', 1024);
+            var assemblyError = new char[1024];
             var result = gi.GetLastErrorCAD(assemblyError, Marshal.SizeOf(typeof(char)) * assemblyError.Length);
             if (result != 0)
-                throw new CADEngineError(CADEngineError.GetErrorCodeForCADDLL(result), assemblyError.Trim());
+                throw new CADEngineError(CADEngineError.GetErrorCodeForCADDLL(result), new string(assemblyError).Trim('\0', ' '));
         }
 
         public override bool Load(Stream stream, string file)
         {
-            FilesManaged = stream;
-            FileName = file;
+            m_OriginalStream = stream;
+            m_file = file;
 
             if (stream == null)
             {
@@ -328,7 +328,7 @@ namespace WebCAD.Engines
                 var layerData = new CADData();
                 gi.CADLayer(i, ref layerData);
                 var isVisible = ((layerData.Flags & 1) == 1) && ((layerData.Flags & 2) == 0);
-                res.Add(new LayerData { Name = Marshal.PtrToStringAuto(layerData.Text), Handle = (ulong)i, Color = layerData.Color, Visible = isVisible });
+                res.Add(new LayerData { Name = Marshal.PtrToStringUni(layerData.Text), Handle = (ulong)i, Color = ColorTranslator.FromWin32(layerData.Color).ToArgb(), Visible = isVisible });
             }
             return res;
         }
@@ -337,7 +337,7 @@ namespace WebCAD.Engines
         {
             var cadData = new CADData();
             gi.CADLayer(index, ref cadData);
-            return cadData.Color;
+            return ColorTranslator.FromWin32(cadData.Color).ToArgb();
         }
 
         public override int GetLayerCount()
@@ -388,7 +388,7 @@ namespace WebCAD.Engines
 
             instance = gi.CADWrapInstance(IntPtr.Zero);
 
-            iDocument = Marshal.GetObjectForIUnknown(instance);
+            if (instance != IntPtr.Zero) iDocument = Marshal.GetObjectForIUnknown(instance);
 
             if (iDocument != null) documentType = iDocument.GetType();
 
@@ -530,7 +530,7 @@ namespace WebCAD.Engines
             gi.SetDrawingMatrix(arr);
         }
 
-        internal override void CADPointToScreen(CADPoint pointInCad, Point pos, RectangleF orgRect)
+        internal override void ImportRedlineFigure(CADPoint pointInCad, Point pos, RectangleF orgRect)
         {
             var rect = new Rect(orgRect);
             gi.CADApplyScale(rect);

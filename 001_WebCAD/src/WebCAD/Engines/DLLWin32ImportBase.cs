@@ -99,7 +99,7 @@ namespace WebCAD.Engines
             if (!isOpened)
                 return string.Empty;
 
-            var name = new string('\0', 4096);
+            var name = new char[4096];
             DLLWin32Import.CADLayoutName(Instance, index, name, 4096);
             var res = ConvertEncodingFrom1251(name);
             return res;
@@ -130,7 +130,7 @@ namespace WebCAD.Engines
             return isOpened ? DLLWin32Import.CADLayer(Instance, index, ref lpData) : IntPtr.Zero;
         }
 
-        public override int GetLastErrorCAD(string lbBuf, int size)
+        public override int GetLastErrorCAD(char[] lbBuf, int size)
         {
             return DLLWin32Import.GetLastErrorCAD(lbBuf, size);
         }

@@ -1,0 +1,10 @@
+namespace WebCAD.Data
+{
+    /// <summary>
+    /// The border the engine draws around a drawing (SetCADBorderType)
+    /// </summary>
+    public enum BorderType
+    {
+        None = 0
+    }
+}

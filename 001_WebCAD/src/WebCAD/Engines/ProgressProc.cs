@@ -1,0 +1,7 @@
+namespace WebCAD.Engines
+{
+    /// <summary>
+    /// Export progress reported by the engine (percent done)
+    /// </summary>
+    public delegate int ProgressProc(byte percentDone);
+}
