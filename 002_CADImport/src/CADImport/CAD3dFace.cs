@@ -3,8 +3,26 @@ using System.Collections.Generic;
 
 namespace CADImport
 {
+    /// <summary>
+    /// Трехмерная грань (Flags: биты 1, 2, 4, 8 - невидимые ребра)
+    /// </summary>
     [Serializable]
     public class CAD3dFace : CADSolid
     {
+        public override EntityType EntType
+        {
+            get { return EntityType._3DFace; }
+        }
+
+        /// <summary>
+        /// Углы в порядке 0-1-2-3
+        /// </summary>
+        internal override DPoint[] Corners()
+        {
+            DPoint[] res = new DPoint[] { avg, ajh, point2, point3 };
+            for (int i = 0; i < res.Length; i++)
+                CADConst.RotateZ(ref res[i], extrusion);
+            return res;
+        }
     }
 }

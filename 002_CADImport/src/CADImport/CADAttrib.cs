@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 namespace CADImport
 {
+    /// <summary>
+    /// Атрибут вставки блока (значение атрибута)
+    /// </summary>
     [Serializable]
     public class CADAttrib : CADAttdef
     {

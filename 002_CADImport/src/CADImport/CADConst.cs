@@ -1,5 +1,10 @@
 using OpenGL;
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Text;
 using System.Windows.Forms;
 
 namespace CADImport
@@ -267,5 +272,434 @@ namespace CADImport
 	/// </summary>
 	public static partial class CADConst
 	{
+		/// <summary>Цвет "по слою" (ACI 256)</summary>
+		public static readonly Color clByLayer = Color.FromArgb(0x01, 0x00, 0x01, 0x00);
+
+		/// <summary>Цвет "по блоку" (ACI 0)</summary>
+		public static readonly Color clByBlock = Color.FromArgb(0x01, 0x00, 0x00, 0x01);
+
+		/// <summary>Цвет не задан</summary>
+		public static readonly Color clNone = Color.FromArgb(0x01, 0x01, 0x00, 0x00);
+
+		/// <summary>Цвет по умолчанию (цвет пера рисовальщика)</summary>
+		public static readonly Color defaultColor = Color.FromArgb(0x01, 0x01, 0x01, 0x01);
+
+		public const string StrByLayer = "BYLAYER";
+		public const string StrByBlock = "BYBLOCK";
+		public const string StrContinuous = "CONTINUOUS";
+		public const string ByBlockName = "ByBlock";
+		public const string ContinuousName = "Continuous";
+		public const string DefaultLTypeName = StrByLayer;
+		public const string StrStandart = "STANDARD";
+		public const string DefaultStyleName = StrStandart;
+		public const string StrSPACE = "*MODEL_SPACE";
+		public const string StrPSPACE = "*PAPER_SPACE";
+		public const string DefaultLayoutName = "Layout1";
+		public const string MTextAppName = "ACAD_MTEXT";
+
+		/// <summary>Стиль текста и размеров по умолчанию</summary>
+		internal const string bmo = StrStandart;
+		/// <summary>Префикс имен блоков размеров</summary>
+		internal const string bmp = "*D";
+		internal const string bmr = StrSPACE;
+		internal const string bmt = StrPSPACE;
+		/// <summary>Слой определяющих точек размеров</summary>
+		internal const string bmu = "DEFPOINTS";
+		/// <summary>Блок засечки размера</summary>
+		internal const string bmy = "_DIMTICK";
+		/// <summary>Блок стрелки с выносной линией</summary>
+		internal const string Z = "_ARROWLINE";
+		/// <summary>Блок залитой стрелки</summary>
+		internal const string z = "_CLOSEDFILLED";
+		/// <summary>Имя активного видового экрана</summary>
+		internal const string T = "*ACTIVE";
+		/// <summary>Тип линии элемента мультилинии "по слою"</summary>
+		internal const string t = StrByLayer;
+		/// <summary>Приложение расширенных данных видового экрана</summary>
+		internal const string u = "ACAD";
+		/// <summary>Маркер подкласса параметров печати листа</summary>
+		internal const string y = "AcDbPlotSettings";
+		/// <summary>Запись вершины ACIS</summary>
+		internal const string Y = "vertex";
+
+		/// <summary>Имена блоков стрелок (индекс = тип стрелки)</summary>
+		public static readonly string[] BlockNames = { "_CLOSEDFILLED", "_CLOSEDBLANK", "_CLOSED", "_DOT", "_ARCHTICK", "_OBLIQUE", "_OPEN", "_ORIGIN", "_ORIGIN2", "_OPEN90", "_OPEN30", "_DOTSMALL", "_DOTBLANK", "_SMALL", "_BOXBLANK", "_BOXFILLED", "_DATUMBLANK", "_DATUMFILLED", "_INTEGRAL", "_NONE" };
+		internal static string[] bnd => BlockNames;
+		public static string[] cArrowBlocks => BlockNames;
+
+		/// <summary>Текст символа диаметра шрифта GDT и его юникод</summary>
+		internal const string bng = "n";
+		internal const string bnh = "\u2300";
+		internal const string bni = "gdt";
+		/// <summary>Символ табуляции MTEXT, выравниваемой по правому краю</summary>
+		internal const string bkl = "\u0001";
+		/// <summary>Удаляемый из MTEXT символ</summary>
+		internal const string bkq = "\r";
+
+		/// <summary>Число знаков округления координат</summary>
+		public const int bkk = 4;
+		public const int Precision = bkk;
+		public const int LUPrec = 4;
+		/// <summary>Миллиметров в дюйме</summary>
+		public const double bmj = 25.4;
+		public const float dpmm = 25.4f;
+		public const double MaxDouble = double.MaxValue;
+
+		/// <summary>Формат чисел с десятичной точкой</summary>
+		public static readonly NumberFormatInfo bno = new NumberFormatInfo { NumberDecimalSeparator = "." };
+		public static NumberFormatInfo FmtDouble => bno;
+		public static NumberFormatInfo FmtInfo => bno;
+		public static NumberFormatInfo Format => bno;
+		public static IFormatProvider FormatProvider => bno;
+
+		/// <summary>Однобайтовая кодировка символов SHX шрифтов</summary>
+		public static readonly Encoding unicode = Encoding.GetEncoding(1252);
+
+		/// <summary>Кодовая страница последнего прочитанного чертежа</summary>
+		public static ushort CodePage;
+
+		/// <summary>Кодовые страницы больших SHX шрифтов</summary>
+		public static readonly Dictionary<string, int> BigFontCodePages = new Dictionary<string, int>
+		{
+			{ "bigfont.shx", 932 }, { "extfont.shx", 932 }, { "extfont2.shx", 932 }, { "chineset.shx", 950 }, { "gbcbig.shx", 936 },
+			{ "hztxt.shx", 936 }, { "whgtxt.shx", 949 }, { "whgdtxt.shx", 949 }, { "whtgtxt.shx", 949 }, { "whtmtxt.shx", 949 }
+		};
+
+		/// <summary>Параметры шрифтов для новых конвертеров</summary>
+		public static FontsParameters DefaultSHXParameters = new FontsParameters();
+
+		private static SortedList fontTable;
+		private static Graphics graph;
+
+		/// <summary>Установленные шрифты: имя в верхнем регистре - FontFamily</summary>
+		internal static SortedList bnt
+		{
+			get
+			{
+				if (fontTable == null)
+				{
+					SortedList list = new SortedList();
+					foreach (FontFamily f in FontFamily.Families)
+						list[f.Name.ToUpper()] = f;
+					fontTable = list;
+				}
+				return fontTable;
+			}
+		}
+
+		/// <summary>Контекст рисования для измерений</summary>
+		public static Graphics Graph
+		{
+			get
+			{
+				if (graph == null)
+					graph = Graphics.FromImage(new Bitmap(1, 1));
+				return graph;
+			}
+		}
+
+		/// <summary>Цвет по индексу AutoCAD (ACI): 0 - по блоку, 256 - по слою, 1..255 - палитра</summary>
+		public static Color IntToArgb(int index)
+		{
+			if (index < 0)
+				index = -index;
+			if (index == 0)
+				return clByBlock;
+			if (index == 256)
+				return clByLayer;
+			if (index > 256)
+				return Color.FromArgb(255, (index >> 16) & 255, (index >> 8) & 255, index & 255);
+			switch (index)
+			{
+				case 1: return Color.FromArgb(255, 0, 0);
+				case 2: return Color.FromArgb(255, 255, 0);
+				case 3: return Color.FromArgb(0, 255, 0);
+				case 4: return Color.FromArgb(0, 255, 255);
+				case 5: return Color.FromArgb(0, 0, 255);
+				case 6: return Color.FromArgb(255, 0, 255);
+				case 7: return Color.FromArgb(255, 255, 255);
+				case 8: return Color.FromArgb(128, 128, 128);
+				case 9: return Color.FromArgb(192, 192, 192);
+			}
+			if (index >= 250)
+			{
+				int g = (int)(51 + 204 * (index - 250) / 5.0);
+				return Color.FromArgb(g, g, g);
+			}
+			// 10..249: 24 оттенка через 15 градусов, 5 яркостей, четные - насыщенные, нечетные - бледные
+			int[] levels = { 255, 204, 153, 127, 76 };
+			int v = index % 10;
+			double max = levels[v / 2];
+			double min = (v & 1) == 0 ? 0 : Math.Floor(max / 2);
+			double hue = (index / 10 - 1) * 15 / 60.0;
+			int sector = (int)hue;
+			double f = hue - sector;
+			int hi = (int)max, lo = (int)min, up = (int)(min + (max - min) * f), down = (int)(max - (max - min) * f);
+			switch (sector)
+			{
+				case 0: return Color.FromArgb(hi, up, lo);
+				case 1: return Color.FromArgb(down, hi, lo);
+				case 2: return Color.FromArgb(lo, hi, up);
+				case 3: return Color.FromArgb(lo, down, hi);
+				case 4: return Color.FromArgb(up, lo, hi);
+				default: return Color.FromArgb(hi, lo, down);
+			}
+		}
+
+		/// <summary>Действительный цвет объекта с учетом цветов "по слою" и "по блоку"</summary>
+		public static Color EntColor(CADEntity ent, CADInsert insert)
+		{
+			Color c = ent.Color;
+			if (c == clByLayer)
+				c = ent.Layer != null ? ent.Layer.Color : defaultColor;
+			else if (c == clByBlock)
+				c = insert != null ? EntColor(insert, null) : defaultColor;
+			if (c == clByLayer || c == clByBlock)
+				c = defaultColor;
+			return c;
+		}
+
+		public static void DisposeObject(object obj)
+		{
+			IDisposable d = obj as IDisposable;
+			if (d != null)
+				d.Dispose();
+		}
+
+		public static void DisposeObject<T>(ref T obj)
+		{
+			DisposeObject((object)obj);
+			obj = default(T);
+		}
+
+		/// <summary>Очищает коллекцию, создавая ее при отсутствии</summary>
+		public static void ResetCollection<T>(ref CADCollection<T> list)
+		{
+			if (list == null)
+				list = new CADCollection<T>();
+			else
+				list.Clear();
+		}
+
+		public static void ClearCollection<T>(CADCollection<T> list)
+		{
+			if (list != null)
+				list.Clear();
+		}
+
+		public static void Swap<T>(ref T a, ref T b)
+		{
+			T c = a;
+			a = b;
+			b = c;
+		}
+
+		public static void Exchange<T>(ref T a, ref T b)
+		{
+			Swap(ref a, ref b);
+		}
+
+		public static int StrToIntDef(string s, int def)
+		{
+			int res;
+			return int.TryParse(s == null ? null : s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out res) ? res : def;
+		}
+
+		/// <summary>Разбор шестнадцатеричного числа (дескрипторы)</summary>
+		public static ulong ParseHex(string s)
+		{
+			ulong res;
+			return ulong.TryParse(s == null ? null : s.Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out res) ? res : 0;
+		}
+
+		/// <summary>Шестнадцатеричное число из строки</summary>
+		internal static int gbe(string s)
+		{
+			return (int)ParseHex(s);
+		}
+
+		public static bool IsInt32(string s)
+		{
+			int res;
+			return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out res);
+		}
+
+		internal static bool boa(string s)
+		{
+			return IsInt32(s);
+		}
+
+		/// <summary>Равенство чисел с точностью до знаков округления</summary>
+		internal static bool boa(double a, double b)
+		{
+			return Math.Abs(a - b) < 1E-06;
+		}
+
+		/// <summary>Округление до целого в пределах Int32</summary>
+		public static int ToInt(double value)
+		{
+			value = Math.Round(value);
+			if (value > int.MaxValue)
+				return int.MaxValue;
+			if (value < int.MinValue)
+				return int.MinValue;
+			return (int)value;
+		}
+
+		/// <summary>Целое из строки, def при ошибке</summary>
+		internal static int bnx(string s, int def)
+		{
+			return StrToIntDef(s, def);
+		}
+
+		public static double RadToDeg(double angle)
+		{
+			return angle * 180.0 / Math.PI;
+		}
+
+		/// <summary>Радианы в градусы</summary>
+		internal static double bnx(double angle)
+		{
+			return RadToDeg(angle);
+		}
+
+		/// <summary>Перевод точки из системы объекта (выдавливание) в мировую</summary>
+		internal static void bnx(ref DPoint point, DPoint extrusion)
+		{
+			CADExtrusion.DoExtrusion(ref point, extrusion);
+		}
+
+		/// <summary>Заменяет вхождения code (без учета регистра) попеременно на on и off</summary>
+		internal static string bnx(string s, string code, string on, string off)
+		{
+			StringBuilder sb = new StringBuilder();
+			bool isOn = false;
+			int start = 0, i;
+			while ((i = s.IndexOf(code, start, StringComparison.OrdinalIgnoreCase)) >= 0)
+			{
+				isOn = !isOn;
+				sb.Append(s, start, i - start).Append(isOn ? on : off);
+				start = i + code.Length;
+			}
+			return sb.Append(s, start, s.Length - start).ToString();
+		}
+
+		/// <summary>Коды %% текста AutoCAD: %%c, %%d, %%p - в \U+, %%% - в %; textMode - также %%nnn</summary>
+		internal static string boa(string s, bool textMode)
+		{
+			if (s == null || s.IndexOf("%%") < 0)
+				return s;
+			StringBuilder sb = new StringBuilder();
+			int i = 0;
+			while (i < s.Length)
+			{
+				if (s[i] == '%' && i + 2 < s.Length && s[i + 1] == '%')
+				{
+					char c = char.ToUpper(s[i + 2]);
+					string code = c == 'C' ? "\\U+2205" : c == 'D' ? "\\U+00B0" : c == 'P' ? "\\U+00B1" : c == '%' ? "%" : null;
+					if (code != null)
+					{
+						sb.Append(code);
+						i += 3;
+						continue;
+					}
+					int n = 0;
+					while (textMode && n < 3 && i + 2 + n < s.Length && char.IsDigit(s[i + 2 + n]))
+						n++;
+					if (n == 3)
+					{
+						sb.Append((char)int.Parse(s.Substring(i + 2, 3)));
+						i += 5;
+						continue;
+					}
+				}
+				sb.Append(s[i++]);
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>Символ (код, сдвинутый на 3 бита) - пробел внутри справа-налево текста</summary>
+		internal static bool gba(int code)
+		{
+			return char.IsWhiteSpace((char)(code >> 3));
+		}
+
+		/// <summary>Имя TTF шрифта без расширения</summary>
+		internal static string bny(string name)
+		{
+			int i = name.ToUpper().IndexOf(FontsParameters.TtfExtension.ToUpper());
+			return (i > 0 ? name.Substring(0, i) : name).Trim();
+		}
+
+		public static string GetUpperName(string name)
+		{
+			return name == null ? string.Empty : name.ToUpperInvariant();
+		}
+
+		/// <summary>Кодирует управляющие символы строки как в DXF (^J, "^ ")</summary>
+		public static string EncodeText(string s)
+		{
+			if (s == null)
+				return s;
+			StringBuilder sb = new StringBuilder();
+			foreach (char c in s)
+			{
+				if (c == '^')
+					sb.Append("^ ");
+				else if (c < ' ')
+					sb.Append('^').Append((char)(c + 64));
+				else
+					sb.Append(c);
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>Обратное преобразование EncodeText</summary>
+		public static string DecodeText(string s)
+		{
+			if (s == null || s.IndexOf('^') < 0)
+				return s;
+			StringBuilder sb = new StringBuilder();
+			for (int i = 0; i < s.Length; i++)
+			{
+				if (s[i] == '^' && i + 1 < s.Length)
+				{
+					char c = s[++i];
+					sb.Append(c == ' ' ? '^' : (char)(c - 64));
+				}
+				else
+					sb.Append(s[i]);
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>Значок окна сообщения (значения MessageBoxIcon)</summary>
+		public enum MsgBoxIconEx
+		{
+			None = 0,
+			Hand = 16,
+			Stop = 16,
+			Error = 16,
+			Question = 32,
+			Exclamation = 48,
+			Warning = 48,
+			Asterisk = 64,
+			Information = 64
+		}
+
+		public static void ShowMessageBox(string text, string caption, MsgBoxIconEx icon)
+		{
+			MessageBox.Show(text, caption, MessageBoxButtons.OK, (MessageBoxIcon)icon);
+		}
+
+		public static void MostrarMensajeEx(string text, string caption, MsgBoxIconEx icon)
+		{
+			ShowMessageBox(text, caption, icon);
+		}
+
+		internal static void bnx(string text, string caption, MsgBoxIconEx icon)
+		{
+			ShowMessageBox(text, caption, icon);
+		}
 	}
 }

@@ -238,9 +238,9 @@ namespace CADImport
                             indOfBegin += 3;
                             lres = CADConst.StrToIntDef(upp.Substring(indOfBegin, n - indOfBegin), 0);
                             n = CADConst.StrToIntDef(upp.Substring(n, upp.Length - n), 0);
-                            if (n == 8859)
+                            if (lres == 8859)
                             {
-                                lres = 28590 + n;
+                                lres = 28590 - n;
                             }
                         }
                     }
@@ -923,6 +923,7 @@ namespace CADImport
             if (aRecord.PaperSpaceBlock.Name.ToUpper() == CADConst.StrSPACE)
             {
                 ReplaceLayoutAt(0, aRecord);
+                layoutCollection.HandlesMap.AddItem(aRecord);
                 return;
             }
             aRecord.Space = CADSpace.Undefined;
@@ -1136,7 +1137,7 @@ namespace CADImport
         public virtual void OnInsert(object Sender)
         {
             if (OnInsertEvent != null)
-                OnInsertEvent(Sender);
+                OnInsertEvent(Sender, EventArgs.Empty);
         }
 
 
@@ -1157,7 +1158,7 @@ namespace CADImport
         public virtual void OnViewPort(object Sender)
         {
             if (OnViewPortEvent != null)
-                OnViewPortEvent(Sender);
+                OnViewPortEvent(Sender, EventArgs.Empty);
         }
 
         /// <summary>
@@ -1167,7 +1168,7 @@ namespace CADImport
         public virtual void OnXRef(object Sender)
         {
             if (OnXRefEvent != null)
-                OnXRefEvent(Sender);
+                OnXRefEvent(Sender, EventArgs.Empty);
         }
 
         /// <summary>
@@ -1177,7 +1178,7 @@ namespace CADImport
         public virtual void OnBeforeRead(object Sender)
         {
             if (BeforeReadEvent != null)
-                BeforeReadEvent(Sender);
+                BeforeReadEvent(Sender, EventArgs.Empty);
             readDone = false;
         }
 
@@ -1188,7 +1189,7 @@ namespace CADImport
         public virtual void OnAfterRead(object Sender)
         {
             if (AfterReadEvent != null)
-                AfterReadEvent(Sender);
+                AfterReadEvent(Sender, EventArgs.Empty);
             readDone = true;
             EnsureDefaultTables();
         }
@@ -1245,13 +1246,13 @@ namespace CADImport
         public virtual void OnCreate(object Sender)
         {
             if (OnCreateEvent != null)
-                OnCreateEvent(Sender);
+                OnCreateEvent(Sender, EventArgs.Empty);
         }
 
         internal virtual void OnRead(object Sender)
         {
             if (OnReadEvent != null)
-                OnReadEvent(Sender);
+                OnReadEvent(Sender, EventArgs.Empty);
         }
 
 
@@ -1284,7 +1285,7 @@ namespace CADImport
             SetSection(ConvSection.MLine, (CADGroup)CreateChild((CADEntity)GetSection(ConvSection.Tables), typeof(CADTable)));
             Main.AddEntity(GetSection(ConvSection.Tables));
             Main.AddEntity(GetSection(ConvSection.Blocks));
-            for (ConvSection sctn = ConvSection.Tables; sctn != ConvSection.VPorts; sctn++)
+            for (ConvSection sctn = ConvSection.Tables; sctn <= ConvSection.MLine; sctn++)
                 if (sctn != ConvSection.Entities)
                     ((CADTable)GetSection(sctn)).Section = sections[(int)sctn];
         }
@@ -1398,7 +1399,7 @@ namespace CADImport
 
         internal void RaiseEvent(EventHandler acad)
         {
-            acad(this);
+            acad(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -1448,7 +1449,10 @@ namespace CADImport
         private void RemoveSecondLayout()
         {
             if (layoutCollection.Count > 1)
+            {
+                layoutCollection.HandlesMap.Remove(layoutCollection[1].Name.ToUpper());
                 layoutCollection.Entities.RemoveAt(1);
+            }
         }
 
         /// <summary>
@@ -1460,7 +1464,7 @@ namespace CADImport
             extentsBusy = true;
             for (int i = 0; i < LayoutsCount; i++)
                 Loads(Layouts[i]);
-            if (Layouts[1] != null)
+            if (LayoutsCount > 1 && Layouts[1] != null)
                 CleaningLayouts(DRect.IsBadRect(Layouts[1].LayoutBox));
             extentsBusy = false;
             extentsDone = true;

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 namespace CADImport
 {
+    /// <summary>
+    /// Базовый класс объектов с точкой вставки и нормалью (вершины, тексты, вставки)
+    /// </summary>
     [Serializable]
     public class CADCustomVertex : CADPlotEntity
     {
@@ -19,6 +22,17 @@ namespace CADImport
         {
             get { return extrusion; }
             set { extrusion = value; }
+        }
+
+        public override void AssignEntity(CADEntity source)
+        {
+            base.AssignEntity(source);
+            CADCustomVertex src = source as CADCustomVertex;
+            if (src != null)
+            {
+                ajw = src.ajw;
+                extrusion = src.extrusion;
+            }
         }
     }
 }

@@ -2397,6 +2397,12 @@ namespace CADImport
 			}
 		}
 
+		// Empties the existing dimension block before it is rendered again.
+		private void w()
+		{
+			this.aqe.aik.Clear();
+		}
+
 		internal void SetStyle(CADDimensionStyle value)
 		{
 			style = value;

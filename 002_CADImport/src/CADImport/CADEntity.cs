@@ -308,15 +308,14 @@ namespace CADImport
         }
 
         /// <summary>
-        /// Создает объект того же типа с теми же свойствами
+        /// Копирует в объект свойства source вместе с дескрипторами
         /// </summary>
-        public static CADEntity Clone(CADEntity source)
+        public void Clone(CADEntity source)
         {
-            CADEntity e = (CADEntity)Activator.CreateInstance(source.GetType());
-            e.AssignEntity(source);
-            if (source.aia != null)
-                source.aia.Loads(e);
-            return e;
+            AssignEntity(source);
+            handle = source.handle;
+            ownerHandle = source.ownerHandle;
+            objectHandle = source.objectHandle;
         }
 
         public virtual void Dispose()

@@ -21,6 +21,15 @@ namespace CADImport
         }
 
         /// <summary>
+        /// Примитив по индексу (объявлен здесь, чтобы целая константа не выбирала поиск по дескриптору)
+        /// </summary>
+        public new CADEntity this[int index]
+        {
+            get { return base[index]; }
+            set { base[index] = value; }
+        }
+
+        /// <summary>
         /// Примитив по дескриптору (null, если не найден)
         /// </summary>
         public CADEntity this[ulong handle]

@@ -25,6 +25,10 @@ namespace CADImport
         /// </summary>
         public CADMatrix matrix;
         /// <summary>
+        /// Дополнительная матрица (если задана, MINSERT обрабатывается как один объект)
+        /// </summary>
+        public CADMatrix? matrix2;
+        /// <summary>
         /// Базовая вставка при переходе в блок
         /// </summary>
         public CADInsert insert;
@@ -56,6 +60,8 @@ namespace CADImport
             it.yScale = this.yScale;
             it.matrix = (CADMatrix)this.matrix.Clone();
             it.insert = this.insert;
+            it.convertor = this.convertor;
+            it.matrix2 = this.matrix2;
             it.color = this.color;
             it.angle = this.angle;
             it.additional = this.additional;

@@ -12,6 +12,7 @@ namespace CADImport
 		double colSpacing;
 		double rowSpacing;
 		double maxSpacing;
+		DRect bound => box;
 
 		public CADMInsert()
 		{

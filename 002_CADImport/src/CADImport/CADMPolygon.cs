@@ -64,7 +64,7 @@ namespace CADImport
 		{
 			for( int i = 0; i <= LastSegmentIndex; i++ )
 			{
-				CurrentPoints.Add( CurrentCurve.GetSegmentPoint(i) + this.offset );
+				CurrentPoints.Add( CurrentCurve.GetPoint(i) + this.offset );
 			}
 		}
 		
@@ -72,7 +72,7 @@ namespace CADImport
 		{
 			for( int i = this.LastSegmentIndex; i >= 0; i-- )
 			{
-				CurrentPoints.Add( CurrentCurve.GetSegmentPoint(i) + this.offset );
+				CurrentPoints.Add( CurrentCurve.GetPoint(i) + this.offset );
 			}
 		}
 	}

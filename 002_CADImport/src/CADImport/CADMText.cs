@@ -30,6 +30,18 @@ public class CADMText : CADInsert
     private float m_BackgroundScaleFactor;
     private CADColor m_BackgroundColor;
     private int BackTransparency;
+    internal ref CADBlock m_block => ref aqe;
+    internal ref DPoint m_point => ref ajw;
+    internal ref DRect m_rect => ref box;
+    internal ref CADLayer m_pLayer => ref layer;
+    internal XtomesList hList => ExtendedData;
+    internal DPoint m_basePoint;
+    internal ulong m_extName;
+    internal HandledObject m_xr;
+    private DRect m_Box;
+    private float m_angle;
+    private CADMatrix? m_blkmat;
+    private bool m_dataKey(int code) { return code == 1; }
 
 
     /// <summary>

@@ -60,6 +60,14 @@ namespace CADImport
             }
         }
 
+        /// <summary>
+        /// Длина вектора
+        /// </summary>
+        public double Length
+        {
+            get { return Math.Sqrt(X * X + Y * Y + Z * Z); }
+        }
+
         public static double Distance(DPoint a, DPoint b)
         {
             double dx = b.X - a.X, dy = b.Y - a.Y, dz = b.Z - a.Z;

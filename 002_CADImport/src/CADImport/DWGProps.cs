@@ -3,8 +3,11 @@ using System.Collections.Generic;
 
 namespace CADImport
 {
+    /// <summary>
+    /// Свойства чертежа (DWGPROPS): имя - значение
+    /// </summary>
     [Serializable]
-    public class DWGProps
+    public class DWGProps : Dictionary<string, string>
     {
     }
 }

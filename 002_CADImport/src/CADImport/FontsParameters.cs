@@ -43,7 +43,7 @@ namespace CADImport
                     for (int i = 0; i < FontFamily.Families.Length; i++)
                     {
                         FontFamily f = FontFamily.Families[i];
-                        fHash.Add(f.Name.ToUpper(), f);
+                        fHash[f.Name.ToUpper()] = f;
                     }
                     if (CADConst.bnt.ContainsKey(extendedTTFFont.ToUpper()))
                     {
@@ -51,7 +51,7 @@ namespace CADImport
                     }
                     else
                     {
-                        this.defaultSHXTTFFont = (FontFamily)fHash[defaultTTFFont.ToUpper()];
+                        this.defaultSHXTTFFont = (FontFamily)fHash[defaultTTFFont.ToUpper()] ?? FontFamily.GenericSansSerif;
                     }
                 }
                 return this.defaultSHXTTFFont;
@@ -66,7 +66,7 @@ namespace CADImport
                 for (int i = 0; i < FontFamily.Families.Length; i++)
                 {
                     FontFamily f = FontFamily.Families[i];
-                    fHash.Add(f.Name.ToUpper(), f);
+                    fHash[f.Name.ToUpper()] = f;
                 }
                 FontFamily result;
                 if (CADConst.bnt.ContainsKey(TrialFontName))
@@ -75,7 +75,7 @@ namespace CADImport
                 }
                 else
                 {
-                    result = (FontFamily)fHash[defaultTTFFont.ToUpper()];
+                    result = (FontFamily)fHash[defaultTTFFont.ToUpper()] ?? FontFamily.GenericSansSerif;
                 }
                 return result;
             }

@@ -1,10 +1,15 @@
 using System;
-using System.Collections.Generic;
 
 namespace CADImport
 {
+    /// <summary>
+    /// Линия штриховки: отрезок P1-P2 и базовая точка шаблона BP
+    /// </summary>
     [Serializable]
-    public class LineWithBaseP
+    public struct LineWithBaseP
     {
+        public DPoint P1;
+        public DPoint P2;
+        public DPoint BP;
     }
 }

@@ -244,7 +244,7 @@ namespace CADImport
                     {
                         if (fontName != String.Empty)
                         {
-                            temp = shxFont.Name.ToUpper(); temp = temp.Substring(temp.LastIndexOf("\\") + 1);
+                            temp = Path.GetFileName(shxFont.Name).ToUpper();
                             if (temp.Substring(0, temp.IndexOf(".SHX")) == fontName.Substring(0, temp.IndexOf(".SHX")))
                             {
                                 returnValue = shxFont.FindShapeInAnonSHX(ref shapeNumber, ref shapeName);
@@ -710,7 +710,7 @@ namespace CADImport
 
         private static int SetMapping(int aCodePage, string FontName)
         {
-            string name = FontName.ToLower().Substring(FontName.LastIndexOf('\\') + 1);
+            string name = Path.GetFileName(FontName).ToLower();
             if (CADConst.BigFontCodePages.ContainsKey(name))
             {
                 return CADConst.BigFontCodePages[name];
@@ -2071,8 +2071,8 @@ namespace CADImport
 
             for (i = 0; i < AShxStyles.SearchPath.Count; i++)
             {
-                findFileName = AShxStyles.SearchPath[i] + AFontName.Substring(AFontName.LastIndexOf('\\') + 1).ToUpper();
-                if (System.IO.File.Exists(findFileName))
+                findFileName = SHXFontList.FindFile(AShxStyles.SearchPath[i], AFontName.Substring(AFontName.LastIndexOf('\\') + 1));
+                if (findFileName != null)
                 {
                     s = findFileName;
                     break;

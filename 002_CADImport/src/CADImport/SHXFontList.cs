@@ -16,7 +16,7 @@ namespace CADImport
 			searchedFonts.Clear();
 			searchPath.Clear();
 			shapeFonts = new ArrayList();
-			string spath = path.ToUpper();
+			string spath = path;
 			string fpath = "";
 
 			int end = spath.IndexOf(";");
@@ -26,7 +26,7 @@ namespace CADImport
 				if (Directory.Exists(fpath))
 				{
 					int p = fpath.Length - 1;
-					if (fpath[p] != '\\') fpath = fpath + '\\';
+					if (fpath[p] != Path.DirectorySeparatorChar) fpath = fpath + Path.DirectorySeparatorChar;
 					searchPath.Add(fpath);
 				}
 				spath = spath.Remove(0, end + 1);
@@ -39,9 +39,23 @@ namespace CADImport
 			{
 				if (!Directory.Exists(fpath)) return;
 				int p = fpath.Length - 1;
-				if (fpath[p] != '\\') fpath = fpath + '\\';
+				if (fpath[p] != Path.DirectorySeparatorChar) fpath = fpath + Path.DirectorySeparatorChar;
 				searchPath.Add(fpath);
 			}
+		}
+
+		/// <summary>
+		/// Path of file name in folder dir, name compared without case; null if there is none
+		/// </summary>
+		internal static string FindFile(string dir, string name)
+		{
+			dir = dir.Replace('\\', Path.DirectorySeparatorChar);
+			string path = Path.Combine(dir, name);
+			if (File.Exists(path)) return path;
+			if (!Directory.Exists(dir)) return null;
+			foreach (string file in Directory.GetFiles(dir))
+				if (string.Equals(Path.GetFileName(file), name, StringComparison.OrdinalIgnoreCase)) return file;
+			return null;
 		}
 
 		private string findFontFile(string f)
@@ -51,8 +65,8 @@ namespace CADImport
 			{
 				for (int i = 0; i < searchPath.Count; i++)
 				{
-					string path = searchPath[i] + f;
-					if (File.Exists(path)) return path;
+					string path = FindFile(searchPath[i], f);
+					if (path != null) return path;
 				}
 			}
 			return f;
@@ -111,9 +125,9 @@ namespace CADImport
 					{
 						for (int i = 0; i < searchPath.Count; i++)
 						{
-							if (File.Exists(searchPath[i] + defaultFontName))
+							if (FindFile(searchPath[i], defaultFontName) != null)
 							{
-								defaultFontPath = searchPath[i] + defaultFontName;
+								defaultFontPath = FindFile(searchPath[i], defaultFontName);
 								break;
 							}
 						}
@@ -215,9 +229,9 @@ namespace CADImport
 				{
 					fontName = fontName.Substring(fontName.LastIndexOf('\\') + 1);
 				}
-				string fontfilepath = SearchPath[ii] + fontName.ToUpper();
+				string fontfilepath = FindFile(SearchPath[ii], fontName);
 
-				newStyle.fontExists = File.Exists(fontfilepath);
+				newStyle.fontExists = fontfilepath != null;
 				if (newStyle.fontExists)
 				{					
 					newStyle.fontPath = fontfilepath;
@@ -260,10 +274,10 @@ namespace CADImport
 				int jj = 0;
 				for (; jj < searchPath.Count; jj++)
 				{
-					newStyle.fontExists = File.Exists(searchPath[jj] + fontName.ToUpper());
+					newStyle.bigFontPath = FindFile(searchPath[jj], fontName);
+					newStyle.fontExists = newStyle.bigFontPath != null;
 					if (newStyle.fontExists)
 					{
-						newStyle.bigFontPath = searchPath[jj] + fontName.ToUpper();
 						break;
 					}
 				}

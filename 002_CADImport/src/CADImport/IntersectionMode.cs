@@ -1,0 +1,12 @@
+namespace CADImport
+{
+    /// <summary>
+    /// Результат поиска пересечения двух отрезков (прямых)
+    /// </summary>
+    public enum IntersectionMode
+    {
+        None,
+        Point,
+        Parallel
+    }
+}
