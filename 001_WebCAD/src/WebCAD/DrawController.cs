@@ -169,7 +169,7 @@ namespace WebCAD
         public static double[][] GetNewMatrix(string id, double x, double y, double z, int px, int py, float left, float top, float width, float height)
         {
             CADDrawing d = Drawing(id);
-            d.ImportRedlineFigure(new CADPoint { X = x, Y = y, Z = z }, new Point(px, py), new RectangleF(left, top, width, height));
+            d.ImportRedlineFigure(new WebCAD.Engines.CADPoint { X = x, Y = y, Z = z }, new Point(px, py), new RectangleF(left, top, width, height));
             double[,] m = d.GetDrawMatrixInternal();
             d.StoreView(d.GetCurrentLayout(), m);
             return Utils.MatrixToArrayArray(m);

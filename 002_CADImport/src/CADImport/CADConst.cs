@@ -676,20 +676,21 @@ namespace CADImport
 		/// <summary>Значок окна сообщения (значения MessageBoxIcon)</summary>
 		public enum MsgBoxIconEx
 		{
-			None = 0,
 			Hand = 16,
-			Stop = 16,
-			Error = 16,
-			Question = 32,
 			Exclamation = 48,
-			Warning = 48,
-			Asterisk = 64,
-			Information = 64
+			Asterisk = 64
 		}
 
+		/// <summary>
+		/// Shows a message box when a WinForms message loop runs on this thread (a desktop program);
+		/// elsewhere (a server, a console program) the message goes to the trace, so no window blocks the caller.
+		/// </summary>
 		public static void ShowMessageBox(string text, string caption, MsgBoxIconEx icon)
 		{
-			MessageBox.Show(text, caption, MessageBoxButtons.OK, (MessageBoxIcon)icon);
+			if (Application.MessageLoop)
+				MessageBox.Show(text, caption, MessageBoxButtons.OK, (MessageBoxIcon)icon);
+			else
+				System.Diagnostics.Trace.WriteLine(caption + ": " + text);
 		}
 
 		public static void MostrarMensajeEx(string text, string caption, MsgBoxIconEx icon)

@@ -189,11 +189,11 @@ namespace CADImport
 
 			uint[] exponent = new uint[64];
 			uint[] modulus = new uint[64];
-			exponent = rsa.HexToHugeInt(ENCRHexA1);
-			modulus = rsa.HexToHugeInt(ENCRHexA0);
 			string regKey;
 			try
 			{
+				exponent = rsa.HexToHugeInt(ENCRHexA1);
+				modulus = rsa.HexToHugeInt(ENCRHexA0);
 				regKey = rsa.RSADecrypt(val, exponent, modulus, true);
 			}
 			catch
