@@ -38,6 +38,8 @@ namespace CADImport
         {
             switch (Path.GetExtension(file).ToLowerInvariant())
             {
+                case ".dxf":
+                    return new DXF.DXFImage();
                 default:
                     return null;
             }

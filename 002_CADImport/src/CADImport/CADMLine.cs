@@ -47,6 +47,8 @@ namespace CADImport
 	public class CADMLineStyle : CADLineType
 	{
 		internal HandledObject styleData;
+		/// <summary>Дескриптор стиля (код 5)</summary>
+		internal int ahk;
 		CADEntityCollection elCol;
 		///<summary>Dispose</summary>
 		public override void Dispose()

@@ -202,6 +202,11 @@ namespace CADImport
             return new DPoint(p.X, p.Y, 0.0);
         }
 
+        public static explicit operator CAD2DPoint(DPoint p)
+        {
+            return new CAD2DPoint(p.X, p.Y);
+        }
+
         public override bool Equals(object obj)
         {
             return obj is DPoint && this == (DPoint)obj;

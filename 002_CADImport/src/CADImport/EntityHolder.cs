@@ -49,6 +49,17 @@ namespace CADImport
             unicode = sb.ToString();
         }
 
+        /// <summary>
+        /// Строка с декодированными последовательностями \U+ и \M+
+        /// </summary>
+        internal string ParseUnicode(string text, bool winFont, bool useSHXFonts)
+        {
+            string unicode = text;
+            if (text.IndexOf('\\') >= 0)
+                age(text, winFont, ref unicode, new CADText(), useSHXFonts);
+            return unicode;
+        }
+
         private static bool IsHex(string s, int start, int count)
         {
             for (int i = start; i < start + count; i++)

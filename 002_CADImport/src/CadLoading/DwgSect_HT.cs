@@ -59,7 +59,7 @@ namespace CadLoading
         internal override void FinishGroup(GroupCode T)
         {
             CADMInsert mInsert = null;
-            if (section.EntType == EntityType.Insert && (ints[10] | ints[11] & ints[10] & ints[11]) > 1)
+            if (section.EntType == EntityType.Insert && (ints[10] > 1 || ints[11] > 1))
             {
                 mInsert = new CADMInsert();
                 mInsert.Clone(section);

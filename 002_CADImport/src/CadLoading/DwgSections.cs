@@ -45,9 +45,9 @@ namespace CadLoading
 		#region CHA2 implemented
 		override internal void FinishGroup(GroupCode T)
 		{
-			strings[8] = string.Empty;
 			if (sectionName=="HEADER") ReadHeaderVariable(T); 
 			else base.FinishGroup (T);
+			strings[8] = string.Empty;
 			cached = true;
 			CADTable tab=(CADTable) section;
 			tab.Name = sectionName;
@@ -107,7 +107,7 @@ namespace CadLoading
 					T.Converter .MaxHandle=CADConst.ParseHex(strings[5]);
 					break;
 				case 1:
-					T.Converter.headerVars.DimVars.Alt = doubles[10] != 0;
+					T.Converter.headerVars.DimVars.Alt = ints[10] != 0;
 					break;
 				case 2:
 					T.Converter.headerVars.DimVars.AltF=doubles[0];
@@ -196,19 +196,19 @@ namespace CadLoading
 					else T.Converter.headerVars.ELWeight= 0.01 * lineWeight;
 					break;
 				case 30:	//DIMDEC
-					T.Converter.headerVars.DimVars.Dec=ints[0];
+					T.Converter.headerVars.DimVars.Dec=ints[10];
 					break;
 				case 31:
-					T.Converter.headerVars.DimVars.Tad=ints[0];
+					T.Converter.headerVars.DimVars.Tad=ints[10];
 					break;
 				case 32:	//DIMTIH
-					T.Converter.headerVars.DimVars.Tih=ints[0]!=0;
+					T.Converter.headerVars.DimVars.Tih=ints[10]!=0;
 					break;
 				case 33:	//DIMTIX
-					T.Converter.headerVars.DimVars.Tix=ints[0];
+					T.Converter.headerVars.DimVars.Tix=ints[10];
 					break;
 				case 34:	//DIMTOH
-					T.Converter.headerVars.DimVars.Toh=ints[0]!=0;
+					T.Converter.headerVars.DimVars.Toh=ints[10]!=0;
 					break;
 				case 35:	//DIMBLK
 					T.Converter.headerVars.DimVars.Blk=T.Converter.GetArrowTypeByName(strings[1], 0);
