@@ -653,6 +653,28 @@ namespace CADImport
             set { this.SetCircleParts(value); }
         }
 
+        /// <summary>
+        /// Пересчитывает точки кривой poly с circleParts отрезками на окружность и splineParts на сплайн
+        /// (остальные объекты разбиение не меняют); null - ничего
+        /// </summary>
+        internal void aga(CADPolylineBase poly, int circleParts, int splineParts)
+        {
+            if (poly == null)
+                return;
+            int circle = circlePartsCount, spline = splinePartsCount;
+            circlePartsCount = circleParts;
+            splinePartsCount = splineParts;
+            try
+            {
+                Loads(poly);
+            }
+            finally
+            {
+                circlePartsCount = circle;
+                splinePartsCount = spline;
+            }
+        }
+
 
         /// <summary>
         /// Параметры обработки объектов чертежа

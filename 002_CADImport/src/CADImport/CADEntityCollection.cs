@@ -41,6 +41,15 @@ namespace CADImport
                         return e;
                 return null;
             }
+            set
+            {
+                int i = FindIndex(e => e != null && e.Handle == handle);
+                if (i < 0)
+                    Add(value);
+                else
+                    base[i] = value;
+                SetModified();
+            }
         }
 
         /// <summary>

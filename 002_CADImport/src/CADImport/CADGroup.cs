@@ -27,6 +27,12 @@ namespace CADImport
             get { return aik; }
         }
 
+        /// <summary>Подчиненные объекты (Entities)</summary>
+        public CADEntityCollection List
+        {
+            get { return aik; }
+        }
+
         public override int Count
         {
             get { return aik.Count; }
@@ -43,6 +49,14 @@ namespace CADImport
                     handlesMap = new NameMap(this);
                 return handlesMap;
             }
+        }
+
+        /// <summary>
+        /// Готовит список к обращению по индексам: убирает пустые элементы
+        /// </summary>
+        internal void Prepare()
+        {
+            aik.RemoveAll(e => e == null);
         }
 
         public override bool AddEntity(CADEntity entity)

@@ -118,6 +118,15 @@ namespace CADImport
         /// <value>EntityType.ImageEnt for CADImageEnt class.</value>
         public override EntityType EntType { get { return EntityType.ImageEnt; } }
 
+        /// <summary>
+        /// Положение изображения (то же, что Point): сдвигается при повороте растра HPGL
+        /// </summary>
+        internal DPoint Offset
+        {
+            get { return FPoint; }
+            set { FPoint = value; }
+        }
+
         public double Rotate
         {
             get { return FRotation; }

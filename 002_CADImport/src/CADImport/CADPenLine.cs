@@ -79,7 +79,7 @@ namespace CADImport
         private SGLines CreateLines()
         {
             CADLineType lt = LineType;
-            if (lt != null && layer != null && string.Equals(lt.Name, CADConst.StrByLayer, StringComparison.OrdinalIgnoreCase))
+            if (layer != null && (lt == null || string.Equals(lt.Name, CADConst.StrByLayer, StringComparison.OrdinalIgnoreCase)))
                 lt = layer.LineType;
             if (lt == null || lt.Lines == null)
                 return CADConst.sgLinesObj;

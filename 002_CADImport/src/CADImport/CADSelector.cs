@@ -17,6 +17,10 @@ namespace CADImport
         internal MarkerEditor state;
         CADImage image;
         internal EntityPicker hitTester;
+        internal MarkerEditor bvn => state;
+        internal EntityPicker bvp => hitTester;
+        internal EntityPicker SelectionBitmap => hitTester;
+        internal CADEntityCollection bvq => selectedEntities;
         /// <summary>
         /// Returns the collection of selected entities.
         /// </summary>

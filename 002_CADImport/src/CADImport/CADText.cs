@@ -606,6 +606,11 @@ namespace CADImport
 		internal bool WinFont => UsesWinFont;
 
 		/// <summary>
+		/// Точка текста (то же, что Point)
+		/// </summary>
+		internal ref DPoint TextPoint => ref ajw;
+
+		/// <summary>
 		/// Get or set first text point.
 		/// </summary>
 		public DPoint Point1
@@ -1937,7 +1942,7 @@ namespace CADImport
 			{
 				mirrorBase = BoundsRect.bottom + BoundsRect.top;
 			}
-			UsesShxFont = true;
+			UsesShxFont = UsesShxFont && !DRect.IsBadRect(BoundsRect);
 			GlyphTransform = default(CADMatrix);
 			GlyphTransform.IdentityMat();
 			if (!Converter.IsCrossoverMatrix)

@@ -163,7 +163,7 @@ namespace CADImport
 			for (int i = 0; i < blocks.Count; i++)
 			{
 				block = (CADBlock)blocks[i];
-				node = Invoke(handler, new object[] { block.Handle, "Block", block.Name, block.Visibility, root }) as TreeNode;
+				node = Invoke(handler, new object[] { block.Handle, "BLOCK", block.Name, block.Visibility, root }) as TreeNode;
                 if (block.Name.ToUpper() == CADConst.bmr ||
                     block.Name.ToUpper() == CADConst.bmt)
                 {

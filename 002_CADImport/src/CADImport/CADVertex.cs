@@ -47,6 +47,13 @@ namespace CADImport
             set { endWidth = value; }
         }
 
+        /// <summary>Начальная ширина (StartWidth)</summary>
+        public float Width
+        {
+            get { return startWidth; }
+            set { startWidth = value; }
+        }
+
         /// <summary>
         /// 1 - дополнительная вершина сглаживания, 8 - вершина сплайна, 16 - управляющая точка сплайна,
         /// 32 - вершина 3D-полилинии, 64 - вершина сети, 128 - грань многогранной сети

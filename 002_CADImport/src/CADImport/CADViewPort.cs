@@ -10,10 +10,10 @@ namespace CADImport
     public class CADViewPort : CADPlotEntity
     {
         internal DPoint PSpaceCenter;
-        internal float PSpaceWidth;
-        internal float PSpaceHeight;
+        internal double PSpaceWidth;
+        internal double PSpaceHeight;
         internal DPoint MSpaceCenter;
-        internal float MSpaceHeight;
+        internal double MSpaceHeight;
         internal DPoint ViewDirection = new DPoint(0.0, 0.0, 1.0);
         internal DPoint ViewTarget;
         internal float ViewTwistAngle;

@@ -29,6 +29,11 @@ namespace CADImport
             Z = z;
         }
 
+        public DPoint(CAD2DPoint p)
+            : this(p.X, p.Y, 0.0)
+        {
+        }
+
         public DPoint(DPoint p)
         {
             X = p.X;

@@ -3,6 +3,7 @@ namespace DwgObjects
     using System;
     using System.Text;
     using CADImport;
+    using DWGStreamReader = DwgObjects.DwgReader;
     using CADImport.DWG;
 
     [Serializable()]
@@ -33,7 +34,7 @@ namespace DwgObjects
 					}
 					else 
 					{
-						i = len;
+						i = (int)Math.Max(0, Math.Min(len, (ObjectBeginning + BitSize - R.pointer) >> 3));
 					}
 					if (i == 0)
 					{

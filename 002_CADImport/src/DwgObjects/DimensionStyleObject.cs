@@ -1,5 +1,7 @@
 using CADImport;
 using System;
+using DwgHandleReader = DwgObjects.DwgReader;
+using FaceModule = CADImport.FaceModule;
 
 namespace DwgObjects
 {

@@ -38,12 +38,12 @@ namespace DwgObjects
 			"LWPOLYLINE", "HATCH", "XRECORD", "LAYOUT", "ACAD_TABLE", "WIPEOUT",
 			"WIPEOUTVARIABLES", "MPOLYGON", "ARC_DIMENSION", "LARGE_RADIAL_DIMENSION",
 			"HELIX", "SPATIAL_FILTER", "SCALE", "ACDB_MTEXTOBJECTCONTEXTDATA_CLASS",
-			"PLANESURFACE", "MESH"
+			"PLANESURFACE", "MESH", "ACDBDICTIONARYWDFLT", "DBCOLOR"
 		};
 		int[] DependentCodes = new int[]
 		{
 			7, 54, 55, 58, 74, 77, 78, 79, 82, 84, 85,
-			86, 87, 88, 89, 90, 91, 92, 93, 94, 95, 0
+			86, 87, 88, 89, 90, 91, 92, 93, 94, 95, 43, 96, 0
 		};
 		public int ClassNumber
 		{

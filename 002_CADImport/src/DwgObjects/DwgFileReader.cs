@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Text;
 using CADImport;
+using FaceModule = CADImport.FaceModule;
 
 namespace DwgObjects {
     internal class DwgFileReader : DwgReader {
@@ -28,6 +29,7 @@ namespace DwgObjects {
             }
             catch (Exception)
             {
+                throw;
             }
         }
         
@@ -41,22 +43,22 @@ namespace DwgObjects {
 			header.BlockEnd		= ReadStreamRL(fStream);
 			header.Unused2		= ReadStreamRL(fStream);
 			header.BlockRecordTable.Size	= ReadUShort(fStream);
-			header.BlockRecordTable.Nr		= ReadStreamRL(fStream);
+			header.BlockRecordTable.Nr		= ReadStreamRL(fStream) & 0xFFFF;
 			header.BlockRecordTable.Start	= ReadStreamRL(fStream);
 			header.LayerTable.Size	= ReadUShort(fStream);
-			header.LayerTable.Nr		= ReadStreamRL(fStream);
+			header.LayerTable.Nr		= ReadStreamRL(fStream) & 0xFFFF;
 			header.LayerTable.Start	= ReadStreamRL(fStream);
 			header.StyleTable.Size	= ReadUShort(fStream);
-			header.StyleTable.Nr		= ReadStreamRL(fStream);
+			header.StyleTable.Nr		= ReadStreamRL(fStream) & 0xFFFF;
 			header.StyleTable.Start	= ReadStreamRL(fStream);
 			header.LineTypeTable.Size	= ReadUShort(fStream);
-			header.LineTypeTable.Nr		= ReadStreamRL(fStream);
+			header.LineTypeTable.Nr		= ReadStreamRL(fStream) & 0xFFFF;
 			header.LineTypeTable.Start	= ReadStreamRL(fStream);
 
 			if ((int)Version > 0) {
 				fStream.Position = 0x500L;
 				header.ViewPortTable.Size	= ReadUShort(fStream);
-				header.ViewPortTable.Nr		= ReadStreamRL(fStream);
+				header.ViewPortTable.Nr		= ReadStreamRL(fStream) & 0xFFFF;
 				header.ViewPortTable.Start	= ReadStreamRL(fStream);
 			}
 			if (header.BlockEnd == 0) {
@@ -156,7 +158,9 @@ namespace DwgObjects {
 				fStream.ReadByte();
 				string name = ReadTableName();
 				fStream.Read(array, 0, (int)header.ViewPortTable.Size);
-				vPortRecord = (CADImport.DWG.VPortRecord)System.Runtime.InteropServices.Marshal.PtrToStructure(System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(array, 0), typeof(CADImport.DWG.VPortRecord));
+				System.Runtime.InteropServices.GCHandle pin = System.Runtime.InteropServices.GCHandle.Alloc(array, System.Runtime.InteropServices.GCHandleType.Pinned);
+				vPortRecord = (CADImport.DWG.VPortRecord)System.Runtime.InteropServices.Marshal.PtrToStructure(pin.AddrOfPinnedObject(), typeof(CADImport.DWG.VPortRecord));
+				pin.Free();
 				CADVPort cADVPort = new CADVPort();
 				cADVPort.Name = name;
 				cADVPort.CircleZoomPercent = vPortRecord.CircleZoomPercent;
@@ -369,7 +373,7 @@ namespace DwgObjects {
 				null,
 				typeof(TextReader),
 				typeof(ArcReader),
-				null,
+				typeof(SolidReader),
 				null,
 				typeof(SolidReader),
 				typeof(BlockReader),
@@ -381,7 +385,7 @@ namespace DwgObjects {
 				null,
 				typeof(PolyLineReader),
 				typeof(VertexReader),
-				null,
+				typeof(LineReader),
 				typeof(Face3dReader),
 				typeof(f)
 			};
@@ -396,7 +400,7 @@ namespace DwgObjects {
 				null,
 				typeof(CADText),
 				typeof(CADArc),
-				null,
+				typeof(CADTrace),
 				null,
 				typeof(CADSolid),
 				typeof(CADBlock),
@@ -408,7 +412,7 @@ namespace DwgObjects {
 				null,
 				typeof(CADPolyLine),
 				typeof(CADVertex),
-				null,
+				typeof(CADLine),
 				typeof(CAD3dFace),
 				typeof(CADDimension)
 			};

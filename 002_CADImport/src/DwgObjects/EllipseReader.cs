@@ -1,5 +1,6 @@
 using CADImport;
 using System;
+using DwgStreamReader = DwgObjects.DwgReader;
 
 
 namespace DwgObjects

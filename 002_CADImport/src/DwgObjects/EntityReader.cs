@@ -2,6 +2,7 @@ using CADImport;
 using CADImport.DWG;
 using System;
 using System.Text;
+using FaceModule = CADImport.FaceModule;
 namespace DwgObjects
 {
 	class EntityReader

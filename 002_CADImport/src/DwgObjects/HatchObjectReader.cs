@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using CADImport;
+using G = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {

@@ -1,5 +1,6 @@
 using CADImport;
 using System;
+using DwgStreamReader = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {
@@ -72,7 +73,7 @@ namespace DwgObjects
                 }
                 if (this.TextPosVert > 0 && cADDimensionStyle != null)
                 {
-                    this.TextPosVert = cADDimensionStyle.TextPosVert;
+                    this.TextPosVert = (int)cADDimensionStyle.TextPosVert;
                 }
             }
             if (this.AnnotationBlockHandle != 0)

@@ -1,5 +1,6 @@
 using System;
 using CADImport;
+using G = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {

@@ -2,6 +2,7 @@ using CADImport;
 using System;
 using System.Collections.Generic;
 using App.Registration;
+using DwgStreamReader = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {
@@ -80,7 +81,7 @@ namespace DwgObjects
         {
             this.children = new CADImport.CADCollection<ulong>();
             base.ReadXData(reader, endPosition);
-            reader.Converter.afz.AddRange(this.children);
+            reader.Converter.recomposeHandles.AddRange(this.children);
         }
 
         protected override void AddRecord(int code, object data, ref int cVal)

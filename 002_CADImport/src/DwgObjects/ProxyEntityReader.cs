@@ -7,6 +7,7 @@ namespace DwgObjects {
     using System.Collections.Generic;
     using CADImport;
     using App.Registration;
+    using FaceModule = CADImport.FaceModule;
 
     /// <summary>
     /// Class with static methods to handle DWG data.
@@ -126,7 +127,8 @@ namespace DwgObjects {
                 typeof(TextValueObjectReader),
                 typeof(ObjectContextDataReader),
                 typeof(AcisSurfaceReader),
-                typeof(MeshObject)};
+                typeof(MeshObject),
+                typeof(ColorTableObject)};
             entities = new Type[] {
                 null,
                 typeof(CADText),
@@ -223,7 +225,8 @@ namespace DwgObjects {
                 typeof(TextValueData),
                 typeof(SecondaryEntityRecord),
                 typeof(CADSurface),
-                typeof(CADMesh)};
+                typeof(CADMesh),
+                typeof(ColorTableItem)};
         }
 
         private static SubEntityProps CloneProps( SubEntityProps props ) {
@@ -580,7 +583,7 @@ namespace DwgObjects {
                         CADText cADText = new CADText();
                         cADText.Point = GetTransformPoint( Read3RD( mStream, ref pointer ), dMatrices );
                         cADText.Extrusion = Read3RD( mStream, ref pointer );
-                        cADText.Rotation = DPoint.GetAngle( DPoint.Empty, Read3RD( mStream, ref pointer ) );
+                        cADText.Rotation = (float)(DPoint.GetAngle( DPoint.Empty, Read3RD( mStream, ref pointer ) ));
                         string text = string.Empty;
                         int readCount = 0;
                         List<byte> byteList = new List<byte>();
@@ -607,7 +610,7 @@ namespace DwgObjects {
                         cADText.Height = ScaleByTransform( ReadDouble( mStream, ref pointer ), dMatrices );
                         cADText.WidthScale = (float)ReadDouble( mStream, ref pointer );
                         cADText.ObliqueAngle = (float)(ReadDouble( mStream, ref pointer ) * 57.29577951308232);
-                        cADText.Rotation = DPoint.GetAngle( DPoint.Empty, Read3RD( mStream, ref pointer ) ) + cADText.Rotation;
+                        cADText.Rotation = (float)(DPoint.GetAngle( DPoint.Empty, Read3RD( mStream, ref pointer ) ) + cADText.Rotation);
                         ReadInt32( mStream, ref pointer );
                         text = string.Empty;
                         while (true) {
@@ -725,7 +728,7 @@ namespace DwgObjects {
                         CADText cADText2 = new CADText();
                         cADText2.Point = GetTransformPoint( Read3RD( mStream, ref pointer ), dMatrices );
                         cADText2.Extrusion = Read3RD( mStream, ref pointer );
-                        cADText2.Rotation = DPoint.GetAngle( DPoint.Empty, Read3RD( mStream, ref pointer ) );
+                        cADText2.Rotation = (float)(DPoint.GetAngle( DPoint.Empty, Read3RD( mStream, ref pointer ) ));
                         string text2 = string.Empty;
                         int readCount = 0;
                         while (true) {
@@ -758,7 +761,7 @@ namespace DwgObjects {
                         cADText2.Height = ScaleByTransform( ReadDouble( mStream, ref pointer ), dMatrices );
                         cADText2.WidthScale = (float)ReadDouble( mStream, ref pointer );
                         cADText2.ObliqueAngle = (float)(ReadDouble( mStream, ref pointer ) * 57.29577951308232);
-                        cADText2.Rotation = DPoint.GetAngle( DPoint.Empty, Read3RD( mStream, ref pointer ) ) + cADText2.Rotation;
+                        cADText2.Rotation = (float)(DPoint.GetAngle( DPoint.Empty, Read3RD( mStream, ref pointer ) ) + cADText2.Rotation);
                         ReadInt32( mStream, ref pointer );
                         ReadInt32( mStream, ref pointer );
                         ReadInt32( mStream, ref pointer );
@@ -797,7 +800,7 @@ namespace DwgObjects {
         }
 
         private static byte[] ReadBytes( MemoryStream stream, ref long bitPosition, int count ) {
-            DWG.WordRec word= default(DWG.WordRec);
+            CADImport.DWG.WordRec word= default(CADImport.DWG.WordRec);
             long bytePosition = bitPosition >> 3;
             byte shift = (byte)( bitPosition & 7L );
             byte[] result = new byte[ count ];

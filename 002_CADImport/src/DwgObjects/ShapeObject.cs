@@ -1,5 +1,6 @@
 using CADImport;
 using System;
+using DwgHandleReader = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {

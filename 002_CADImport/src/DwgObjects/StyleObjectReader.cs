@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using CADImport;
 using CADImport.FaceModule;
+using G = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using App.Registration;
 using CADImport;
+using G = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {

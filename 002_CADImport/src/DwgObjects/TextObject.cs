@@ -29,7 +29,7 @@ namespace DwgObjects
 		  if(Version < DWGVersion.R2000)
 		  {
 			r_r.ReadBD(ref r_r.pointer);
-			txt.StartPoint = r_r.Read2RD(ref r_r.pointer);
+			txt.Point = r_r.Read2RD(ref r_r.pointer);
 			txt.InsertionPoint = r_r.Read2RD(ref r_r.pointer);
 			txt.Extrusion = r_r.Read3D(ref r_r.pointer);
 			r_r.ReadBD(ref r_r.pointer);
@@ -49,7 +49,7 @@ namespace DwgObjects
 			if((datFlags & 0x01) != 0) zs = r_r.ReadRD(ref r_r.pointer);
 			DPoint pnt = r_r.Read2RD(ref r_r.pointer);
 			pnt.Z = zs;
-			txt.StartPoint = pnt;
+			txt.Point = pnt;
 			if((datFlags & 0x02) != 0) 
 			{
 			  pnt.X = r_r.ReadDD(ref r_r.pointer, pnt.X);

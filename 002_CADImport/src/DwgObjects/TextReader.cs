@@ -1,5 +1,6 @@
 using CADImport;
 using System;
+using FaceModule = CADImport.FaceModule;
 
 namespace DwgObjects
 {

@@ -1,6 +1,7 @@
 using System;
 using App.Registration;
 using CADImport;
+using G = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using App.Registration;
 using CADImport;
+using G = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {

@@ -1,4 +1,6 @@
 using System;
+using CADImport;
+using DwgStreamReader = DwgObjects.DwgReader;
 
 namespace DwgObjects
 {

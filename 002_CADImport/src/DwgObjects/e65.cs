@@ -23,7 +23,7 @@ namespace DwgObjects
 		internal long limitMaxX;
 		internal long limitMaxY;
 		protected int handleCount;
-		internal List<ulong> ownedHandles;
+		internal List<ulong> ownedHandles = new List<ulong>();
 		protected bool hasOwnerHandle;
 		protected ulong ownerHandle;
 
@@ -397,6 +397,8 @@ namespace DwgObjects
 			  Entity.OwnerHandle = nextHandle;
 		  }
 
+		  if (Version >= DWGVersion.R2004 && (colorIndex & 0x4000) != 0)
+			colorHandle = r_r.ReadHandle(ref r_r.pointer, ref code, Handle, this);
 		  if (Version >= DWGVersion.R2000)
 			ReadLayerAndLineType(r_r, skipLineTypeHandle);
 		  if (hasPlotStyle)

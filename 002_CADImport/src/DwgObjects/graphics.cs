@@ -278,9 +278,7 @@ namespace DwgObjects
             polyline.defaultStartWidth = (float)reader.ReadBD(ref reader.pointer);
             polyline.defaultEndWidth = (float)reader.ReadBD(ref reader.pointer);
             polyline.ZThick = (float)reader.ReadBT(ref reader.pointer, Version);
-            polyline.elevation.X = 0;
-            polyline.elevation.Y = 0;
-            polyline.elevation.Z = reader.ReadBD(ref reader.pointer);
+            polyline.elevation = reader.ReadBD(ref reader.pointer);
             polyline.Extrusion = reader.ReadBE(ref reader.pointer, Version);
             if ((int)Version >= 7)
                 SubEnts = reader.ReadBL(ref reader.pointer);

@@ -285,12 +285,19 @@ namespace GdsElements
 		DateTime ReadDate()
 		{
 			reclen -= 12;
-			return new DateTime(GetTwoByteSignedInt() + 1900,
-				GetTwoByteSignedInt(),
-				GetTwoByteSignedInt(),
-				GetTwoByteSignedInt(),
-				GetTwoByteSignedInt(),
-				GetTwoByteSignedInt());
+			try
+			{
+				return new DateTime(GetTwoByteSignedInt() + 1900,
+					GetTwoByteSignedInt(),
+					GetTwoByteSignedInt(),
+					GetTwoByteSignedInt(),
+					GetTwoByteSignedInt(),
+					GetTwoByteSignedInt());
+			}
+			catch (ArgumentOutOfRangeException)
+			{
+				return DateTime.MinValue; // all-zero dates are written by some tools
+			}
 		}
 
 		private void readGDSUnits()
@@ -340,7 +347,7 @@ namespace GdsElements
 			if (buf2.Length < reclen)
 				buf2 = new byte[reclen];
 			str.Read(buf2, 0, reclen);
-			return Encoding.ASCII.GetString(buf2, 0, reclen);
+			return Encoding.ASCII.GetString(buf2, 0, reclen).TrimEnd('\0');
 		}
 
 		private void readHeader()

@@ -25,6 +25,8 @@ namespace Gerber
         private bool regionMode = false;
         private CAD2DBoundaryList regionBoundary;
         private bool stopReading;
+        private int digits;
+        private int stepStart;
         internal double PreviousX = 0;
         internal double PreviousY = 0;
         internal double CurrentX = 0;
@@ -44,8 +46,8 @@ namespace Gerber
         internal bool StepRepeatActive = false;
         internal int RepeatCountX;
         internal int RepeatCountY;
-        internal int RepeatDeltaX = 0;
-        internal int RepeatDeltaY = 0;
+        internal double RepeatDeltaX = 0;
+        internal double RepeatDeltaY = 0;
         internal int Rotation = 0;
 
         public GerberReader(StreamReader reader, GBRImage imgGBR)
@@ -86,6 +88,7 @@ namespace Gerber
             this.PreviousY = 0;
             this.multiQuadrant = false;
             this.regionMode = false;
+            this.ReadLayerPolarity("D");
             string line = this.reader.ReadLine();
             while (line != null)
             {
@@ -111,6 +114,7 @@ namespace Gerber
                 }
                 line = this.reader.ReadLine();
             }
+            this.ApplyStepRepeat();
         }
 
         private void ReadParameter(string line)
@@ -252,32 +256,77 @@ namespace Gerber
 
         private void ReadStepRepeat(string data)
         {
+            this.ApplyStepRepeat();
             this.RepeatCountX = 1;
             this.RepeatCountY = 1;
             this.RepeatDeltaX = 0;
             this.RepeatDeltaY = 0;
             this.StepRepeatActive = false;
             this.position = 0;
-            if (data[this.position] == 'X')
+            if (this.position < this.blockLength && data[this.position] == 'X')
             {
                 this.RepeatCountX = this.ReadInt(data);
             }
-            if (data[this.position] == 'Y')
+            if (this.position < this.blockLength && data[this.position] == 'Y')
             {
                 this.RepeatCountY = this.ReadInt(data);
             }
-            if (data[this.position] == 'I')
+            if (this.position < this.blockLength && data[this.position] == 'I')
             {
-                this.RepeatDeltaX = this.ReadInt(data);
+                this.RepeatDeltaX = this.ReadDistance(data);
             }
-            if (data[this.position] == 'J')
+            if (this.position < this.blockLength && data[this.position] == 'J')
             {
-                this.RepeatDeltaY = this.ReadInt(data);
+                this.RepeatDeltaY = this.ReadDistance(data);
             }
             if (this.RepeatCountX != 1 || this.RepeatCountY != 1)
             {
                 this.StepRepeatActive = true;
+                this.stepStart = this.image.Converter.Entities.Count;
             }
+        }
+
+        private double ReadDistance(string data)
+        {
+            int start = ++this.position;
+            while (this.position < this.blockLength && (char.IsDigit(data[this.position]) || data[this.position] == '.' || data[this.position] == '-'))
+            {
+                this.position++;
+            }
+            return this.ParseApertureValue(data.Substring(start, this.position - start));
+        }
+
+        /// <summary>
+        /// Objects drawn since %SR% become a block repeated by a multiple insert
+        /// </summary>
+        private void ApplyStepRepeat()
+        {
+            if (!this.StepRepeatActive)
+            {
+                return;
+            }
+            this.StepRepeatActive = false;
+            CADEntityCollection entities = this.image.Converter.Entities;
+            CADBlock block = new CADBlock();
+            block.Name = "StepRepeat" + this.image.Converter.Blocks.Count;
+            for (int i = this.stepStart; i < entities.Count; i++)
+            {
+                block.AddEntity(entities[i]);
+            }
+            entities.RemoveRange(this.stepStart, entities.Count - this.stepStart);
+            this.image.Converter.GetSection(CADImport.FaceModule.ConvSection.Blocks).AddEntity(block);
+            this.image.Converter.Loads(block);
+            CADMInsert insert = new CADMInsert();
+            insert.Block = block;
+            insert.NumCols = (ushort)this.RepeatCountX;
+            insert.NumRows = (ushort)this.RepeatCountY;
+            insert.ColSpacing = this.RepeatDeltaX;
+            insert.RowSpacing = this.RepeatDeltaY;
+            insert.Color = CADConst.clByLayer;
+            insert.Layer = this.CurrentLayer;
+            this.image.Converter.Loads(insert);
+            entities.Add(insert);
+            this.image.Converter.OnCreate(insert);
         }
 
         private void SetLayer(string name)
@@ -430,7 +479,7 @@ namespace Gerber
             while (this.position < this.blockLength)
             {
                 char c = data[this.position];
-                if (!char.IsNumber(c) && c != '-')
+                if (!char.IsNumber(c) && c != '-' && c != '+')
                 {
                     break;
                 }
@@ -460,6 +509,7 @@ namespace Gerber
             this.position = 0;
             this.blockLength = block.Length;
             bool endOfBlock = false;
+            bool operation = false;
             while (this.position < this.blockLength)
             {
                 char c = block[this.position];
@@ -470,12 +520,15 @@ namespace Gerber
                         continue;
                     case 'D':
                         this.ReadDCommand(block);
+                        operation = true;
                         break;
                     case 'X':
                         this.ReadXValue(block);
+                        operation = true;
                         break;
                     case 'Y':
                         this.ReadYValue(block);
+                        operation = true;
                         break;
                     case 'I':
                         this.ReadIValue(block);
@@ -502,7 +555,8 @@ namespace Gerber
                     break;
                 }
             }
-            this.AddNewCommandObject();
+            if (operation)
+                this.AddNewCommandObject();
         }
 
         private void ReadMCommand(string block)
@@ -584,19 +638,19 @@ namespace Gerber
                             switch (code)
                             {
                                 case 36:
-                                    this.CurrentGCode = GCommand.G36;
+                                    this.ApplyMode(GCommand.G36);
                                     break;
                                 case 37:
-                                    this.CurrentGCode = GCommand.G37;
+                                    this.ApplyMode(GCommand.G37);
                                     break;
                                 default:
                                     switch (code)
                                     {
                                         case 74:
-                                            this.CurrentGCode = GCommand.G74;
+                                            this.ApplyMode(GCommand.G74);
                                             break;
                                         case 75:
-                                            this.CurrentGCode = GCommand.G75;
+                                            this.ApplyMode(GCommand.G75);
                                             break;
                                         default:
                                             this.CurrentGCode = GCommand.G01;
@@ -648,7 +702,9 @@ namespace Gerber
 
         public double ReadRealValue(string val, byte dec, byte num)
         {
+            int start = this.position + 1;
             int value = this.ReadInt(val);
+            this.digits = this.position - start - (start < val.Length && (val[start] == '-' || val[start] == '+') ? 1 : 0);
             return this.ConvertToRealValue(value, dec, num);
         }
 
@@ -661,7 +717,7 @@ namespace Gerber
             }
             else
             {
-                result *= Math.Pow(10, (double)dec);
+                result *= Math.Pow(10, (double)(num - this.digits));
             }
             if (this.image.inchesMode)
             {

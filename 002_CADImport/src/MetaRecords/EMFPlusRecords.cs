@@ -273,7 +273,7 @@ namespace MetaRecords
             b.Id = (int)RecordReader.ReadInt64(arr, 0);
             b.style = RecordReader.ReadInt32(arr, 4);
             b.colorDXF = DXFExport.ColorToDXF(RecordReader.ReadColor(arr, 8));
-            b.hatch = RecordReader.ReadInt32(arr, 12);
+            b.hatch = b.style == 2 ? RecordReader.ReadInt32(arr, 12) : -1;
 
             return b;
         }
@@ -334,7 +334,7 @@ namespace MetaRecords
             font.m_escapement = RecordReader.ReadInt16(arr, 12);
 
             byte[] subarr = RecordReader.ReadBytes(arr, 18, 32);
-            font.fontName = System.BitConverter.ToString(subarr);
+            font.fontName = CADImport.CADConst.unicode.GetString(subarr);
             font.fontName = font.fontName.Replace(RecordReader.EmptyString, "");
 
             if (font.m_bItalic)

@@ -585,10 +585,10 @@ namespace MetaRecords
 			mf.dxfData.points = new ArrayList();
 			for (int i = 0; i < pointCount; i++)
 			{
-				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[i], (float)yCoordinates[i], 0));
+				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[i], (float)yCoordinates[i] + mf.Height, 0));
 			}
 			if (!isBezierTo && pointCount > 0)
-				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[0], (float)yCoordinates[0], 0));
+				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[0], (float)yCoordinates[0] + mf.Height, 0));
 			mf.dxfData.color = mf.currentBrush.fin;
 			mf.dxfData.thickness = mf.currentBrush.fim;
 			mf.dxfExport.AddPolyBezier(mf.dxfData);
@@ -612,7 +612,7 @@ namespace MetaRecords
 			mf.dxfData.points = new ArrayList();
 			for (int i = 0; i < pointCount; i++)
 			{
-				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[i], (float)yCoordinates[i], 0));
+				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[i], (float)yCoordinates[i] + mf.Height, 0));
 			}
 			mf.dxfData.color = mf.currentBrush.fin;
 			mf.dxfData.thickness = mf.currentBrush.fim;
@@ -652,7 +652,7 @@ namespace MetaRecords
 			{
 				textBounds = default(Rectangle);
 			}
-			text = BitConverter.ToString(RecordReader.ReadBytes(arr, textOffset, length), 0);
+			text = CADImport.CADConst.unicode.GetString(RecordReader.ReadBytes(arr, textOffset, length));
 		}
 
 		public override void ReadEMFRecord(byte[] arr)
@@ -669,7 +669,7 @@ namespace MetaRecords
 			}
 			else
 			{
-				text = BitConverter.ToString(RecordReader.ReadBytes(arr, textOffset, charCount), 0);
+				text = CADImport.CADConst.unicode.GetString(RecordReader.ReadBytes(arr, textOffset, charCount));
 			}
 		}
 
@@ -692,7 +692,7 @@ namespace MetaRecords
 			//not quite a correct conversion of coordinates
 			//because it is necessary to adjust the location of the text changing origin coordinates
 			//and Y is distance from the upper bound of the window
-			mf.dxfData.point.Y = -mf.dxfData.point.Y + mf.fix - textBounds.Height / 2f;
+			mf.dxfData.point.Y = -mf.dxfData.point.Y + mf.Height - textBounds.Height / 2f;
 
 			mf.dxfData.color = mf.textColor;
 			mf.dxfData.thickness = mf.penWidth;
@@ -1011,7 +1011,7 @@ namespace MetaRecords
 						currIdx += polygonPointCounts[posCount];
 					posCount++;
 				}
-				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoords[i], (float)yCoords[i], 0));
+				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoords[i], (float)yCoords[i] + mf.Height, 0));
 				pointIndex++;
 			}
 
@@ -1038,7 +1038,7 @@ namespace MetaRecords
 			mf.dxfData.points = new ArrayList();
 			for (int i = 0; i < pointCount; i++)
 			{
-				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[i], (float)yCoordinates[i], 0));
+				mf.dxfData.points.Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[i], (float)yCoordinates[i] + mf.Height, 0));
 			}
 			mf.dxfData.color = mf.currentBrush.fin;
 			mf.dxfData.thickness = mf.currentBrush.fim;
@@ -1063,7 +1063,7 @@ namespace MetaRecords
 			mf.dxfData.points.Add(new ArrayList());
 			for (int i = 0; i < pointCount; i++)
 			{
-				((ArrayList)mf.dxfData.points[0]).Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[i], (float)yCoordinates[i], 0));
+				((ArrayList)mf.dxfData.points[0]).Add(new SimpleCADtoDXF.DXFPoint((float)xCoordinates[i], (float)yCoordinates[i] + mf.Height, 0));
 			}
 			mf.dxfData.count = 1;
 			mf.SetHatchStyle(mf.currentPen.fij);

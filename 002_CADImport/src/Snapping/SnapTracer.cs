@@ -33,6 +33,7 @@ namespace Snapping
 
 		private SnapMode currentSnapMode;
 		internal SnapMode lastSnapMode;
+		internal SnapMode snapTypeMode => lastSnapMode;
 		internal SnapOptions snapSettings;
 		private int size;
 		private bool isObject;
@@ -511,7 +512,7 @@ namespace Snapping
 									pointRes = PointMove(points1[i], points1[i + 1], distances[0], distances[2]);
 									cross = PointMove(points2[j], points2[j + 1], distances[3], distances[5]);
 									currentSnapMode = snapSettings.ResolveOption(SnapMode.Intersection);
-									if (DPoint.Distance(cross, pointRes) > img.abo.afv.bpf)
+									if (DPoint.Distance(cross, pointRes) > CADMath.accuracy)
 									{//точки на разных сегментах не совпадают - видимое пересечение
 										currentSnapMode = SnapMode.Intersection_apparent;
 									}
@@ -635,7 +636,7 @@ namespace Snapping
 				int countPointsInArc = img.abo.NumberOfPartsInCircle;
 				int countPointsInCurve = img.abo.NumberOfPartsInSpline;
 
-				if (marker1 || poly.avj.arv == CADConst.t)
+				if (marker1 || poly.LineType != null && poly.LineType.Name == CADConst.t)
 				{//если нужно добавить маркер, то по количетсву как на экране, иначе мелкие
 					img.abo.aga(poly, 479, 240);
 					if (marker1)

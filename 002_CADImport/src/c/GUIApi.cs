@@ -6,18 +6,18 @@ using CADImport.Extensions.WinApiModule;
 namespace c
 {
 
-    internal abstract class ScrollNativeMethods
+    internal abstract partial class ScrollNativeMethods
     {
-        [DllImport("user32.dll", CharSet=CharSet.Auto, SetLastError=false,ExactSpelling=true)]
-        internal static extern bool ScrollWindow(
+        [DllImport("user32.dll", EntryPoint="ScrollWindow", CharSet=CharSet.Auto, SetLastError=false,ExactSpelling=true)]
+        private static extern bool user32ScrollWindow(
         HandleRef hWnd,
         int nXAmount,
         int nYAmount,
         ref RECT rectScrollRegion,
         ref RECT rectClip);
 
-        [DllImport("user32.dll", CharSet=CharSet.Auto, SetLastError=false, ExactSpelling=true)]
-        internal static extern int SetScrollPos
+        [DllImport("user32.dll", EntryPoint="SetScrollPos", CharSet=CharSet.Auto, SetLastError=false, ExactSpelling=true)]
+        private static extern int user32SetScrollPos
         (
         HandleRef		hWnd,		//Handle to window with scroll bar
         int				nBar,		//Scroll bar flag (SB_CONST)
@@ -25,8 +25,8 @@ namespace c
         bool			bRedraw			//Sets whether to redraw scroll bar
         );
 
-        [DllImport("user32.dll", CharSet=CharSet.Auto, SetLastError=false, ExactSpelling=true)]
-        internal static extern int SetScrollInfo
+        [DllImport("user32.dll", EntryPoint="SetScrollInfo", CharSet=CharSet.Auto, SetLastError=false, ExactSpelling=true)]
+        private static extern int user32SetScrollInfo
         (
         HandleRef		hWnd,		//Handle to window with scroll bar
         int				nBar,		//Scroll bar flag (SB_CONST)

@@ -47,6 +47,10 @@ namespace App.Registration
 			get { return pointByEntity; }
 		}
 
+		internal System.Drawing.Point bvf => pointByEntity;
+
+		internal CADEntityCollection bvk(Rectangle border) => FindIntersections(border);
+
 		/// <summary>
 		/// Gets the Graphics for bitmap (trace) matrix.	
 		/// </summary>

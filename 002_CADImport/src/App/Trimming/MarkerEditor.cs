@@ -586,6 +586,8 @@ namespace App.Trimming
             ent.agk(this.AddNewEntityMarkerCollect(ent));
         }
 
+        internal void b(CADEntity ent) => UpdateEntityMarker(ent);
+
         /// <summary>
         /// Изменяет положение именно редактируемого маркера
         /// </summary>
@@ -718,7 +720,7 @@ namespace App.Trimming
                             changedEntity.EntityCollection.Add(Drawing.Converter.Entities[ent.Handle]);
 
                             Drawing.Selector.bvq.Remove(ent.Handle);
-                            int key = Drawing.Converter.Entities.IndexOf(ent);
+                            int key = Drawing.Converter.Entities.IndexOf(Drawing.Converter.Entities[ent.Handle]);
                             if (key > -1)
                             {
                                 Drawing.Converter.Entities[key] = ent;
@@ -782,6 +784,13 @@ namespace App.Trimming
 
             RedoClass redoElement = new RedoClass();
             redoElement.entityCollection = entCollect.Clone() as CADEntityCollection;
+            if (act == Operation.Change)
+                for (int i = 0; i < entCollect.Count; i++)
+                {
+                    CADEntity entClone = (CADEntity)Activator.CreateInstance(entCollect[i].GetType());
+                    entClone.Clone(entCollect[i]);
+                    redoElement.entityCollection[i] = entClone;
+                }
             redoElement.operation = act;
             UndoCollection.Add(redoElement);
         }

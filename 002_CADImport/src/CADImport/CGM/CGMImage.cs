@@ -392,12 +392,16 @@ namespace CADImport.CGM
         private void ParseClearText()
         {
             pendingText = null;
-            for (byte result = ReadToken(); result > 0 && !Converter.Binary.SyBreak; result = ReadToken())
+            for (byte result = ReadToken(); result > 0 && !Converter.sortedFlag; result = ReadToken())
             {
                 elementIndex = elementTable.IndexOfKey(token.ToUpper());
                 if (elementIndex > -1)
                 {
                     elementIndex = Convert.ToInt32(elementTable.GetByIndex(elementIndex));
+                }
+                else if (result == 1)
+                {
+                    SkipApsAttribute(); // parameters of an element not in the table (MFDESC ...) are not keywords
                 }
                 switch (elementIndex)
                 {
@@ -2763,7 +2767,7 @@ namespace CADImport.CGM
 
         private void ParseBinary()
         {
-            for (; position < dataLength - 1L && !Converter.Binary.SyBreak; position = nextElementPosition)
+            for (; position < dataLength - 1L && !Converter.sortedFlag; position = nextElementPosition)
             {
                 ReportProgress();
                 elementIndex = ReadElementHeader();
@@ -2987,6 +2991,9 @@ namespace CADImport.CGM
                         break;
                     case 83:
                         CopySegment();
+                        break;
+                    case 84:
+                        ReadArcCenterCloseBinary();
                         break;
                     default:
                         SkipElement();
@@ -4096,6 +4103,7 @@ namespace CADImport.CGM
                     arc.Radius = radius;
                     arc.StartParam = GetAngle(DPoint.Empty, start);
                     arc.EndParam = GetAngle(DPoint.Empty, end);
+                    entities.Add(arc);
                     entities.Add(CreateChord(arc, closeType > 0));
                     AddEntities(entities);
                     entities.Clear();
@@ -4395,8 +4403,8 @@ namespace CADImport.CGM
             {
                 return;
             }
-            float upAngle = DPoint.GetAngle(DPoint.Empty, charOrientation.TopLeft);
-            float baseAngle = DPoint.GetAngle(DPoint.Empty, charOrientation.BottomRight);
+            float upAngle = (float)DPoint.GetAngle(DPoint.Empty, charOrientation.TopLeft);
+            float baseAngle = (float)DPoint.GetAngle(DPoint.Empty, charOrientation.BottomRight);
             if (upAngle < baseAngle)
             {
                 upAngle += 360f;
@@ -4599,8 +4607,8 @@ namespace CADImport.CGM
             AddElement(83, 228, 0);
             AddElement(81, 98, 0);
             AddElement(84, 40, 0);
-            AddElement(2, 127, 0);
-            AddElement(2, 128, 0);
+            AddElement(2, 63, 0);
+            AddElement(2, 64, 0);
             AddElement(80, 194, 0);
             AddElement(81, 159, 0);
             AddElement(83, 31, 0);
@@ -4613,6 +4621,7 @@ namespace CADImport.CGM
             AddElement(0, 194, 0);
             AddElement(0, 224, 0);
             AddElement(128, 56, 0);
+            AddElement(66, 16, 0);
         }
 
         private void InitializeElementTable()

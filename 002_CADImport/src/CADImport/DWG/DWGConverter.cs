@@ -12,15 +12,6 @@ namespace CADImport.DWG
 				"DIMSTYLE", "BLOCK_RECORD", "VPORTS", "MLINESTYLES" };
 
             base.Initialize();
-            SetSection(ConvSection.LTypes, (CADGroup)DWGSectionsCreateAndAppend(GetSection(ConvSection.Tables), typeof(CADTable)));
-            SetSection(ConvSection.Layers, (CADGroup)DWGSectionsCreateAndAppend(GetSection(ConvSection.Tables), typeof(CADTable)));
-            SetSection(ConvSection.Styles, (CADGroup)DWGSectionsCreateAndAppend(GetSection(ConvSection.Tables), typeof(CADTable)));
-            SetSection(ConvSection.DimStyles, (CADGroup)DWGSectionsCreateAndAppend(GetSection(ConvSection.Tables), typeof(CADTable)));
-            SetSection(ConvSection.BlockRecords, (CADGroup)DWGSectionsCreateAndAppend(GetSection(ConvSection.Tables), typeof(CADTable)));
-            SetSection(ConvSection.VPorts, (CADGroup)DWGSectionsCreateAndAppend(GetSection(ConvSection.Tables), typeof(CADTable)));
-
-            Main.AddEntity(GetSection(ConvSection.Tables));
-            Main.AddEntity(GetSection(ConvSection.Blocks));
             Main.AddEntity(GetSection(ConvSection.Entities));
 
             for (ConvSection i = ConvSection.Tables; i != ConvSection.VPorts; i++)

@@ -66,7 +66,7 @@ namespace CADImport.DWG
 			}
 			catch (Exception)
 			{
-				return;
+				throw;
 			}
 			finally
 			{

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using CADImport.Extensions;
 using CADImport;
+using c;
 
 namespace CADImport.FaceModule
 {

@@ -58,5 +58,47 @@ namespace CADImport.FaceModule
             for (int i = 1; i < points.Length; i++)
                 ControlPaint.DrawReversibleLine(control.PointToScreen(points[i - 1]), control.PointToScreen(points[i]), control.BackColor);
         }
+
+        /// <summary>
+        /// Знак привязки вида mode в прямоугольнике rect: квадрат - конечная точка, треугольник - середина,
+        /// окружность - центр, ромб - квадрант, крест - пересечение (в квадрате - видимое), два квадрата - точка
+        /// вставки, песочные часы - ближайшая точка
+        /// </summary>
+        public static void DrawSnapMarker(SnapModule.SnapMode mode, Rectangle rect, Control control)
+        {
+            if (control == null || rect.IsEmpty)
+                return;
+            int l = rect.Left, t = rect.Top, r = rect.Right, b = rect.Bottom, cx = (l + r) / 2, cy = (t + b) / 2;
+            Point[] square = { new Point(l, t), new Point(r, t), new Point(r, b), new Point(l, b), new Point(l, t) };
+            switch (mode)
+            {
+                case SnapModule.SnapMode.Point:
+                    DrawXORLines(square, control);
+                    break;
+                case SnapModule.SnapMode.Middle:
+                    DrawXORLines(new Point[] { new Point(l, b), new Point(cx, t), new Point(r, b), new Point(l, b) }, control);
+                    break;
+                case SnapModule.SnapMode.Center:
+                    DrawXORCircle(cx, cy, r, cy, control, false);
+                    break;
+                case SnapModule.SnapMode.Quadrant:
+                    DrawXORLines(new Point[] { new Point(cx, t), new Point(r, cy), new Point(cx, b), new Point(l, cy), new Point(cx, t) }, control);
+                    break;
+                case SnapModule.SnapMode.Intersection_apparent:
+                    DrawXORLines(square, control);
+                    goto case SnapModule.SnapMode.Intersection;
+                case SnapModule.SnapMode.Intersection:
+                    DrawXORLine(l, t, r, b, control, false);
+                    DrawXORLine(l, b, r, t, control, false);
+                    break;
+                case SnapModule.SnapMode.Insertion:
+                    DrawXORLines(square, control);
+                    DrawXORLines(new Point[] { new Point(l + 3, t + 3), new Point(r - 3, t + 3), new Point(r - 3, b - 3), new Point(l + 3, b - 3), new Point(l + 3, t + 3) }, control);
+                    break;
+                case SnapModule.SnapMode.Object:
+                    DrawXORLines(new Point[] { new Point(l, t), new Point(r, t), new Point(l, b), new Point(r, b), new Point(l, t) }, control);
+                    break;
+            }
+        }
     }
 }

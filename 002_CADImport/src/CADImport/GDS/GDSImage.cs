@@ -31,7 +31,7 @@ namespace CADImport.GDS
 		internal override double GetYScale()
 		{
 			CADConst.DoScale2D(ref Painter.DwgContext);
-			return Painter.DwgContext.yScale * DwgScale;
+			return Painter.DwgContext.yScale * ach;
 		}
 
 		public List<GDSStructure> GDSStructures

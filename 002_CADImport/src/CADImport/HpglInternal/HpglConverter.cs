@@ -8,7 +8,7 @@ namespace CADImport.HpglInternal {
 		private HpglReader hpReader;
 		public HpglReader HPReader {get{return(hpReader);}set{hpReader=value;}}
 		
-		public HpglConverter() {}
+		public HpglConverter() { DefaultLayoutIndex = 0; } // the first page is shown first
 
 		public override void Dispose() {
 			CADConst.DisposeObject(hpReader);

@@ -723,7 +723,7 @@ namespace CADImport.HpglInternal
             int count = Converter.Layers.Count;
             for (int i = 0; i < count; i++)
             {
-                layer = Converter.Layers[i];
+                layer = (CADLayer)Converter.Layers[i];
                 if (layer.LineTypeName.Equals(strLType))
                     if (layer.Color.Equals(penColor))
                         return layer;

@@ -20,6 +20,15 @@ namespace CADImport.HpglInternal
     internal class HpglImageDecoder : ArrayList, IDisposable
     {
         public byte rop;
+
+        /// <summary>
+        /// Растровая операция наложения (MC, ESC*l#O)
+        /// </summary>
+        public byte RasterOperation
+        {
+            get { return rop; }
+            set { rop = value; }
+        }
         
         private HpglReader hpgl2;
         private DPoint m_PenPos;

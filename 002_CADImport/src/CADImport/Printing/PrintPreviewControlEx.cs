@@ -13,6 +13,7 @@ namespace CADImport.Printing {
     using System.Drawing.Text;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
+    using c;
 
 
     [DefaultProperty("Document")]

@@ -622,6 +622,7 @@ namespace CADImport.Professional
 			ent.LineWeight = 0.1;
 			image.Converter.Loads(ent);
 			image.CurrentLayout.Entities.Add(ent);
+			image.Converter.SetHandle(ent);
 			image.Converter.OnCreate(ent);
 			image.Selector.UndoSelect();
 			image.Selector.Markers.Clear();

@@ -74,7 +74,9 @@ namespace CADImport.Professional
         Delete,
         Copy,
         Array,
-        Add
+        Add,
+        Change,
+        Create
 	}
     #endregion
 }

@@ -6,6 +6,7 @@ using System.IO;
 using CADImport.Export.SimpleCADtoDXF;
 using System.Collections;
 using MetaRecords;
+using MetafileHeader = MetaRecords.MetafileHeader;
 
 namespace CADImport.Export.MetaExport
 {
@@ -316,6 +317,7 @@ namespace CADImport.Export.MetaExport
 					case EmfPlusRecordType.EmfLineTo:
 						Point toR = PointRecordHelper.ReadRecord( data, EmfTypeRecords.Emf );
 						AddLineSegment( currentPosition, toR );
+						currentPosition = toR;
 						break;
 					case EmfPlusRecordType.EmfCreatePen:
 						BrushInfo penRecord = DxfRecordReader.ReadRecord( data, this, EmfTypeRecords.Emf );
@@ -980,7 +982,7 @@ namespace CADImport.Export.MetaExport
 				}
 				using( Graphics helper = Graphics.FromImage( GraphicHelper ) )
 				{
-					helper.EnumerateMetafile( tempFile, new Point( 0, 0 ),
+					MetafileRecords.EnumerateMetafile( helper, tempFile, new Point( 0, 0 ),
 						new Rectangle( 0, 0, Width, Height ),
 						GraphicsUnit.Pixel,
 						new Graphics.EnumerateMetafileProc( Form_PlayEmfRecord ) );
@@ -1053,7 +1055,7 @@ namespace CADImport.Export.MetaExport
 			dxfData = new DXFData();
 			SetLTNames();
 
-			Convert_EMF_Records( new Metafile( fromFile ) );
+			Convert_EMF_Records( MetafileRecords.Open( fromFile ) );
 			if( outFileName == string.Empty )
 			{
 				outFileName = Path.ChangeExtension( fromFile, ".dxf" );

@@ -1,0 +1,12 @@
+namespace CADImport
+{
+    /// <summary>
+    /// Выравнивание строки относительно точки вывода
+    /// </summary>
+    public enum CADTextHorizontalAlign
+    {
+        Left,
+        Center,
+        Right
+    }
+}

@@ -1,0 +1,7 @@
+namespace CADImport
+{
+    /// <summary>
+    /// Создание объекта завершено или прервано
+    /// </summary>
+    public delegate void ChangeOptionsEventHandler(bool value);
+}
