@@ -68,8 +68,8 @@ public class DrawingTests
         CADImage image = Load();
         Draw(image, new RectangleF(10, 20, 380, 260)).Dispose();
         Point tl = image.GetPoint(new DPoint(0, 120, 0)), br = image.GetPoint(new DPoint(200, -32, 0));
-        Assert.True(tl.X >= 10 && br.X <= 390 && tl.Y >= 20 && br.Y <= 280);
-        Assert.True(tl.X == 10 && br.X == 390 || tl.Y == 20 && br.Y == 280);
+        Assert.True(tl.X >= 10 && br.X <= 389 && tl.Y >= 20 && br.Y <= 279);
+        Assert.True(tl.X == 10 && br.X == 389 || tl.Y == 20 && br.Y == 279);
         DPoint back = image.GetCADCoords(tl.X, tl.Y);
         Assert.Equal(0, back.X, 0);
         Assert.Equal(120, back.Y, 0);

@@ -9,8 +9,8 @@ namespace Example
 {
     /// <summary>
     /// example &lt;drawing&gt; edit: a click selects an entity (or its grip), dragging a grip moves it, the tool bar draws a
-    /// line, a circle or a text, trims with the selected entity as the cutting edge, undoes and redoes; snap marks follow
-    /// the mouse and the property grid shows the selected entity
+    /// line, a circle or a text, trims with the selected entity as the cutting edge, undoes and redoes, and switches the
+    /// picture to the OpenGL painter; snap marks follow the mouse and the property grid shows the selected entity
     /// </summary>
     internal class EditForm : Form
     {
@@ -53,6 +53,12 @@ namespace Example
             tools.Items.Add("Trim", null, (s, e) => { if (!trim.ActivateTool()) MessageBox.Show(this, "Select the cutting edge first."); });
             tools.Items.Add("Undo", null, (s, e) => Changed(image.Undo));
             tools.Items.Add("Redo", null, (s, e) => Changed(image.Redo));
+            tools.Items.Add("OpenGL", null, (s, e) =>
+            {
+                ((ToolStripItem)s).Enabled = false;
+                image.Painter = new CADGraphicsOpenGL(box);
+                box.FitToWindow();
+            });
             Controls.Add(box);
             Controls.Add(grid);
             Controls.Add(tools);
@@ -71,21 +77,18 @@ namespace Example
             down = e.Location;
             downPoint = image.SnapRealPoint;
             if (e.Button == MouseButtons.Left && !creator.Enabled)
-                Console.WriteLine("DBG select " + e.X + "," + e.Y + " " + image.Select(e.X, e.Y) + " " + image.SelectEntitiesCount);
+                image.Select(e.X, e.Y);
             box.Invalidate();
         }
 
         /// <summary>
-        /// A drag that started on a grip moves the grip
+        /// A drag that started on a grip moves the grip; a click may have changed the selection or trimmed
         /// </summary>
         private void BoxMouseUp(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left && !creator.Enabled && (Math.Abs(e.X - down.X) > 2 || Math.Abs(e.Y - down.Y) > 2))
-            {
-                DPoint to = image.SnapRealPoint;
-                Changed(() => image.MoveMarker(to.X - downPoint.X, to.Y - downPoint.Y, 0.0));
-            }
-            box.Invalidate();
+            bool drag = e.Button == MouseButtons.Left && !creator.Enabled && (Math.Abs(e.X - down.X) > 2 || Math.Abs(e.Y - down.Y) > 2);
+            DPoint to = image.SnapRealPoint;
+            Changed(() => { if (drag) image.MoveMarker(to.X - downPoint.X, to.Y - downPoint.Y, 0.0); });
         }
     }
 }

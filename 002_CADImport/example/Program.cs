@@ -6,8 +6,10 @@ using System.Windows.Forms;
 using CADImport;
 using CADImport.CADImportForms;
 using CADImport.Printing;
+using CADImport.Export;
 using CADImport.Export.DirectCADtoDXF;
 using CADImport.Export.MetaExport;
+using CADImport.Export.Xaml;
 
 namespace Example
 {
@@ -21,7 +23,7 @@ namespace Example
         {
             if (args.Length < 1)
             {
-                Console.WriteLine("usage: example <drawing> [<output.png|.bmp|.dxf> | edit | print | tree] | example <file.emf> <output.dxf>");
+                Console.WriteLine("usage: example <drawing> [<output.png|.bmp|.dxf|.pdf|.cgm|.plt|.nc|.xaml|.dwg> | edit | print | tree] | example <file.emf> <output.dxf>");
                 return 1;
             }
             if (args.Length > 1 && Path.GetExtension(args[0]).ToLowerInvariant() == ".emf")
@@ -67,6 +69,39 @@ namespace Example
                     return Picture(image, file, ImageFormat.Bmp);
                 case ".dxf":
                     new CADtoDXF(image).SaveToFile(file);
+                    Console.WriteLine("written: " + file);
+                    return 0;
+                case ".pdf":
+                    CADToPDF pdf = new CADToPDF(image);
+                    if (image.AbsWidth > image.AbsHeight)
+                    {
+                        pdf.Settings.PageWidth = 297;
+                        pdf.Settings.PageHeight = 210;
+                    }
+                    pdf.SaveToFile(file);
+                    Console.WriteLine("written: " + file);
+                    return 0;
+                case ".cgm":
+                    new CADtoCGM(image).SaveToFile(file);
+                    Console.WriteLine("written: " + file);
+                    return 0;
+                case ".plt":
+                    new CADtoHPGL(image).SaveToFile(file);
+                    Console.WriteLine("written: " + file);
+                    return 0;
+                case ".xaml":
+                    new CadToXaml(image).SaveToFile(file);
+                    Console.WriteLine("written: " + file);
+                    return 0;
+                case ".nc":
+                    CADtoGCode gcode = new CADtoGCode(image) { FeedOnXY = 600, FeedOnZ = 100, DepthOnZ = -1, DepartureOnZ = 5, SpindleSpeed = 12000,
+                        Precision = 3, UseIJNotationForArcs = true, StartCommand = "G90 G21", EndCommand = "M30" };
+                    gcode.CreateCode();
+                    File.WriteAllText(file, gcode.Code.ToString());
+                    Console.WriteLine("written: " + file);
+                    return 0;
+                case ".dwg":
+                    CADtoDWG.SaveAsDWG(image, file);
                     Console.WriteLine("written: " + file);
                     return 0;
                 default:

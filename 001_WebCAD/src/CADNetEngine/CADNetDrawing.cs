@@ -218,7 +218,7 @@ namespace CADNetEngine
         public override void ApplyViewMode(int v)
         {
         }
-        internal override void ImportRedlineFigure(CADPoint point, System.Drawing.Point mousePos, System.Drawing.RectangleF wnd)
+        internal override void ImportRedlineFigure(WebCAD.Engines.CADPoint point, System.Drawing.Point mousePos, System.Drawing.RectangleF wnd)
         {
             ApplyWindow(wnd, null);
             DPoint fv = new DPoint(point.X, point.Y, point.Z);

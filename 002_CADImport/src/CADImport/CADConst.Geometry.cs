@@ -95,10 +95,15 @@ namespace CADImport
             return PointsDiffer(point, DPoint.Empty);
         }
 
-        /// <summary>Восстанавливает параметры обхода конвертера</summary>
+        /// <summary>Восстанавливает параметры обхода конвертера (в тот же объект: его держат вызывающие обхода)</summary>
         internal static void bnx(CADConverter converter, CADIterate saved)
         {
-            converter.Params = saved;
+            CADIterate p = converter.Params;
+            p.matrix = saved.matrix;
+            p.matrix2 = saved.matrix2;
+            p.insert = saved.insert;
+            p.xScale = saved.xScale;
+            p.yScale = saved.yScale;
         }
 
         /// <summary>Совпадение точек</summary>

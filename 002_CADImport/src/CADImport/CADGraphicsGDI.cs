@@ -327,10 +327,7 @@ namespace CADImport
         {
             area = Area(area);
             if (size.Width <= 0 || size.Height <= 0)
-            {
-                DRect s = DRect.GetRealBox(area, DrawMatrix);
-                size = new Rectangle(0, 0, (int)Math.Ceiling(s.Width), (int)Math.Ceiling(s.Height));
-            }
+                size = Size(area);
             Bitmap bmp = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height), PixelFormat.Format32bppArgb);
             using (Graphics g = Graphics.FromImage(bmp))
                 DrawArea(g, area, new RectangleF(0, 0, bmp.Width, bmp.Height));
@@ -348,10 +345,7 @@ namespace CADImport
         {
             area = Area(area);
             if (size.Width <= 0 || size.Height <= 0)
-            {
-                DRect s = DRect.GetRealBox(area, DrawMatrix);
-                size = new Rectangle(0, 0, Math.Max(1, (int)Math.Ceiling(s.Width)), Math.Max(1, (int)Math.Ceiling(s.Height)));
-            }
+                size = Size(area);
             using (Bitmap reference = new Bitmap(1, 1))
             using (Graphics rg = Graphics.FromImage(reference))
             {
@@ -369,6 +363,15 @@ namespace CADImport
             }
         }
 
+        /// <summary>
+        /// Размер части чертежа в текущей матрице отрисовки (пока ее нет - в единицах чертежа)
+        /// </summary>
+        private Rectangle Size(DRect area)
+        {
+            DRect s = DRect.GetRealBox(area, DrawMatrix.IsZero() ? CADMatrix.Identity : DrawMatrix);
+            return new Rectangle(0, 0, Math.Max(1, (int)Math.Ceiling(s.Width)), Math.Max(1, (int)Math.Ceiling(s.Height)));
+        }
+
         private DRect Area(DRect area)
         {
             return DRect.IsBadRect(area) || area.Width == 0 && area.Height == 0 ? cbo.Extents : area;
@@ -380,7 +383,7 @@ namespace CADImport
             DRect keepBox = ccb;
             try
             {
-                if (Fit(area, rect, ref cbw.matrix))
+                if (Fit(area, Inner(rect), ref cbw.matrix))
                     Draw(g, RectangleF.Empty, null);
             }
             finally

@@ -169,6 +169,35 @@ namespace CADImport
             GL.glTranslated(offset.X, offset.Y, offset.Z);
         }
 
+        /// <summary>
+        /// Creates the OpenGL rendering context on the window of the control; the client area of the control is the viewport
+        /// </summary>
+        /// <param name="control">Control to draw on</param>
+        public CADGraphicsOpenGL(System.Windows.Forms.Control control)
+        {
+            Host = new ad.RenderSurface(control);
+            windowHandle = control.Handle;
+            globalAmbientLight = new float[] { 0.2f, 0.2f, 0.2f, 1f };
+            ambientLight = new float[] { 0.1f, 0.1f, 0.1f, 1f };
+            diffuseLight = new float[] { 0.6f, 0.6f, 0.6f, 1f };
+            secondaryDiffuseLight = new float[] { 0.2f, 0.2f, 0.2f, 1f };
+            specularLight = new float[] { 0.3f, 0.3f, 0.3f, 1f };
+            ResizeViewport();
+            CreateRenderingContext();
+            IntPtr context = WGL.GetCurrentContext();
+            control.Resize += (sender, e) => ResizeViewport();
+            control.Paint += (sender, e) => WGL.MakeCurrent(deviceContext, context);
+        }
+
+        /// <summary>
+        /// The viewport follows the client area of the control; the projection is set up anew at the next drawing
+        /// </summary>
+        private void ResizeViewport()
+        {
+            viewportRect = Host.Viewport;
+            projectionChanged = true;
+        }
+
         private void CreateRenderingContext()
         {
             deviceContext = WindowsFunctions.GetDC(windowHandle);
@@ -813,7 +842,7 @@ namespace CADImport
                 if (aspect < 1)
                 {
                     scaleFactor = ((2 * viewportRect.Height) / box.Height);
-                    left = -0.25 * viewportRect.Height;
+                    left = -0.5 * viewportRect.Width;
                     right = -left; 
                     top = right / aspect;
                     bottom = left / aspect;
@@ -821,7 +850,7 @@ namespace CADImport
                 else
                 {
                     scaleFactor = ((2 * viewportRect.Width) / box.Width);
-                    top = 0.25 * viewportRect.Width;
+                    top = 0.5 * viewportRect.Height;
                     bottom = -top;
                     left = bottom * aspect;
                     right = top * aspect;
@@ -1170,7 +1199,7 @@ namespace CADImport
                 tesselator.Tesselate();
 
                 if (tesselator.vertexTess.Length > 0)
-                    DrawVertexArray(tesselator.vertexTess, tesselator.mode, BeginMode.Undefined, new Color4(cbx.Color));
+                    DrawVertexArray(tesselator.vertexTess, tesselator.mode, BeginMode.Undefined, (Color4)cby);
             }
             finally
             {

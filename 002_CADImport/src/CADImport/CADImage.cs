@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
-using System.Windows.Forms;
-using App.Registration;
 using CADImport.FaceModule.SnapModule;
 using CADImport.Professional;
-using Snapping;
 
 namespace CADImport
 {
@@ -227,6 +224,29 @@ namespace CADImport
         #endregion
 
         #region drawing
+        /// <summary>
+        /// Вывод чертежа пропускается (OpenGL)
+        /// </summary>
+        internal bool abc;
+
+        /// <summary>
+        /// Трехмерный вид выводится с материалом интерфейса (OpenGL: CurrentLayout.atp[0].ati)
+        /// </summary>
+        internal bool acf;
+
+        /// <summary>
+        /// Размер видимой области окна вывода OpenGL
+        /// </summary>
+        internal SizeF visibleArea;
+
+        /// <summary>
+        /// Центр чертежа (источники света OpenGL ставятся относительно него)
+        /// </summary>
+        internal DPoint abd
+        {
+            get { return Center; }
+        }
+
         /// <summary>
         /// Рисовальщик, которым выводится чертеж (по умолчанию - GDI+)
         /// </summary>
@@ -467,9 +487,9 @@ namespace CADImport
         #region selection and snap
         private CADSelector selector;
         /// <summary>Привязка к точкам объектов</summary>
-        internal readonly SnapTracer snapModule = new SnapTracer();
+        internal readonly Snapping.SnapTracer snapModule = new Snapping.SnapTracer();
         /// <summary>Элемент управления, на котором рисуются знаки привязки (null - знаки не рисуются)</summary>
-        internal Control snapControl;
+        internal System.Windows.Forms.Control snapControl;
         /// <summary>Шаг сетки, к которой приводятся точки и смещения (null - сетки нет)</summary>
         public DPoint? grid;
 
@@ -595,10 +615,10 @@ namespace CADImport
         {
             if (selector == null)
                 return;
-            EntityPicker picker = selector.hitTester;
+            App.Registration.EntityPicker picker = selector.hitTester;
             bool toBitmap = painter.IsDrawOnBitMap && picker != null && picker.Graph != null;
             if (toBitmap)
-                PickerPainter.Fill(this, picker, g.VisibleClipBounds);
+                App.Registration.PickerPainter.Fill(this, picker, g.VisibleClipBounds);
             foreach (CADCollection<Marker> markers in selector.Markers.Values)
                 foreach (Marker marker in markers)
                 {
@@ -873,6 +893,11 @@ namespace CADImport
 
         public virtual void Dispose()
         {
+            if (selector != null)
+            {
+                selector.Dispose();
+                selector = null;
+            }
             if (converter != null)
             {
                 converter.Dispose();

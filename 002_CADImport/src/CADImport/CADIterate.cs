@@ -50,6 +50,14 @@ namespace CADImport
         /// </summary>
         public int additional;
         internal Rectangle Bounds;
+        /// <summary>
+        /// Выводимая область устройства (при выводе рисовальщиком)
+        /// </summary>
+        internal Rectangle ViewPort
+        {
+            get { return Bounds; }
+            set { Bounds = value; }
+        }
         internal DPoint PointScale = DPoint.One;
         #region ICloneable Members
 

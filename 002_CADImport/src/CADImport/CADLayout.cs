@@ -22,6 +22,10 @@ namespace CADImport
         internal int tabOrder;
         internal int atj;
         internal bool atu;
+        /// <summary>Материал трехмерного вида интерфейса (OpenGL)</summary>
+        internal App.Registration.Material ati;
+        /// <summary>Интерфейсы, материал первого из которых берет трехмерный вид OpenGL (CADImage.acf)</summary>
+        internal CADLayout[] atp;
 
         public string Name
         {

@@ -15,6 +15,8 @@ namespace CADImport
         private CADEntityProc entityProc;
         private object clipRestore;
         private T figureFirst, figureLast;
+        /// <summary>Конвертер, объекты которого выводятся (конвертер чертежа или добавленного чертежа)</summary>
+        private CADConverter drawConverter;
 
         protected CADPainter()
         {
@@ -69,7 +71,9 @@ namespace CADImport
             double k = (font.Unit == GraphicsUnit.Pixel ? font.Size : font.SizeInPoints * 96f / 72f) / GlyphRenderer.EmSize;
             double dx = -metrics.after * k * (int)align / 2.0;
             CADCollection<CADCollection<DPoint>> list = new CADCollection<CADCollection<DPoint>>();
-            glyphs.GetPolyPolyline(text, new CADMatrix(new DPoint(k, -k, 1.0), new DPoint(dx, 0.0, 0.0)), list);
+            double[] m = cbw.matrix.Data;
+            double ky = m[0] * m[5] - m[1] * m[4] > 0.0 ? k : -k; // glyphs upright whichever way the device's Y axis goes
+            glyphs.GetPolyPolyline(text, new CADMatrix(new DPoint(k, ky, 1.0), new DPoint(dx, 0.0, 0.0)), list);
             List<T> pts = new List<T>();
             List<int> counts = new List<int>();
             foreach (CADCollection<DPoint> poly in list)
@@ -236,16 +240,21 @@ namespace CADImport
         /// </summary>
         protected void DrawEnt(string watermark)
         {
-            CADConverter conv = cbo == null ? null : cbo.Converter;
             CADLayout layout = cbo == null ? null : cbo.CurrentLayout;
+            CADImage added = layout == null ? null : layout.ImageObject as CADImage;
+            if (added != null)
+                layout = added.CurrentLayout;
+            CADConverter conv = added != null ? added.Converter : cbo == null ? null : cbo.Converter;
             if (conv == null || layout == null)
                 return;
+            drawConverter = conv;
             CADIterate own = cbw, saved = conv.Params;
             CADMatrix top = cbw.matrix;
             DRect savedRect = conv.extentsRect;
             conv.Params = cbw;
             cbw.insert = null;
             cbw.convertor = conv;
+            cbw.ViewPort = (Rectangle)viewportRect;
             conv.extentsRect = viewportRect;
             try
             {
@@ -295,7 +304,7 @@ namespace CADImport
         /// </summary>
         protected virtual void DrawEntity(CADEntity Ent, Graphics graph)
         {
-            CADConverter conv = cbo.Converter;
+            CADConverter conv = drawConverter = cbo.Converter;
             CADIterate saved = conv.Params, own = cbw;
             conv.Params = cbw;
             try
@@ -314,7 +323,7 @@ namespace CADImport
         /// </summary>
         private void DrawEntityProc(CADEntity e)
         {
-            CADConverter conv = cbo.Converter;
+            CADConverter conv = drawConverter;
             cbw = conv.Params;
             if (!CheckEntityByLayer(e, cbw.insert, false) || !cbi.TextVisible && e is CADText
                 || !cbi.DimensionsVisible && cbw.insert is CADDimension)
@@ -395,7 +404,7 @@ namespace CADImport
                 DrawSpline(e);
                 CADLeader leader = e as CADLeader;
                 if (leader != null && leader.Arrowhead && leader.Insert.Block != null)
-                    leader.Insert.IterateEntity(cbo.Converter, entityProc, null);
+                    leader.Insert.IterateEntity(drawConverter, entityProc, null);
             }
             else if (e is CADPolylineBase)
                 DrawPolyLine(e);
@@ -420,7 +429,7 @@ namespace CADImport
             {
                 CADCollection<DPoint> p = new CADCollection<DPoint>();
                 p.Add(((CADPoint)e).Point);
-                DrawPoints(p, (jc)cbo.Converter.HeadStruct.PointDisplayMode);
+                DrawPoints(p, (jc)drawConverter.HeadStruct.PointDisplayMode);
             }
             else if (e is CADPolyPolygon)
                 DrawPolyPolygon((CADPolyPolygon)e);
@@ -683,7 +692,7 @@ namespace CADImport
         internal virtual void DrawPoints(CADCollection<DPoint> points, CADPresenter.jc mode)
         {
             int kind = (int)mode & 7;
-            double size = cbo.Converter.HeadStruct.PointDisplaySize, h = DRect.IsBadRect(viewportRect) ? 100.0 : viewportRect.Height;
+            double size = (drawConverter ?? cbo.Converter).HeadStruct.PointDisplaySize, h = DRect.IsBadRect(viewportRect) ? 100.0 : viewportRect.Height;
             double s = (size > 0 ? size * Math.Abs(cbw.yScale) : size < 0 ? -size * h / 100.0 : h * 0.05) / 2.0;
             foreach (DPoint point in points)
             {
@@ -806,7 +815,7 @@ namespace CADImport
         private void DrawSHXText(CADText text)
         {
             CADCollection<CADCollection<DPoint>> list = new CADCollection<CADCollection<DPoint>>();
-            text.BuildOutlines((text.Converter ?? cbo.Converter).SHXFonts, list, CADMatrix.Identity, null);
+            text.BuildOutlines((text.Converter ?? drawConverter).SHXFonts, list, CADMatrix.Identity, null);
             foreach (CADCollection<DPoint> poly in list)
                 Polyline(poly, false);
         }
@@ -867,15 +876,16 @@ namespace CADImport
             double w = vp.PSpaceWidth / 2.0, h = vp.PSpaceHeight / 2.0;
             DPoint[] frame = { new DPoint(c.X - w, c.Y - h, 0), new DPoint(c.X + w, c.Y - h, 0), new DPoint(c.X + w, c.Y + h, 0), new DPoint(c.X - w, c.Y + h, 0) };
             Polyline(frame, true);
-            CADConverter conv = cbo.Converter;
+            CADConverter conv = drawConverter;
             CADLayout model = conv.ModelLayout;
             if (vp.awh == 1 || vp.awg == 0 || vp.MSpaceHeight <= 0f || model == null || model == cbo.CurrentLayout || model.LayoutBlock == null)
                 return;
             double k = vp.PSpaceHeight / vp.MSpaceHeight;
             CADMatrix m = new CADMatrix(DPoint.One, vp.ViewTarget * -1.0) * CADExtrusion.GetViewTwistMatrix(vp.ViewDirection, vp.ViewTwistAngle)
                 * new CADMatrix(DPoint.One, new DPoint(-vp.MSpaceCenter.X, -vp.MSpaceCenter.Y, 0)) * new CADMatrix(new DPoint(k, k, k), c);
+            CADPolylineBase boundary = vp.ClippingBoundary as CADPolylineBase;
             DynamicArray<T> border = new DynamicArray<T>();
-            border.AddRange(ToDevice(frame));
+            border.AddRange(ToDevice(boundary != null && boundary.PolyPoints.Count > 2 ? (IList<DPoint>)boundary.PolyPoints : frame));
             object clip = BeginClip(border);
             clipRestore = clip;
             CADIterate p = conv.Params;

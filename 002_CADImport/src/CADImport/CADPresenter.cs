@@ -161,18 +161,27 @@ namespace CADImport
         }
 
         /// <summary>
-        /// Вписывает текущий интерфейс чертежа (повернутый видом) в прямоугольник rect устройства с учетом полей;
-        /// 0 - чертеж пуст, m не меняется
+        /// Вписывает текущий интерфейс чертежа (повернутый видом) в точки устройства прямоугольника rect (от левой верхней
+        /// до правой нижней точки внутри него) с учетом полей; 0 - чертеж пуст, m не меняется
         /// </summary>
         public int ApplyScale(RectangleF rect, ref CADMatrix m)
         {
             if (cbo == null)
                 return 0;
+            rect = Inner(rect);
             double b = cbi.BorderType == CADBorderType.BorderNone ? 0.0 : cbi.BorderType == CADBorderType.BorderGlobal
                 ? cbi.BorderSize * 10.0 / cbo.MMToPixelX : cbi.BorderSize * Math.Min(rect.Width, rect.Height);
             if (b > 0.0 && 2 * b < Math.Min(rect.Width, rect.Height))
                 rect.Inflate((float)-b, (float)-b);
             return Fit(cbo.Extents, rect, ref m) ? 1 : 0;
+        }
+
+        /// <summary>
+        /// Прямоугольник от левой верхней до правой нижней точки устройства внутри rect
+        /// </summary>
+        internal static RectangleF Inner(RectangleF rect)
+        {
+            return new RectangleF(rect.X, rect.Y, Math.Max(rect.Width - 1f, 1f), Math.Max(rect.Height - 1f, 1f));
         }
 
         /// <summary>

@@ -611,6 +611,11 @@ namespace CADImport
 		internal ref DPoint TextPoint => ref ajw;
 
 		/// <summary>
+		/// Середина текста (центр его границ)
+		/// </summary>
+		internal DPoint CenterPt => Box.Center;
+
+		/// <summary>
 		/// Get or set first text point.
 		/// </summary>
 		public DPoint Point1

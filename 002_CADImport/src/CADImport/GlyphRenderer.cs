@@ -68,7 +68,7 @@ namespace b
                     g.advance = CADConst.Graph.MeasureString(s, font, PointF.Empty, format).Width;
                     if (path.PointCount > 0)
                     {
-                        path.Flatten(new Matrix(), EmSize / 500f);
+                        path.Flatten(new Matrix(), TessellationContext.ecz > 0.0 ? (float)TessellationContext.ecz : EmSize / 500f);
                         PointF[] pts = path.PathPoints;
                         byte[] types = path.PathTypes;
                         List<DPoint> figure = new List<DPoint>();

@@ -22,8 +22,8 @@ namespace Cgm
 		/// <param name="value">String value</param>
 		public void AddString(string value)
 		{
-			int length = value.Length;
-			var str = value;
+			var str = (char)value.Length + value;
+			int length = str.Length;
 			if (((length >> 1) << 1) != length)
 			{
 				str += "\0";

@@ -145,6 +145,32 @@ namespace Cgm
 		}
 
 		/// <summary>
+		/// Add a VDC coordinate: 16-bit, or 32-bit when CurvePrecision is set (VDC INTEGER PRECISION 32)
+		/// </summary>
+		private void Q(int coord)
+		{
+			if (Settings.CurvePrecision > 0)
+			{
+				cgmStream.AddLongWord(new App.Registration.LongWord(coord));
+			}
+			else
+			{
+				cgmStream.AddWord((ushort)coord);
+			}
+		}
+
+		/// <summary>
+		/// Pad the command to an even length (every command starts on a word boundary)
+		/// </summary>
+		private void fex()
+		{
+			if (!cgmStream.IsEven)
+			{
+				cgmStream.Add(0);
+			}
+		}
+
+		/// <summary>
 		/// Add point
 		/// </summary>
 		private void WritePoints(Point[] points, int start, int count, bool closed, WriteAction writeAttributes)
@@ -232,6 +258,13 @@ namespace Cgm
 			cgmStream.AddLongWord(ToLongWord(background));
 
 			cgmStream.AddWord(0x0080);
+
+			if (Settings.CurvePrecision > 0)
+			{
+				cgmStream.AddWord(0x3022);
+
+				cgmStream.AddWord(32);
+			}
 
 			fex();
 		}
@@ -332,6 +365,8 @@ namespace Cgm
 		public override void AfterExport()
 		{
 			WriteEndPicture();
+
+			cgmStream.SaveToStream(Stream);
 
 			base.AfterExport();
 		}

@@ -18,6 +18,13 @@ namespace Cgm
         private StreamWriter haSw;
         private List<HPGLCmd> ignoreCmdList;
 
+        /// <summary>Creates the lists of HPGL commands.</summary>
+        public HpglPainter()
+        {
+            GraphicsList = new List<string>();
+            TotalGraphicsList = new List<string>();
+        }
+
         /// <summary>Closes the output writer and releases resources.</summary>
         public override void Dispose()
         {
@@ -55,7 +62,7 @@ namespace Cgm
         {
             if (!ignoreCmdList.Contains(HPGLCmd.PW))
             {
-                var w = (Math.Round(penwidth, 3) + ",0").Split(',');
+                var w = (Math.Round(penwidth, 3).ToString(CADConst.bno) + ".0").Split('.');
                 GraphicsList.Add("PW" + w[0] + "." + w[1] + ";");
             }
             if (color == CurrentColor) return;
@@ -152,6 +159,7 @@ namespace Cgm
             ignoreCmdList = (CADExportSettings as HPGLExportSettings).IgnoreCmd;
             ignoreCmdList.Sort();
             base.BeforeExport(stream, image);
+            haSw = new StreamWriter(stream);
             GraphicsList.Clear();
             if (!ignoreCmdList.Contains(HPGLCmd.PJL))
             {
@@ -161,13 +169,25 @@ namespace Cgm
             GraphicsList.Add("IN;SP1;");
         }
 
+        /// <summary>Writes the commands, then lifts the pen, stores it and ends the PJL job.</summary>
+        public override void AfterExport()
+        {
+            GraphicsList.Add("PU;SP0;");
+            if (!ignoreCmdList.Contains(HPGLCmd.PJL))
+                GraphicsList.Add("\u001B%-12345X");
+            foreach (var line in GraphicsList)
+                haSw.WriteLine(line);
+            haSw.Flush();
+            base.AfterExport();
+        }
+
         /// <summary>Used pen for the object.</summary>
         /// <param name="sender">Object for which to find a an destination pen.</param>
         /// <see cref="CADImport.CADPresenterPenBrushCache"/>
         protected override void ApplyPen(CADEntity sender)
         {
             base.ApplyPen(sender);
-            penwidth = sender.LineWeight;
+            penwidth = EntityLineWeight(sender);
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Cgm
         /// <summary>PDF eof.</summary>
         static public readonly string[] PDFFoot = 
 		{
-			"trailer",
+			"trailer <<",
             "",
             "/Root 1 0 R",
 			"/Info 3 0 R",

@@ -13,8 +13,9 @@ namespace App.Registration
         private EntityPicker picker;
 
         /// <summary>
-        /// Заполняет карту picker объектами текущего интерфейса image в области visible устройства;
-        /// номер объекта в карте равен его номеру в списке интерфейса (объекты без дескриптора его получают)
+        /// Заполняет всю карту picker объектами текущего интерфейса image (вывод на устройство мог обновлять лишь
+        /// часть visible его области; карта растет до ее размера); номер объекта в карте равен его номеру в списке
+        /// интерфейса (объекты без дескриптора его получают)
         /// </summary>
         internal static void Fill(CADImage image, EntityPicker picker, RectangleF visible)
         {
@@ -34,7 +35,7 @@ namespace App.Registration
                 p.cbi = image.Painter.Settings;
                 p.cbw.matrix = (CADMatrix)image.Painter.DrawMatrix.Clone();
                 p.caf = picker.Graph;
-                p.viewportRect = new DRect(visible.Left, visible.Bottom, visible.Right, visible.Top);
+                p.viewportRect = new DRect(0.0, picker.Size.Height, picker.Size.Width, 0.0);
                 p.SetSpecialparameters();
                 p.bgColor = Color.White;
                 p.caf.SmoothingMode = SmoothingMode.None;

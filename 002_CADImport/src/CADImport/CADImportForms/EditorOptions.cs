@@ -168,11 +168,13 @@ namespace CADImport.CADImportForms
         public void SelectTextTab()
         {
             tabs.SelectedTab = textPage;
+            ActiveControl = text;
         }
 
         public void SelectMTextTab()
         {
             tabs.SelectedTab = mtextPage;
+            ActiveControl = mtext;
         }
 
         /// <summary>

@@ -787,7 +787,7 @@ namespace CADImport.Export
                 // if too many lines code(for a trial version)
                 if (FEndWork)
                 {
-                    MessageBox.Show("G-code maximum 50 rows!");
+                    CADConst.ShowMessageBox("G-code maximum 50 rows!", "CAD .NET", CADConst.MsgBoxIconEx.Exclamation);
                     break;
                 }
             }

@@ -60,13 +60,14 @@ namespace CADImport.FaceModule
         }
 
         /// <summary>
-        /// Знак привязки вида mode в прямоугольнике rect: квадрат - конечная точка, треугольник - середина,
+        /// Знак привязки вида mode в прямоугольнике rect (только целиком внутри элемента: рисунок на экране
+        /// вне элемента не стирается его перерисовкой): квадрат - конечная точка, треугольник - середина,
         /// окружность - центр, ромб - квадрант, крест - пересечение (в квадрате - видимое), два квадрата - точка
         /// вставки, песочные часы - ближайшая точка
         /// </summary>
         public static void DrawSnapMarker(SnapModule.SnapMode mode, Rectangle rect, Control control)
         {
-            if (control == null || rect.IsEmpty)
+            if (control == null || rect.IsEmpty || !control.ClientRectangle.Contains(rect))
                 return;
             int l = rect.Left, t = rect.Top, r = rect.Right, b = rect.Bottom, cx = (l + r) / 2, cy = (t + b) / 2;
             Point[] square = { new Point(l, t), new Point(r, t), new Point(r, b), new Point(l, b), new Point(l, t) };

@@ -329,7 +329,7 @@ namespace CADImport.Printing
                 val = string.Format("[{0}] {1}x{2}", sz.Kind.ToString(), Math.Round(sz.Width * (isMm ? 0.254 : 0.1)), Math.Round(sz.Height * (isMm ? 0.254 : 0.1)));
                 cbPageSize.Items.Add(val);
                 cbFormatSize.Items.Add(val);
-                if (sz.Kind == PaperKind.A4)
+                if (sz.Kind == PaperKind.A4 || sz.PaperName == "A4")
                     _a4Size = i;
             }
             if (_a4Size != -1)

@@ -238,10 +238,11 @@ namespace CADImport.Professional
             if (target is CADSpline && !(target is CADHelix))
             {
                 CADPolyLine poly = Tool.ConvertSplineToPoly((CADSpline)target);
-                if (!Trim(poly, pick))
-                    return false;
                 Replace(target, poly);
-                return true;
+                if (Trim(poly, pick))
+                    return true;
+                Replace(poly, target);
+                return false;
             }
             bool closed;
             List<Piece> pieces = Pieces(target, false, out closed);
@@ -281,6 +282,7 @@ namespace CADImport.Professional
                 CADEntityCollection list = image.CurrentLayout.Entities;
                 list.Insert(list.IndexOf(parts[0]) + 1, parts[1]);
                 image.Converter.SetHandle(parts[1]);
+                image.Converter.Loads(parts[1]);
                 image.AddToUndoList(parts[1]);
             }
             return true;
@@ -374,15 +376,16 @@ namespace CADImport.Professional
         {
             double best = double.MaxValue, res = 0.0;
             for (int i = 0; i < pieces.Count; i++)
-            {
-                double f = Math.Max(0.0, Math.Min(1.0, pieces[i].Param(point)));
-                double d = DPoint.Distance(pieces[i].At(f), new DPoint(point.X, point.Y, pieces[i].At(f).Z));
-                if (d < best)
+                foreach (double f in new double[] { Math.Max(0.0, Math.Min(1.0, pieces[i].Param(point))), 0.0, 1.0 })
                 {
-                    best = d;
-                    res = i + f;
+                    DPoint p = pieces[i].At(f);
+                    double d = DPoint.Distance(p, new DPoint(point.X, point.Y, p.Z));
+                    if (d < best)
+                    {
+                        best = d;
+                        res = i + f;
+                    }
                 }
-            }
             return res;
         }
 

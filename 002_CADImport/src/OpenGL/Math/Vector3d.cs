@@ -46,5 +46,15 @@ namespace OpenGL.Math
         {
             return new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         }
+
+        public static bool operator ==(Vector3d a, Vector3d b)
+        {
+            return a.X == b.X && a.Y == b.Y && a.Z == b.Z;
+        }
+
+        public static bool operator !=(Vector3d a, Vector3d b)
+        {
+            return !(a == b);
+        }
     }
 }

@@ -295,6 +295,8 @@ namespace OpenGL.Tesselator
         /// </summary>
         public void Tesselate()
         {
+            // GLU keeps the vertex data pointers until gluTessEndPolygon: the arrays must not move meanwhile
+            System.Collections.Generic.List<GCHandle> pinned = new System.Collections.Generic.List<GCHandle>();
             try
             {
                 if (this.contours.Length != 0)
@@ -309,6 +311,7 @@ namespace OpenGL.Tesselator
                             {
                                 for (int j = 0; j < this.contours[i].Length; j++)
                                 {
+                                    pinned.Add(GCHandle.Alloc(this.contours[i][j], GCHandleType.Pinned));
                                     GluInterop.gluTessVertex(GluInterop.tessObj, this.contours[i][j], this.contours[i][j]);
                                 }
                             }
@@ -330,6 +333,8 @@ namespace OpenGL.Tesselator
             finally
             {
                 GluInterop.DeleteTessObject();
+                foreach (GCHandle handle in pinned)
+                    handle.Free();
             }
         }
     }

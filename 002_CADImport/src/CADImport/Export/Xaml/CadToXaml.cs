@@ -10,10 +10,11 @@ namespace CADImport.Export.Xaml
     {
         protected override void CreatePresenter()
         {
+            presenter = new XamlExporter();
         }
 
         public CadToXaml(CADImage cadImage)
-            : base(null)
+            : base(cadImage)
         {
 
         }

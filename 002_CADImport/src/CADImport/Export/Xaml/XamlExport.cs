@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Text;
 using System.IO;
+using CADImport;
 using Cgm;
 using XamlExport;
 
@@ -273,11 +274,8 @@ namespace XamlExport
         {
             string stylnow = "Normal";
             string weightnow = "Normal";
-            switch (font.Style)
-            {
-                case FontStyle.Bold: weightnow = "Bold"; break;
-                case FontStyle.Italic: stylnow = "Italic"; break;
-            }
+            if ((font.Style & FontStyle.Bold) != 0) weightnow = "Bold";
+            if ((font.Style & FontStyle.Italic) != 0) stylnow = "Italic";
 
             _xmlConvert.BeginContainer("TextBlock", false, XamlWriter.FormatStringAttribute("FontFamily", font.FontFamily.Name),
                         XamlWriter.FormatNumberAttribute("FontSize", font.Size), XamlWriter.FormatStringAttribute("Text", ControlXMLText(text)),
