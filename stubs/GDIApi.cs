@@ -3,10 +3,10 @@
  * take the device context from Graphics.GetHdc(); libgdiplus hands out the graphics object itself as that "DC" (busy
  * until ReleaseHdc). The device's values are read from it: resolution (LOGPIXELSX/Y), size in pixels of its surface
  * (HORZRES/VERTRES: the page of a preview, the bitmap, the control; for a printer's page, which libgdiplus gives no
- * bounds, the paper of the page settings Mono made it with, which then becomes the graphics' bounds, so that its
- * VisibleClipBounds is the page as on Windows) and its width in millimetres (HORZSIZE); GDI+ pages under
- * Mono have no unprintable margin, so PHYSICALOFFSETX/Y are 0. Other indices give 0. On Windows the
- * gdi32 function is called. Compiled into CADImport.dll (002_CADImport/CADImport.csproj).
+ * bounds, the paper of the page settings Mono made it with, which then also becomes the graphics' bounds, so that its
+ * VisibleClipBounds is the page, as on Windows) and its width in millimetres (HORZSIZE); GDI+ pages under Mono have
+ * no unprintable margin, so PHYSICALOFFSETX/Y are 0; other indices give 0. On Windows the gdi32 function is called.
+ * Compiled into CADImport.dll (002_CADImport/CADImport.csproj).
  */
 using System;
 using System.Collections;
@@ -47,7 +47,7 @@ namespace CADImport.Extensions.WinApiModule
             GdipGetDpiX(hdc, out dpiX);
             GdipGetDpiY(hdc, out dpiY);
             GdipGetVisibleClipBounds(hdc, out r);
-            GdipGetDC(hdc, out hdc);
+            GdipGetDC(hdc, out _);
             if (r.IsEmpty)
             {
                 Rectangle page = Rectangle.Round(PrinterPage(hdc, dpiX, dpiY));

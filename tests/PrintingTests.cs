@@ -54,12 +54,14 @@ public class PrintingTests
     }
 
     [Fact]
-    public void DeselectedPagesAreLeftOut()
+    public void LargeScaleSplitsIntoPagesAndDeselectedPagesAreLeftOut()
     {
-        PrintingForm form = new PrintingForm { Image = Load(), TypePage = DrawingSize.Real, Scale = 4 };
+        PrintingForm form = new PrintingForm { Image = Load() };
+        ((ComboBox)form.Controls.Find("cbImageSize", true)[0]).SelectedIndex = 3;   // 4:1
         int all = Preview(form).Length;
-        form.PreviewControl.DeselectedPages.Add(0);
         Assert.True(all > 1, "pages: " + all);
+        Assert.Equal(form.PreviewControl.Columns * form.PreviewControl.Rows, all);
+        form.PreviewControl.DeselectedPages.Add(0);
         Assert.Equal(all - 1, Preview(form).Length);
     }
 

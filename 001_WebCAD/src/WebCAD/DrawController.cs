@@ -406,7 +406,7 @@ namespace WebCAD
             CADDrawing d = Drawing(id);
             return Export(".dxf", d.SaveAsDXF);
         }
-        public static int MergeAction(string id, string file, string name, double x, double y, double z, double sx, double sy, double sz, float rotation, string color)
+        public static int MergeAction(string id, string file, string name, double x, double y, double z, double sx, double sy, double sz, float rotation, string color = null)
         {
             DrawingState ds = State(id);
             return ds.AddXRef(DrawingManager.Add(null, SourcePath(file)), name, new FPoint(x, y, z), new FPoint(sx, sy, sz), rotation, color);

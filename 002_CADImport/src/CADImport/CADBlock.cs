@@ -23,6 +23,10 @@ namespace CADImport
         internal bool SpecEntity;
         internal bool SpecPaperSpace;
         internal bool HasCondensibleGeometry;
+        /// <summary>
+        /// Рисовальщик, которым блок выводится отдельно от чертежа (null - такого нет)
+        /// </summary>
+        internal CADPresenter Painter;
 
         #region aliases of the same storage
         internal ref CADEntityCollection m_Entities => ref aik;

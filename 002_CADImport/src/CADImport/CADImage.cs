@@ -66,6 +66,10 @@ namespace CADImport
                 case ".gtl":
                 case ".gbl":
                     return new GBR.GBRImage();
+                case ".gds":
+                case ".gdsii":
+                case ".gds2":
+                    return new GDS.GDSImage();
                 default:
                     return null;
             }

@@ -94,6 +94,14 @@ namespace CADImport
         internal ref CADIterate DwgContext => ref cbw;
 
         /// <summary>
+        /// Рисовальщик выводит блок через вставку insert (она - текущая вставка вывода)
+        /// </summary>
+        internal bool IsEqualsBlockEdit(CADInsert insert)
+        {
+            return cbw.insert == insert;
+        }
+
+        /// <summary>
         /// Параметры обхода, по которым проверяется видимость объектов (текущая вставка)
         /// </summary>
         internal CADIterate entityFilter

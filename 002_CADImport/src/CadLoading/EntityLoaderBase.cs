@@ -217,6 +217,7 @@ namespace CadLoading
         internal virtual void Apply(GroupCode r)
         {
             CADConverter conv = r.dkw;
+            conv.SetHandle(dlp);
             if (dlq[8] != string.Empty)
                 dlp.Layer = conv.LayerByName(dlq[8]);
             if (dlq[6] != string.Empty)

@@ -127,7 +127,7 @@ namespace App.Registration
 				image = img;
 				clipArea = System.Drawing.Rectangle.Empty;
 				entitiesArray = new ArrayList();
-				Size scrT = Screen.AllScreens[0].WorkingArea.Size;
+				Size scrT = ScreenSize();
 				bitmap = new Bitmap(scrT.Width, scrT.Height);
 				graphics = Graphics.FromImage(bitmap);
 				transparent_searchAreaRadius = 6;
@@ -140,6 +140,21 @@ namespace App.Registration
 			catch (System.Exception)
 			{
 				Dispose();
+			}
+		}
+
+		/// <summary>
+		/// The screen's working area; without a display (a server) 1x1: PickerPainter.Fill grows the map to the drawn area.
+		/// </summary>
+		private static Size ScreenSize()
+		{
+			try
+			{
+				return Screen.AllScreens[0].WorkingArea.Size;
+			}
+			catch (System.Exception)
+			{
+				return new Size(1, 1);
 			}
 		}
 

@@ -638,6 +638,7 @@ namespace CADImport.Printing
                         _rSizePix.X = 0;
                         _colCount = 0;
                     }
+                    _rSizePix.Y += _rSizePix.Height;
                     _rowCount++;
                     _curPageIndex++;
                 }
