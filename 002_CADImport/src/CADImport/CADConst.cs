@@ -1,3 +1,5 @@
+using System.IO;
+using System.Net;
 using OpenGL;
 using System;
 using System.Collections;
@@ -270,7 +272,7 @@ namespace CADImport
 	/// <summary>
 	/// Константы и общие функции библиотеки
 	/// </summary>
-	public static partial class CADConst
+	public static class CADConst
 	{
 		/// <summary>Цвет "по слою" (ACI 256)</summary>
 		public static readonly Color clByLayer = Color.FromArgb(0x01, 0x00, 0x01, 0x00);
@@ -702,5 +704,233 @@ namespace CADImport
 		{
 			ShowMessageBox(text, caption, icon);
 		}
+
+		/// <summary>Допуск узлов и контрольных точек сплайна по умолчанию</summary>
+		public const double DefaultTolerance = 1E-10;
+		/// <summary>Число точек на виток спирали</summary>
+		public const int HelixPrecision = 24;
+		/// <summary>Наибольшее число штрихов на отрезке (больше - рисуется сплошной)</summary>
+		public const int MaxDashesPerLine = 10000;
+		/// <summary>Число точек, начиная с которого полилиния считается большой</summary>
+		public const int PointsThreshold = 4096;
+		/// <summary>Наибольшее число точек кривой, для которой меняется разбиение</summary>
+		public const int MaxPointCountForHatch = 100000;
+		/// <summary>Заливать штриховки по умолчанию</summary>
+		public static bool FillHatchesDefault = true;
+		/// <summary>Сохранять пропорции изображения при изменении размера маркерами</summary>
+		public static bool respectImageentRatio = true;
+		/// <summary>Сплошная линия</summary>
+		public static readonly SGLines sgLinesObj = new SGLines();
+
+		/// <summary>
+		/// Переводит точку из системы объекта (OCS) с нормалью extrusion в мировую
+		/// </summary>
+		public static void RotateZ(ref DPoint point, DPoint extrusion)
+		{
+			if (DPoint.Extruded(extrusion))
+				CADExtrusion.DoExtrusion(ref point, extrusion);
+		}
+
+		/// <summary>
+		/// Переводит вектор из системы объекта в мировую
+		/// </summary>
+		public static void CheckR(ref DPoint vector, DPoint extrusion)
+		{
+			RotateZ(ref vector, extrusion);
+		}
+
+		public static bool PointsDiffer(DPoint a, DPoint b)
+		{
+			return Math.Abs(a.X - b.X) > 1E-10 || Math.Abs(a.Y - b.Y) > 1E-10 || Math.Abs(a.Z - b.Z) > 1E-10;
+		}
+
+		public static double SGArcCos(double value)
+		{
+			return Math.Acos(Math.Max(-1.0, Math.Min(1.0, value)));
+		}
+
+		/// <summary>
+		/// Точка пересечения прямых, проходящих через отрезки a и b (в плоскости XY)
+		/// </summary>
+		public static DPoint AreIntersected(PointPair a, PointPair b, ref IntersectionMode mode)
+		{
+			DPoint p = DPoint.Empty;
+			mode = CADMath.CrossPoints2D(a.point1, a.point2, b.point1, b.point2, ref p) > 0 ? IntersectionMode.Point : IntersectionMode.Parallel;
+			p.Z = a.point1.Z;
+			return p;
+		}
+
+		/// <summary>
+		/// Точка пересечения отрезков a и b (в плоскости XY); mode = None, если их нет
+		/// </summary>
+		public static DPoint Intersection(PointPair a, PointPair b, ref IntersectionMode mode)
+		{
+			DPoint p = DPoint.Empty;
+			mode = CADMath.CrossPoints2D(a.point1, a.point2, b.point1, b.point2, ref p) == 2 ? IntersectionMode.Point : IntersectionMode.None;
+			p.Z = a.point1.Z;
+			return p;
+		}
+
+		/// <summary>
+		/// Масштабы по осям X и Y матрицы обхода
+		/// </summary>
+		public static void DoScale2D(ref CADIterate iterate)
+		{
+			CADMatrix m = iterate.matrix;
+			iterate.xScale = (float)Math.Sqrt(m[0, 0] * m[0, 0] + m[0, 1] * m[0, 1]);
+			iterate.yScale = (float)Math.Sqrt(m[1, 0] * m[1, 0] + m[1, 1] * m[1, 1]);
+		}
+
+		/// <summary>Добавляет точку сплайна в список 2D-точек</summary>
+		internal static void bnx(CADCollection<CAD2DPoint> list, DPoint point)
+		{
+			list.Add(new CAD2DPoint(point));
+		}
+
+		/// <summary>Ненулевой вектор (подъем)</summary>
+		internal static bool bnx(DPoint point)
+		{
+			return PointsDiffer(point, DPoint.Empty);
+		}
+
+		/// <summary>Восстанавливает параметры обхода конвертера (в тот же объект: его держат вызывающие обхода)</summary>
+		internal static void bnx(CADConverter converter, CADIterate saved)
+		{
+			CADIterate p = converter.Params;
+			p.matrix = saved.matrix;
+			p.matrix2 = saved.matrix2;
+			p.insert = saved.insert;
+			p.xScale = saved.xScale;
+			p.yScale = saved.yScale;
+		}
+
+		/// <summary>Совпадение точек</summary>
+		internal static bool bnx(DPoint a, DPoint b)
+		{
+			return !PointsDiffer(a, b);
+		}
+
+		/// <summary>Расширяет прямоугольник до точки</summary>
+		internal static void bnx(ref DRect rect, DPoint point)
+		{
+			rect.Expand(point);
+		}
+
+
+		/// <summary>
+		/// Дескриптор стандартного размерного стиля (STANDARD)
+		/// </summary>
+		internal const ulong cStandardDimStyleHandle = 0x27;
+
+		/// <summary>
+		/// Размер ячейки MINSERT в пикселях, меньше которого ячейка считается точкой
+		/// </summary>
+		internal const int TinyInsertCheck2 = 2;
+
+
+		/// <summary>
+		/// Уровень продукта для ключа с флагом "l"
+		/// </summary>
+		public static readonly string RunTimeLicence = "Run-time licence";
+
+		/// <summary>
+		/// Уровень продукта для ключа с флагом "p"
+		/// </summary>
+		public static readonly string Plataforma = "Platform licence";
+
+
+		/// <summary>
+		/// GDSII: элементы загружаются плоскими объектами (FlatHatch, FlatPoly) - быстрее для больших файлов
+		/// </summary>
+		public static bool GDSOptimisation;
+
+
+		/// <summary>
+		/// Точка чертежа для точки (x, y) устройства, на которое чертеж выведен в прямоугольник rect;
+		/// до первого вывода - как если бы чертеж был вписан в rect
+		/// </summary>
+		public static DPoint GetRealPoint(int x, int y, CADImage image, RectangleF rect)
+		{
+			CADMatrix m = image.Painter.DrawMatrix;
+			if (m.IsZero() && image.Painter.Fit(image.Extents, rect, ref m))
+				return Unproject(m, x, y);
+			return CADUnProject(x, y, image, true);
+		}
+
+		/// <summary>
+		/// Точка чертежа на плоскости XY (onPlane; другой плоскости у плоского рисовальщика нет) для точки (x, y)
+		/// устройства последнего вывода
+		/// </summary>
+		public static DPoint CADUnProject(int x, int y, CADImage image, bool onPlane)
+		{
+			return Unproject(image.Painter.DrawMatrix, x, y);
+		}
+
+		private static DPoint Unproject(CADMatrix m, double x, double y)
+		{
+			double det = m[0, 0] * m[1, 1] - m[0, 1] * m[1, 0];
+			if (det == 0.0)
+				return DPoint.Empty;
+			double dx = x - m[3, 0], dy = y - m[3, 1];
+			return new DPoint((dx * m[1, 1] - dy * m[1, 0]) / det, (dy * m[0, 0] - dx * m[0, 1]) / det, 0.0);
+		}
+
+		/// <summary>
+		/// Делает отрезок start - point горизонтальным или вертикальным (что ближе)
+		/// </summary>
+		public static void GetBestOrtho(ref Point point, Point start)
+		{
+			if (Math.Abs(point.X - start.X) > Math.Abs(point.Y - start.Y))
+				point.Y = start.Y;
+			else
+				point.X = start.X;
+		}
+
+		public static void ApplyOrtho(ref Point point, Point start)
+		{
+			GetBestOrtho(ref point, start);
+		}
+
+		/// <summary>
+		/// Прямоугольник с противоположными углами p1, p2
+		/// </summary>
+		public static Rectangle SetNewRect(Point p1, Point p2)
+		{
+			return Rectangle.FromLTRB(Math.Min(p1.X, p2.X), Math.Min(p1.Y, p2.Y), Math.Max(p1.X, p2.X), Math.Max(p1.Y, p2.Y));
+		}
+
+		/// <summary>
+		/// Переводит вектор матрицей m (без смещения)
+		/// </summary>
+		internal static void bnx(ref DPoint vector, CADMatrix m)
+		{
+			vector = m.AffinePtXMat(vector) - m.AffinePtXMat(DPoint.Empty);
+		}
+
+		public static bool IsWebPath(string path)
+		{
+			return path != null && (path.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
+				|| path.StartsWith("https://", StringComparison.OrdinalIgnoreCase) || path.StartsWith("ftp://", StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
+		/// Загружает файл по адресу url в память
+		/// </summary>
+		public static Stream LoadDataFromWeb(string url)
+		{
+			using (WebClient client = new WebClient())
+				return new MemoryStream(client.DownloadData(url));
+		}
+
+
+		/// <summary>
+		/// Число отрезков в окружности для вывода чертежа в область area (в точках устройства):
+		/// отрезок около 8 точек на окружности во всю область, от 47 (как по умолчанию) до 720
+		/// </summary>
+		public static int SetNumberOfPartsInCurve(RectangleF area)
+		{
+			return (int)Math.Max(47.0, Math.Min(720.0, Math.PI * Math.Max(area.Width, area.Height) / 8.0));
+		}
+
 	}
 }

@@ -10,7 +10,7 @@ namespace CADImport
     /// Базовый класс всех объектов чертежа
     /// </summary>
     [Serializable]
-    public partial class CADEntity : IDisposable
+    public class CADEntity : IDisposable
     {
         [NonSerialized]
         internal CADConverter aia;
@@ -542,5 +542,48 @@ namespace CADImport
         {
         }
         #endregion
+
+        /// <summary>
+        /// Поле дескриптора (копируется напрямую там, где SetHandle не меняет дескриптор)
+        /// </summary>
+        internal ref ulong aih => ref handle;
+
+
+        /// <summary>
+        /// Имя, под которым таблица или секция хранит объект в HandlesMap (null - объект хранится без имени)
+        /// </summary>
+        internal virtual string KeyName
+        {
+            get { return null; }
+        }
+
+
+        /// <summary>
+        /// Поле признака выбора (свойство Selected)
+        /// </summary>
+        internal ref bool ahj => ref selected;
+
+        /// <summary>
+        /// Поле цвета объекта (свойство Color)
+        /// </summary>
+        internal ref Color ajx => ref color;
+
+        /// <summary>
+        /// Видимость объекта без учета условий наследников (поле свойства Visibility)
+        /// </summary>
+        public bool Visible
+        {
+            get { return aif; }
+            set { aif = value; }
+        }
+
+        /// <summary>
+        /// Связывает объект с конвертером перед вычислением (часть Loaded без пересчета геометрии)
+        /// </summary>
+        internal void ChangeHandle(CADConverter converter)
+        {
+            aia = converter;
+        }
+
     }
 }

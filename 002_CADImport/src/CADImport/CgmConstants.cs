@@ -6,7 +6,7 @@ namespace CADImport
     /// Названия программ-источников из кода не восстанавливаются: строки ниже выбраны так,
     /// что обычные описания с ними не совпадают (тогда действуют точности из заголовка файла).
     /// </summary>
-    internal static partial class CgmConstants
+    internal static class CgmConstants
     {
         /// <summary>
         /// Первая и вторая части описания (нужны обе)
@@ -29,5 +29,16 @@ namespace CADImport
         /// Метка перед именем профиля
         /// </summary>
         internal const string constProfileId = "PROFILEID:";
+
+        /// <summary>
+        /// Command header of BACKGROUND COLOUR: class 2, element 7, 3 octets (a direct colour R, G, B)
+        /// </summary>
+        internal const ushort Background = 0x20E3;
+
+        /// <summary>
+        /// Length of METAFILE DESCRIPTION's string parameter: the count octet and the 8 characters of "CADtoCGM"
+        /// </summary>
+        internal const int DescriptionLen = 9;
+
     }
 }
