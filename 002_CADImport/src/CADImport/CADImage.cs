@@ -45,7 +45,8 @@ namespace CADImport
             {
                 case ".dxf":
                     return new DXF.DXFImage();
-                case ".dwg": return new DWG.DWGImage();
+                case ".dwg":
+                    return new DWG.DWGImage();
                 case ".cgm":
                     return new CGM.CGMImage();
                 case ".plt":
