@@ -48,7 +48,7 @@ public class CADViewTests : IDisposable
     }
 
     [Fact]
-    public void RegistrationIsRefused()
+    public void RegistrationThroughTheEngineIsRefused()
     {
         Assert.Equal(0, CADControl.Register("user", "user@example.com", "0000-0000-0000"));
     }

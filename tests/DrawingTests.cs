@@ -1,27 +1,11 @@
-using System;
 using System.Drawing;
-using System.IO;
 using CADImport;
 using Xunit;
+using static Helpers;
 
 public class DrawingTests
 {
-    private static readonly string Dxf = Path.Combine(Root(), "tests", "data", "painter.dxf");
-
-    private static string Root()
-    {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "002_CADImport")))
-            dir = Path.GetDirectoryName(dir);
-        return dir;
-    }
-
-    private static CADImage Load()
-    {
-        CADImage image = CADImage.CreateImageByExtension(Dxf);
-        image.LoadFromFile(Dxf);
-        return image;
-    }
+    private static readonly string Dxf = Data("painter.dxf");
 
     private static Bitmap Draw(CADImage image, RectangleF rect)
     {
@@ -45,7 +29,7 @@ public class DrawingTests
     [Fact]
     public void DrawsEntitiesInTheirColoursAndPlaces()
     {
-        CADImage image = Load();
+        CADImage image = Load(Dxf);
         using (Bitmap bmp = Draw(image, new RectangleF(0, 0, 400, 300)))
         {
             Rgb(0, 255, 0, At(bmp, image, 85, 85));      // solid hatch, layer FILL (green)
@@ -65,7 +49,7 @@ public class DrawingTests
     [Fact]
     public void DrawMatrixFitsTheDrawingAndIsKeptForEmptyRectangle()
     {
-        CADImage image = Load();
+        CADImage image = Load(Dxf);
         Draw(image, new RectangleF(10, 20, 380, 260)).Dispose();
         Point tl = image.GetPoint(new DPoint(0, 120, 0)), br = image.GetPoint(new DPoint(200, -32, 0));
         Assert.True(tl.X >= 10 && br.X <= 389 && tl.Y >= 20 && br.Y <= 279);
@@ -87,7 +71,7 @@ public class DrawingTests
     [Fact]
     public void HiddenLayerIsNotDrawn()
     {
-        CADImage image = Load();
+        CADImage image = Load(Dxf);
         image.Converter.LayerByName("FILL").Visible = false;
         using (Bitmap bmp = Draw(image, new RectangleF(0, 0, 400, 300)))
             Rgb(255, 255, 255, At(bmp, image, 85, 85));
@@ -96,7 +80,7 @@ public class DrawingTests
     [Fact]
     public void DrawModesChangeColours()
     {
-        CADImage image = Load();
+        CADImage image = Load(Dxf);
         image.DrawMode = CADDrawMode.Black;
         using (Bitmap bmp = Draw(image, new RectangleF(0, 0, 400, 300)))
         {

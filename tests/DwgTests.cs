@@ -4,22 +4,14 @@ using System.Linq;
 using CADImport;
 using DwgObjects;
 using Xunit;
+using static Helpers;
 
 public class DwgTests
 {
-    private static string Sample(string name)
-    {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "002_CADImport")))
-            dir = Path.GetDirectoryName(dir);
-        return Path.Combine(dir, "..", "shared", "samples", "dwg", name);
-    }
-
     private static CADImage Load(string name)
     {
-        CADImage image = CADImage.CreateImageByExtension(name);
+        CADImage image = Helpers.Load(Dwg(name));
         Assert.IsType<CADImport.DWG.DWGImage>(image);
-        image.LoadFromFile(Sample(name));
         return image;
     }
 
@@ -31,11 +23,6 @@ public class DwgTests
     private static string Layers(CADImage image)
     {
         return string.Join(" ", image.Converter.Layers.Cast<CADLayer>().Select(l => l.Name));
-    }
-
-    private static double[] Box(DRect r)
-    {
-        return new[] { r.left, r.bottom, r.right, r.top }.Select(v => Math.Round(v, 3)).ToArray();
     }
 
     [Fact]
@@ -94,7 +81,7 @@ public class DwgTests
     [Fact]
     public void TruncatedFileFailsTheLoad()
     {
-        byte[] data = File.ReadAllBytes(Sample("2018_Line.dwg"));
+        byte[] data = File.ReadAllBytes(Dwg("2018_Line.dwg"));
         foreach (int length in new[] { 100, data.Length / 2, data.Length * 9 / 10 })
         {
             CADImage image = CADImage.CreateImageByExtension("x.dwg");

@@ -5,50 +5,13 @@ using System.Linq;
 using System.Text;
 using CADImport;
 using Xunit;
+using static Helpers;
 
 public class DxfTests
 {
-    private static string Root
-    {
-        get
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "002_CADImport")))
-                dir = Path.GetDirectoryName(dir);
-            return dir;
-        }
-    }
-
-    private static readonly string HandMade = Path.Combine(Root, "001_WebCAD", "site", "drawings", "sample.dxf");
-
-    private static string Sample(string name)
-    {
-        return Path.Combine(Root, "..", "shared", "samples", "dwg", name);
-    }
-
-    private static CADImage Load(string file)
-    {
-        CADImage image = CADImage.CreateImageByExtension(file);
-        image.LoadFromFile(file);
-        return image;
-    }
-
-    private static CADImage Load(byte[] data)
-    {
-        CADImage image = CADImage.CreateImageByExtension("x.dxf");
-        image.LoadFromStream(new MemoryStream(data));
-        return image;
-    }
-
     private static string Names(CADEntityCollection list)
     {
         return string.Join(" ", list.Cast<CADEntity>().Select(e => e is CADLayer ? ((CADLayer)e).Name : e.GetType().Name));
-    }
-
-    private static void Box(CADImage image, double left, double bottom, double right, double top)
-    {
-        DRect r = image.Extents;
-        Assert.Equal(new[] { left, bottom, right, top }, new[] { r.left, r.bottom, r.right, r.top }.Select(v => Math.Round(v, 4)));
     }
 
     private static byte[] ToBinary(string ascii)
@@ -82,26 +45,26 @@ public class DxfTests
     [Fact]
     public void LoadsDxfDrawings()
     {
-        CADImage image = Load(HandMade);
+        CADImage image = Load(SampleDxf);
         Assert.Equal("0 WALLS NOTES", Names(image.Converter.Layers));
         Assert.Equal("CADLine CADLine CADCircle CADArc CADText CADPolyLine CADInsert", Names(image.Layouts[0].Entities));
         Assert.Equal(4, image.Layouts[0].Entities[5].Count);
         Assert.Equal(3, image.Converter.BlockByName("MARK").Count);
-        Box(image, 0, 0, 200, 120);
+        Assert.Equal(new double[] { 0, 0, 200, 120 }, Box(image.Extents, 4));
 
-        image = Load(Sample("r11_entities-2d.dxf"));
+        image = Load(Dwg("r11_entities-2d.dxf"));
         Assert.Equal("0 DEFPOINTS", Names(image.Converter.Layers));
         Assert.Equal("CADPoint CADLine CADArc CADCircle CADText CADTrace CADInsert CADShape CADSolid CADAttdef CADInsert CADPolyLine CADDimension",
             Names(image.Layouts[0].Entities));
         Assert.Equal(new[] { 0.9293, 0, 9.1273 }, new[] { image.Extents.left, image.Extents.bottom, image.Extents.top }.Select(v => Math.Round(v, 4)));
         Assert.InRange(image.Extents.right, 9.0, 9.4334);
 
-        image = Load(Sample("2007_Line.dxf"));
+        image = Load(Dwg("2007_Line.dxf"));
         Assert.Equal("0", Names(image.Converter.Layers));
         Assert.Equal("CADLine", Names(image.Layouts[0].Entities));
-        Box(image, 11.0307, 2.8119, 21.6078, 16.6375);
+        Assert.Equal(new[] { 11.0307, 2.8119, 21.6078, 16.6375 }, Box(image.Extents, 4));
 
-        image = Load(Sample("2000_PolyLine2D.dxf"));
+        image = Load(Dwg("2000_PolyLine2D.dxf"));
         Assert.Equal("0 Defpoints", Names(image.Converter.Layers));
         Assert.Empty(image.Layouts[0].Entities);
         Assert.True(DRect.IsBadRect(image.Extents));
@@ -113,16 +76,16 @@ public class DxfTests
     [Fact]
     public void BinaryDxfAfterSentinel()
     {
-        CADImage image = Load(ToBinary(File.ReadAllText(HandMade)));
+        CADImage image = Load(".dxf", ToBinary(File.ReadAllText(SampleDxf)));
         Assert.Equal("0 WALLS NOTES", Names(image.Converter.Layers));
         Assert.Equal("CADLine CADLine CADCircle CADArc CADText CADPolyLine CADInsert", Names(image.Layouts[0].Entities));
-        Box(image, 0, 0, 200, 120);
+        Assert.Equal(new double[] { 0, 0, 200, 120 }, Box(image.Extents, 4));
     }
 
     [Fact]
     public void SequencesEndAtSeqend()
     {
-        CADImage image = Load(Dxf(Encoding.ASCII, 0, "SECTION", 2, "BLOCKS", 0, "BLOCK", 8, "0", 2, "B", 70, 2, 10, 0, 20, 0,
+        CADImage image = Load(".dxf", Dxf(Encoding.ASCII, 0, "SECTION", 2, "BLOCKS", 0, "BLOCK", 8, "0", 2, "B", 70, 2, 10, 0, 20, 0,
             0, "ATTDEF", 8, "0", 10, 0, 20, 0, 40, 1, 1, "", 2, "TAG", 70, 0,
             0, "POLYLINE", 8, "0", 66, 1, 0, "VERTEX", 8, "0", 10, 0, 20, 0, 0, "VERTEX", 8, "0", 10, 5, 20, 0, 0, "SEQEND",
             0, "ENDBLK", 0, "ENDSEC", 0, "SECTION", 2, "ENTITIES",
@@ -138,7 +101,7 @@ public class DxfTests
     [Fact]
     public void HeaderCodePageDecodesText()
     {
-        CADImage image = Load(Dxf(Encoding.GetEncoding(1251), 0, "SECTION", 2, "HEADER", 9, "$DWGCODEPAGE", 3, "ANSI_1251", 9, "$CLAYER", 8, "СТЕНЫ",
+        CADImage image = Load(".dxf", Dxf(Encoding.GetEncoding(1251), 0, "SECTION", 2, "HEADER", 9, "$DWGCODEPAGE", 3, "ANSI_1251", 9, "$CLAYER", 8, "СТЕНЫ",
             0, "ENDSEC", 0, "SECTION", 2, "ENTITIES", 0, "TEXT", 8, "СТЕНЫ", 10, 0, 20, 0, 40, 1, 1, "Привет", 0, "ENDSEC", 0, "EOF"));
         Assert.Equal("Привет", ((CADText)image.Layouts[0].Entities[0]).Text);
         Assert.Equal("СТЕНЫ", image.Layouts[0].Entities[0].Layer.Name);
@@ -148,8 +111,8 @@ public class DxfTests
     [Fact]
     public void FileBrokenOffMidSectionFails()
     {
-        string text = File.ReadAllText(HandMade);
+        string text = File.ReadAllText(SampleDxf);
         byte[] head = Encoding.ASCII.GetBytes(text.Substring(0, text.IndexOf("ENTITIES") + 20));
-        Assert.Throws<EndOfStreamException>(() => Load(head));
+        Assert.Throws<EndOfStreamException>(() => Load(".dxf", head));
     }
 }

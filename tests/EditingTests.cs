@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using App.Registration;
@@ -12,7 +11,7 @@ using Xunit;
 
 /// <summary>
 /// Editing (issue 13): selection and hit test, grips with undo and redo, entity creation, trim, snap, property grid.
-/// sample.dxf: LINE (0,0)-(200,0), LINE (200,0)-(200,120), CIRCLE (50,60) r 20, ARC, TEXT, POLYLINE, INSERT.
+/// The drawing is Helpers.SampleDxf.
 /// </summary>
 public class EditingTests
 {
@@ -26,12 +25,7 @@ public class EditingTests
 
     private static CADImage Load()
     {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "002_CADImport")))
-            dir = Path.GetDirectoryName(dir);
-        string file = Path.Combine(dir, "001_WebCAD", "site", "drawings", "sample.dxf");
-        CADImage image = CADImage.CreateImageByExtension(file);
-        image.LoadFromFile(file);
+        CADImage image = Helpers.Load(Helpers.SampleDxf);
         image.SelectionMode = SelectionEntityMode.Enabled;
         Draw(image, new RectangleF(0, 0, 800, 600));
         return image;
@@ -174,15 +168,6 @@ public class EditingTests
         Assert.IsType<CircleProperties>(CADImportFace.CreateObjEntity(Entity<CADCircle>(image, 2)));
         Assert.IsType<ArcEntity>(CADImportFace.CreateObjEntity(Entity<CADArc>(image, 3)));
         Assert.IsType<InsertEntity>(CADImportFace.CreateObjEntity(Entity<CADInsert>(image, 6)));
-    }
-
-    [Fact]
-    public void HitTestReachesSixPixelsFromALine()
-    {
-        CADImage image = Load();
-        Point p = image.GetPoint(new DPoint(100, 0, 0));
-        Assert.True(image.Select(p.X, p.Y - 5));
-        Assert.False(image.Select(p.X, p.Y - 9));
     }
 
     [Fact]

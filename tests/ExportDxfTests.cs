@@ -9,41 +9,14 @@ using CADImport.Export.MetaExport;
 using CADImport.Export.SimpleCADtoDXF;
 using CADImport.FaceModule;
 using Xunit;
+using static Helpers;
 
 public class ExportDxfTests
 {
-    private static string Temp(string name)
-    {
-        return Path.Combine(Path.GetTempPath(), "ExportDxfTests_" + name);
-    }
-
-    private static string Data(string name)
-    {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "002_CADImport")))
-            dir = Path.GetDirectoryName(dir);
-        return Path.Combine(dir, "tests", "data", name);
-    }
-
-    private static CADImage Load(string file)
-    {
-        CADImage img = CADImage.CreateImageByExtension(file);
-        img.LoadFromFile(file);
-        return img;
-    }
-
     private static string[] Kinds(CADImage img)
     {
         return img.Converter.ModelLayout.Entities.Cast<CADEntity>()
             .Select(e => e.EntType + "@" + (e.Layer == null ? "0" : e.Layer.Name)).OrderBy(s => s).ToArray();
-    }
-
-    private static void Add(CADConverter conv, CADEntity owner, CADEntity e, string layer)
-    {
-        e.Layer = conv.LayerByName(layer);
-        conv.Loads(e);
-        conv.SetHandle(e);
-        owner.AddEntity(e);
     }
 
     [Fact]
@@ -88,7 +61,7 @@ public class ExportDxfTests
         Add(conv, model, new CADInsert { Block = block, Point = new DPoint(50, 0, 0), Scale = new DPoint(2, 2, 1) }, "Walls");
         img.GetExtents();
 
-        string file = Temp("drawing.dxf");
+        string file = Temp(".dxf");
         new CADtoDXF(img).SaveToFile(file);
         CADImage back = Load(file);
 
@@ -106,7 +79,7 @@ public class ExportDxfTests
     [Fact]
     public void EmfConvertsToDxf()
     {
-        string file = Temp("small.dxf");
+        string file = Temp(".dxf");
         Assert.True(MetaForm.Splitting(Data("small.emf"), file));
         CADImage back = Load(file);
         List<CADEntity> ents = back.Converter.ModelLayout.Entities.Cast<CADEntity>().ToList();

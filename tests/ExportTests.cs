@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
@@ -10,45 +9,19 @@ using CADImport;
 using CADImport.Export;
 using CADImport.Export.Xaml;
 using Xunit;
+using static Helpers;
 
 /// <summary>
 /// CGM, HP-GL/2, G-code, XAML and DWG export: each writes a drawing that is read back (or parsed), then their rules
 /// </summary>
 public class ExportTests
 {
-    private static string Root([CallerFilePath] string path = "")
-    {
-        return Path.GetDirectoryName(Path.GetDirectoryName(path));
-    }
-
-    private static CADImage Load(string file)
-    {
-        CADImage image = CADImage.CreateImageByExtension(file);
-        image.LoadFromFile(file);
-        return image;
-    }
-
-    private static CADImage Sample()
-    {
-        return Load(Path.Combine(Root(), "001_WebCAD", "site", "drawings", "sample.dxf"));
-    }
-
-    private static string Temp(string ext)
-    {
-        return Path.Combine(Path.GetTempPath(), "ExportTests_" + Guid.NewGuid().ToString("N") + ext);
-    }
-
     private static CADImage Drawing(params CADEntity[] entities)
     {
         CADImage image = new CADImage();
         CADConverter conv = image.Converter;
         foreach (CADEntity e in entities)
-        {
-            e.Layer = conv.LayerByName("0");
-            conv.Loads(e);
-            conv.SetHandle(e);
-            conv.ModelLayout.AddEntity(e);
-        }
+            Add(conv, conv.ModelLayout, e, "0");
         image.GetExtents();
         return image;
     }
@@ -59,16 +32,11 @@ public class ExportTests
             + "@" + e.Layer.Name).OrderBy(s => s).ToArray();
     }
 
-    private static double[] Box(DRect r)
-    {
-        return new[] { r.left, r.bottom, r.right, r.top }.Select(v => Math.Round(v, 3)).ToArray();
-    }
-
     [Fact]
     public void CgmIsReadBackWithTheDrawingsShape()
     {
         string file = Temp(".cgm");
-        new CADtoCGM(Sample()).SaveToFile(file);
+        new CADtoCGM(Load(SampleDxf)).SaveToFile(file);
         CADImage cgm = Load(file);
         Assert.Equal(new double[] { 0, 0, 32767, 19660 }, Box(cgm.Extents));
         Assert.True(cgm.CurrentLayout.Entities.Count > 10);
@@ -78,7 +46,7 @@ public class ExportTests
     public void HpglIsReadBackAtTheDrawingsSize()
     {
         string file = Temp(".plt");
-        new CADtoHPGL(Sample()).SaveToFile(file);
+        new CADtoHPGL(Load(SampleDxf)).SaveToFile(file);
         string text = File.ReadAllText(file);
         Assert.StartsWith("\u001B%-12345X@PJL", text);
         Assert.EndsWith("PU;SP0;\n\u001B%-12345X\n", text.Replace("\r", ""));
@@ -113,7 +81,7 @@ public class ExportTests
     public void XamlIsWellFormedAndHoldsThePaths()
     {
         MemoryStream stream = new MemoryStream();
-        new CadToXaml(Sample()).Export(stream);
+        new CadToXaml(Load(SampleDxf)).Export(stream);
         XElement canvas = XDocument.Parse(Encoding.UTF8.GetString(stream.ToArray())).Root;
         XNamespace ns = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
         Assert.Equal(ns + "Canvas", canvas.Name);
@@ -127,8 +95,7 @@ public class ExportTests
     [InlineData("sample_2000.dwg")]
     public void DwgLoadsBackWithTheSameEntities(string name)
     {
-        CADImage source = Load(name == "sample.dxf" ? Path.Combine(Root(), "001_WebCAD", "site", "drawings", name)
-            : Path.Combine(Root(), "..", "shared", "samples", "dwg", name));
+        CADImage source = Load(name == "sample.dxf" ? SampleDxf : Dwg(name));
         MemoryStream stream = new MemoryStream();
         CADtoDWG.SaveToStream(source, stream);
         Assert.Equal("AC1009", Encoding.ASCII.GetString(stream.ToArray(), 0, 6));
@@ -144,7 +111,7 @@ public class ExportTests
     [InlineData(0.01)]
     public void CgmCommandsAreWordAlignedWithTheirHeaders(double curvePrecision)
     {
-        CADtoCGM cgm = new CADtoCGM(Sample());
+        CADtoCGM cgm = new CADtoCGM(Load(SampleDxf));
         cgm.Settings.CurvePrecision = curvePrecision;
         MemoryStream stream = new MemoryStream();
         cgm.Export(stream);

@@ -6,12 +6,13 @@ using System.Text.RegularExpressions;
 using CADImport;
 using CADImport.Export;
 using Xunit;
+using static Helpers;
 
 public class PdfTests
 {
     private static string Export(CADImage image, Action<PDFExportSettings> set)
     {
-        string file = Path.Combine(Path.GetTempPath(), "PdfTests_" + Guid.NewGuid().ToString("N") + ".pdf");
+        string file = Temp(".pdf");
         CADToPDF pdf = new CADToPDF(image);
         set(pdf.Settings);
         pdf.SaveToFile(file);
@@ -38,12 +39,7 @@ public class PdfTests
     [Fact]
     public void DrawingGoesToPdfPageAsWebCADAsksIt()
     {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "002_CADImport")))
-            dir = Path.GetDirectoryName(dir);
-        string file = Path.Combine(dir, "001_WebCAD", "site", "drawings", "sample.dxf");
-        CADImage image = CADImage.CreateImageByExtension(file);
-        image.LoadFromFile(file);
+        CADImage image = Load(SampleDxf);
         string pdf = Export(image, s =>
         {
             s.ClipRectangle = image.CurrentLayout.Box;

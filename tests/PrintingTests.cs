@@ -2,13 +2,13 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Drawing.Printing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using CADImport;
 using CADImport.FaceModule;
 using CADImport.Printing;
 using Xunit;
+using static Helpers;
 
 /// <summary>
 /// Print dialog with preview, tree view, list view (issue 13). The print tests need a printer (CUPS with a queue,
@@ -16,17 +16,6 @@ using Xunit;
 /// </summary>
 public class PrintingTests
 {
-    private static CADImage Load()
-    {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "002_CADImport")))
-            dir = Path.GetDirectoryName(dir);
-        string file = Path.Combine(dir, "001_WebCAD", "site", "drawings", "sample.dxf");
-        CADImage image = CADImage.CreateImageByExtension(file);
-        image.LoadFromFile(file);
-        return image;
-    }
-
     private static PreviewPageInfo[] Preview(PrintingForm form)
     {
         PrintDocument pd = form.Print(false);
@@ -39,7 +28,7 @@ public class PrintingTests
     [Fact]
     public void PrintDocumentRendersTheDrawing()
     {
-        PreviewPageInfo[] pages = Preview(new PrintingForm { Image = Load() });
+        PreviewPageInfo[] pages = Preview(new PrintingForm { Image = Load(SampleDxf) });
         Assert.Single(pages);
         Bitmap page = (Bitmap)pages[0].Image;
         int cyan = 0;   // the circle of sample.dxf (colour 4)
@@ -56,7 +45,7 @@ public class PrintingTests
     [Fact]
     public void LargeScaleSplitsIntoPagesAndDeselectedPagesAreLeftOut()
     {
-        PrintingForm form = new PrintingForm { Image = Load() };
+        PrintingForm form = new PrintingForm { Image = Load(SampleDxf) };
         ((ComboBox)form.Controls.Find("cbImageSize", true)[0]).SelectedIndex = 3;   // 4:1
         int all = Preview(form).Length;
         Assert.True(all > 1, "pages: " + all);
@@ -68,7 +57,7 @@ public class PrintingTests
     [Fact]
     public void TreeListsBlocksAndEntitiesAndHidesUnchecked()
     {
-        CADImage image = Load();
+        CADImage image = Load(SampleDxf);
         using (CADTreeView form = new CADTreeView { Image = image })
         {
             form.Show();

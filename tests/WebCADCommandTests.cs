@@ -6,6 +6,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Script.Serialization;
 using Xunit;
+using static Helpers;
 
 /// <summary>
 /// The viewer's commands on the CADNet engine (CADImport) through CADHandler, on the site's drawings
@@ -13,13 +14,6 @@ using Xunit;
 [Collection("DrawingManager")]
 public class WebCADCommandTests
 {
-    private static string Drawing(string name)
-    {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "002_CADImport")))
-            dir = Path.GetDirectoryName(dir);
-        return Path.Combine(dir, "001_WebCAD", "site", "drawings", name);
-    }
     private static string Ask(string command, string query)
     {
         int status;
@@ -40,7 +34,7 @@ public class WebCADCommandTests
     /// </summary>
     private static string Open(string name)
     {
-        string id = (string)Field(Json("jsapiopen", "", "file=" + HttpUtility.UrlEncode(Drawing(name))), "id");
+        string id = (string)Field(Json("jsapiopen", "", "file=" + HttpUtility.UrlEncode(Site(name))), "id");
         Json("initdrawing", id, "w=800&h=600");
         return id;
     }

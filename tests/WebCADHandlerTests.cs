@@ -15,7 +15,7 @@ public class WebCADHandlerTests
     }
 
     [Fact]
-    public void IsAliveAnswersTrue()
+    public void IsAliveAnswersTrueWithoutAnError()
     {
         int status;
         Assert.Equal("true", Run("isalive", "", out status));

@@ -64,13 +64,14 @@ namespace Example
             switch (Path.GetExtension(file).ToLowerInvariant())
             {
                 case ".png":
-                    return Picture(image, file, ImageFormat.Png);
+                    Picture(image, file, ImageFormat.Png);
+                    break;
                 case ".bmp":
-                    return Picture(image, file, ImageFormat.Bmp);
+                    Picture(image, file, ImageFormat.Bmp);
+                    break;
                 case ".dxf":
                     new CADtoDXF(image).SaveToFile(file);
-                    Console.WriteLine("written: " + file);
-                    return 0;
+                    break;
                 case ".pdf":
                     CADToPDF pdf = new CADToPDF(image);
                     if (image.AbsWidth > image.AbsHeight)
@@ -79,38 +80,34 @@ namespace Example
                         pdf.Settings.PageHeight = 210;
                     }
                     pdf.SaveToFile(file);
-                    Console.WriteLine("written: " + file);
-                    return 0;
+                    break;
                 case ".cgm":
                     new CADtoCGM(image).SaveToFile(file);
-                    Console.WriteLine("written: " + file);
-                    return 0;
+                    break;
                 case ".plt":
                     new CADtoHPGL(image).SaveToFile(file);
-                    Console.WriteLine("written: " + file);
-                    return 0;
+                    break;
                 case ".xaml":
                     new CadToXaml(image).SaveToFile(file);
-                    Console.WriteLine("written: " + file);
-                    return 0;
+                    break;
                 case ".nc":
                     CADtoGCode gcode = new CADtoGCode(image) { FeedOnXY = 600, FeedOnZ = 100, DepthOnZ = -1, DepartureOnZ = 5, SpindleSpeed = 12000,
                         Precision = 3, UseIJNotationForArcs = true, StartCommand = "G90 G21", EndCommand = "M30" };
                     gcode.CreateCode();
                     File.WriteAllText(file, gcode.Code.ToString());
-                    Console.WriteLine("written: " + file);
-                    return 0;
+                    break;
                 case ".dwg":
                     CADtoDWG.SaveAsDWG(image, file);
-                    Console.WriteLine("written: " + file);
-                    return 0;
+                    break;
                 default:
                     Console.WriteLine("unsupported output: " + file);
                     return 1;
             }
+            Console.WriteLine("written: " + file);
+            return 0;
         }
 
-        private static int Picture(CADImage image, string file, ImageFormat format)
+        private static void Picture(CADImage image, string file, ImageFormat format)
         {
             const int size = 1600, margin = 20;
             double k = image.AbsWidth > 0 && image.AbsHeight > 0 ? image.AbsHeight / image.AbsWidth : 0.75;
@@ -121,8 +118,6 @@ namespace Example
                     image.Draw(g, new RectangleF(margin, margin, bmp.Width - 2 * margin, bmp.Height - 2 * margin));
                 bmp.Save(file, format);
             }
-            Console.WriteLine("written: " + file);
-            return 0;
         }
     }
 }

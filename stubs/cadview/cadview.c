@@ -39,11 +39,6 @@ typedef struct
     int layerCount, layout;
     double m[12], rot[9];
     FRect ext;
-    Rect viewport;
-    int borderType, defaultColor, blackWhite, showLineWeight;
-    unsigned snap;
-    double borderSize;
-    float xrefTransparency;
 } Drawing;
 
 static __thread int lastError;
@@ -207,15 +202,15 @@ int GetLastErrorCAD(wchar16 *buf, int size)
     return lastError;
 }
 
-/* --- settings kept as given --- */
-int SetCADBorderType(Drawing *d, int type) { d->borderType = type; return 1; }
-int SetCADBorderSize(Drawing *d, double size) { d->borderSize = size; return 1; }
-int CADSetViewPort(Drawing *d, int left, int top, int width, int height) { d->viewport = (Rect){ left, top, left + width, top + height }; return 1; }
-int SetDefaultColor(Drawing *d, int color) { d->defaultColor = color; return 1; }
-int SetBlackWhite(Drawing *d, int mode) { d->blackWhite = mode; return 1; }
-int SetObjectSnap(Drawing *d, unsigned flags) { d->snap = flags; return 1; }
-int SetShowLineWeightCAD(Drawing *d, int show) { d->showLineWeight = show; return 1; }
-int SetCADXRefTransparency(Drawing *d, float t) { d->xrefTransparency = t; return 1; }
+/* --- settings of drawing and snapping: accepted; the stand-in draws nothing and snaps to nothing, so none changes anything --- */
+int SetCADBorderType(Drawing *d, int type) { return 1; }
+int SetCADBorderSize(Drawing *d, double size) { return 1; }
+int CADSetViewPort(Drawing *d, int left, int top, int width, int height) { return 1; }
+int SetDefaultColor(Drawing *d, int color) { return 1; }
+int SetBlackWhite(Drawing *d, int mode) { return 1; }
+int SetObjectSnap(Drawing *d, unsigned flags) { return 1; }
+int SetShowLineWeightCAD(Drawing *d, int show) { return 1; }
+int SetCADXRefTransparency(Drawing *d, float t) { return 1; }
 
 /* --- layouts and layers --- */
 int CADLayoutsCount(Drawing *d) { return sizeof layoutNames / sizeof *layoutNames; }

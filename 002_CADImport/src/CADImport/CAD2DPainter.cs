@@ -5,27 +5,13 @@ namespace CADImport
 {
     /// <summary>
     /// Рисовальщик на плоском устройстве с целочисленными точками (экран, изображение, принтер):
-    /// перевод точек чертежа в точки устройства и обратно по матрице отрисовки
+    /// перевод точек чертежа в точки устройства по матрице отрисовки
     /// </summary>
     public abstract class CAD2DPainter : CADPainter<Point>
     {
         protected override Point CalcPoint(DPoint point, CADMatrix matrix)
         {
-            DPoint p = matrix.AffinePtXMat(point);
-            return new Point(CADConst.ToInt(p.X), CADConst.ToInt(p.Y));
-        }
-
-        /// <summary>
-        /// Точка чертежа на плоскости Z = 0 для точки устройства (x, y)
-        /// </summary>
-        public DPoint GetCADPoint(double x, double y)
-        {
-            double[] m = DrawMatrix.Data;
-            double det = m[0] * m[5] - m[1] * m[4];
-            if (det == 0.0)
-                return DPoint.Empty;
-            double dx = x - m[12], dy = y - m[13];
-            return new DPoint((dx * m[5] - dy * m[4]) / det, (dy * m[0] - dx * m[1]) / det, 0.0);
+            return ConvertTo_T(matrix.AffinePtXMat(point));
         }
 
         public override Point Add_T(Point p1, Point p2)

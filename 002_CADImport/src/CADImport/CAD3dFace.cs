@@ -19,9 +19,8 @@ namespace CADImport
         /// </summary>
         internal override DPoint[] Corners()
         {
-            DPoint[] res = new DPoint[] { avg, ajh, point2, point3 };
-            for (int i = 0; i < res.Length; i++)
-                CADConst.RotateZ(ref res[i], extrusion);
+            DPoint[] res = base.Corners();
+            CADConst.Swap(ref res[2], ref res[3]);
             return res;
         }
     }

@@ -75,14 +75,6 @@ namespace CADImport
             set { xref = value; }
         }
 
-        /// <summary>
-        /// Исходный список объектов блока
-        /// </summary>
-        public CADEntityCollection List
-        {
-            get { return aik; }
-        }
-
         public override bool AddEntity(CADEntity entity)
         {
             m_fDone = false;

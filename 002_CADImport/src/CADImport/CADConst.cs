@@ -866,7 +866,10 @@ namespace CADImport
 			return Unproject(image.Painter.DrawMatrix, x, y);
 		}
 
-		private static DPoint Unproject(CADMatrix m, double x, double y)
+		/// <summary>
+		/// Точка чертежа (Z = 0) для точки устройства (x, y) при матрице отрисовки m
+		/// </summary>
+		internal static DPoint Unproject(CADMatrix m, double x, double y)
 		{
 			double det = m[0, 0] * m[1, 1] - m[0, 1] * m[1, 0];
 			if (det == 0.0)

@@ -325,9 +325,7 @@ namespace CADImport
         /// </summary>
         internal Bitmap GetBitmap(DRect area, Rectangle size, PixelFormat format)
         {
-            area = Area(area);
-            if (size.Width <= 0 || size.Height <= 0)
-                size = Size(area);
+            area = Area(area, ref size);
             Bitmap bmp = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height), PixelFormat.Format32bppArgb);
             using (Graphics g = Graphics.FromImage(bmp))
                 DrawArea(g, area, new RectangleF(0, 0, bmp.Width, bmp.Height));
@@ -343,9 +341,7 @@ namespace CADImport
         /// </summary>
         internal void WriteMetafile(string name, DRect area, Rectangle size, bool callGetExtents)
         {
-            area = Area(area);
-            if (size.Width <= 0 || size.Height <= 0)
-                size = Size(area);
+            area = Area(area, ref size);
             using (Bitmap reference = new Bitmap(1, 1))
             using (Graphics rg = Graphics.FromImage(reference))
             {
@@ -364,17 +360,18 @@ namespace CADImport
         }
 
         /// <summary>
-        /// Размер части чертежа в текущей матрице отрисовки (пока ее нет - в единицах чертежа)
+        /// Часть чертежа (пустая - весь интерфейс); пустой size - ее размер в матрице отрисовки (или в единицах чертежа)
         /// </summary>
-        private Rectangle Size(DRect area)
+        private DRect Area(DRect area, ref Rectangle size)
         {
-            DRect s = DRect.GetRealBox(area, DrawMatrix.IsZero() ? CADMatrix.Identity : DrawMatrix);
-            return new Rectangle(0, 0, Math.Max(1, (int)Math.Ceiling(s.Width)), Math.Max(1, (int)Math.Ceiling(s.Height)));
-        }
-
-        private DRect Area(DRect area)
-        {
-            return DRect.IsBadRect(area) || area.Width == 0 && area.Height == 0 ? cbo.Extents : area;
+            if (DRect.IsBadRect(area) || area.Width == 0 && area.Height == 0)
+                area = cbo.Extents;
+            if (size.Width <= 0 || size.Height <= 0)
+            {
+                DRect s = DRect.GetRealBox(area, DrawMatrix.IsZero() ? CADMatrix.Identity : DrawMatrix);
+                size = new Rectangle(0, 0, Math.Max(1, (int)Math.Ceiling(s.Width)), Math.Max(1, (int)Math.Ceiling(s.Height)));
+            }
+            return area;
         }
 
         private void DrawArea(Graphics g, DRect area, RectangleF rect)

@@ -33,11 +33,6 @@ namespace CADImport
             get { return aik; }
         }
 
-        public override int Count
-        {
-            get { return aik.Count; }
-        }
-
         /// <summary>
         /// Поиск подчиненных объектов по имени в верхнем регистре
         /// </summary>

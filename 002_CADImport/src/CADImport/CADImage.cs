@@ -107,8 +107,7 @@ namespace CADImport
         /// </summary>
         public virtual void LoadFromStream(Stream stream)
         {
-            converter.OnAfterRead(this);
-            converter.FinalizeEntities();
+            FinishLoading(converter);
             GetExtents();
         }
 
@@ -118,8 +117,6 @@ namespace CADImport
         public void GetExtents()
         {
             converter.DoExtents();
-            if (currentLayoutIndex < 0 || currentLayoutIndex >= LayoutsCount)
-                currentLayoutIndex = converter.DefaultLayoutIndex;
             CADLayout layout = CurrentLayout;
             extents = layout == null ? DRect.BadRect : layout.Box;
             converter.Extents = extents;
@@ -485,7 +482,7 @@ namespace CADImport
         /// </summary>
         public DPoint GetCADCoords(float x, float y)
         {
-            return CAD2DPainter.GetCADPoint(x, y);
+            return CADConst.Unproject(CAD2DPainter.DrawMatrix, x, y);
         }
         #endregion
 
@@ -705,27 +702,6 @@ namespace CADImport
         #endregion
 
         #region library switches
-        private static bool markersHidden;
-        private static bool quickCalculation;
-
-        /// <summary>
-        /// Скрывать маркеры (ручки) объектов
-        /// </summary>
-        public static bool HideMarkers
-        {
-            get { return markersHidden; }
-            set { markersHidden = value; }
-        }
-
-        /// <summary>
-        /// Упрощенный расчет: без маркеров для больших полилиний
-        /// </summary>
-        public static bool QuickCalculation
-        {
-            get { return quickCalculation; }
-            set { quickCalculation = value; }
-        }
-
         /// <summary>
         /// Истек ли пробный период незарегистрированной библиотеки
         /// </summary>
@@ -760,22 +736,25 @@ namespace CADImport
             return fzw();
         }
 
+        /// <summary>
+        /// Маркеры объектов скрыты (переключателя нет)
+        /// </summary>
         internal static bool MarkersHidden()
         {
-            return markersHidden;
-        }
-
-        internal static bool IsQuickCalculation()
-        {
-            return quickCalculation;
+            return false;
         }
 
         /// <summary>
-        /// Параметры спиралей считаются быстро (маркеры по точкам)
+        /// Упрощенный расчет: без маркеров больших полилиний, спирали по точкам (переключателя нет)
         /// </summary>
+        internal static bool IsQuickCalculation()
+        {
+            return false;
+        }
+
         internal static bool IsParamFast()
         {
-            return quickCalculation;
+            return IsQuickCalculation();
         }
 
         /// <summary>
@@ -858,14 +837,12 @@ namespace CADImport
         #endregion
 
         #region loading of DWG
-        private static bool tablesInfoCache;
-
         /// <summary>
-        /// Загрузка со сведениями таблиц из кэша (индексы внешних ссылок не заменяются)
+        /// Загрузка со сведениями таблиц из кэша (индексы внешних ссылок не заменяются); кэша нет
         /// </summary>
         internal static bool UseTablesInfoCache()
         {
-            return tablesInfoCache;
+            return false;
         }
 
         /// <summary>

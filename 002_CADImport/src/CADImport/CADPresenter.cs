@@ -203,8 +203,8 @@ namespace CADImport
             double w = box.Width, h = box.Height;
             double k = w > 0 && h > 0 ? Math.Min(rect.Width / w, rect.Height / h) : w > 0 ? rect.Width / w : h > 0 ? rect.Height / h : 1.0;
             DPoint ax = DirectionalAxis;
-            CADMatrix res = rotation * CADMatrix.MatByScales(k * ax.X, k * ax.Y, k * ax.Z);
-            DPoint c = CADMatrix.MatByScales(k * ax.X, k * ax.Y, k * ax.Z).AffinePtXMat(box.Center);
+            CADMatrix scale = CADMatrix.MatByScales(k * ax.X, k * ax.Y, k * ax.Z), res = rotation * scale;
+            DPoint c = scale.AffinePtXMat(box.Center);
             CADMatrix.MatOffset(res, new DPoint(rect.X + rect.Width / 2.0 - c.X, rect.Y + rect.Height / 2.0 - c.Y, -c.Z));
             m = res;
             return true;

@@ -25,7 +25,7 @@ namespace CADImport
 
         public override void Loaded(CADConverter converter)
         {
-            double len = DPoint.Distance(DPoint.Empty, direction);
+            double len = direction.Length;
             if (len > 0.0)
                 direction = direction * (1.0 / len);
             ajh = avg + direction;

@@ -207,7 +207,7 @@ namespace CADImport
         /// </summary>
         private static double Tangent(DPoint t, int c)
         {
-            double len = DPoint.Distance(DPoint.Empty, t);
+            double len = t.Length;
             return len < 1E-12 ? double.NaN : t[c] / len;
         }
 

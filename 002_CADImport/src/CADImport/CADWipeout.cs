@@ -76,7 +76,7 @@ namespace CADImport
         /// </summary>
         public double Width
         {
-            get { return FSize.X * DPoint.Distance(DPoint.Empty, FUVector); }
+            get { return FSize.X * FUVector.Length; }
             set { double w = Width; if (w != 0.0) FUVector = FUVector * (value / w); }
         }
 
@@ -85,7 +85,7 @@ namespace CADImport
         /// </summary>
         public double Height
         {
-            get { return FSize.Y * DPoint.Distance(DPoint.Empty, FVVector); }
+            get { return FSize.Y * FVVector.Length; }
             set { double h = Height; if (h != 0.0) FVVector = FVVector * (value / h); }
         }
 

@@ -75,8 +75,7 @@ namespace CADImport
 
         public static double Distance(DPoint a, DPoint b)
         {
-            double dx = b.X - a.X, dy = b.Y - a.Y, dz = b.Z - a.Z;
-            return Math.Sqrt(dx * dx + dy * dy + dz * dz);
+            return (b - a).Length;
         }
 
         public static DPoint Middle(DPoint a, DPoint b)

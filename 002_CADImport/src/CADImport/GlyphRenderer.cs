@@ -131,9 +131,8 @@ namespace b
             r.Expand(new DPoint(x, 0.0, 0.0));
             DPoint ax = matrix[0];
             DPoint ay = matrix[4];
-            double sx = Math.Sqrt(ax.X * ax.X + ax.Y * ax.Y + ax.Z * ax.Z);
-            DPoint n = CADExtrusion.Vector(ax, ay);
-            double sy = sx > 0.0 ? Math.Sqrt(n.X * n.X + n.Y * n.Y + n.Z * n.Z) / sx : Math.Sqrt(ay.X * ay.X + ay.Y * ay.Y + ay.Z * ay.Z);
+            double sx = ax.Length;
+            double sy = sx > 0.0 ? CADExtrusion.Vector(ax, ay).Length / sx : ay.Length;
             metrics.above = capHeight * sy;
             metrics.below = descent * sy;
             metrics.height = metrics.above + metrics.below;

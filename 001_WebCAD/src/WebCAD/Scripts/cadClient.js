@@ -2,8 +2,7 @@
 // Drag pans, the wheel zooms about the mouse, a double click fits, a click lists the entity under the mouse.
 var cad = cad || {};
 
-// Set by the page's start-up script (CADControl): engine name, request timeout (ms) and text defaults.
-cad.engine = cad.engine || '';
+// Request timeout (ms); the page's start-up script (CADControl) sets it.
 cad.timeout = cad.timeout || 60000;
 
 cad.Client = function (canvas, drawingId, service, layout, options)
@@ -49,10 +48,10 @@ cad.Client = function (canvas, drawingId, service, layout, options)
 
 cad.Client.prototype = {
     // Sends a command about this drawing.
-    ask: function (command, params, ok, fail, post)
+    ask: function (command, params, ok, fail)
     {
         params.id = this.id;
-        cad.request(this.service + '/' + command, params, ok, fail, post);
+        cad.request(this.service + '/' + command, params, ok, fail);
     },
 
     // Canvas pixel under the mouse.

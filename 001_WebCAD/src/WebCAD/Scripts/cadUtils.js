@@ -8,15 +8,15 @@ cad.showError = function (text)
     window.alert(text);
 };
 
-// GET (or form POST) url?name=value&..., hands the parsed JSON answer to ok; on failure shows the server's Message[].
-cad.request = function (url, params, ok, fail, post)
+// GET url?name=value&..., hands the parsed JSON answer to ok; on failure shows the server's Message[].
+cad.request = function (url, params, ok, fail)
 {
     var xhr = new XMLHttpRequest(), q = [], k;
     for (k in params)
         if (params[k] !== undefined && params[k] !== null)
             q.push(encodeURIComponent(k) + '=' + encodeURIComponent(params[k]));
     q = q.join('&');
-    xhr.open(post ? 'POST' : 'GET', post || !q ? url : url + (url.indexOf('?') < 0 ? '?' : '&') + q);
+    xhr.open('GET', q ? url + (url.indexOf('?') < 0 ? '?' : '&') + q : url);
     xhr.timeout = cad.timeout || 0;
     xhr.onload = function ()
     {
@@ -32,9 +32,7 @@ cad.request = function (url, params, ok, fail, post)
         cad.showError(url + ': ' + (e.type === 'timeout' ? 'no answer in time' : 'request failed'));
         if (fail) fail();
     };
-    if (post)
-        xhr.setRequestHeader('Content-Type', 'application/x-www-form-urlencoded');
-    xhr.send(post ? q : null);
+    xhr.send(null);
 };
 
 // CSS colour "rgb(r, g, b[, a])" -> "#rrggbb"; dflt when it can't be read or is fully transparent.

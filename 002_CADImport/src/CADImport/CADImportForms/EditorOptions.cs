@@ -131,26 +131,22 @@ namespace CADImport.CADImportForms
         public float MTextRotation
         {
             get { return (float)mtextRotation.Value; }
-            set { mtextRotation.Value = (decimal)value; }
         }
 
         public float LineSpacing
         {
             get { return (float)lineSpacing.Value; }
-            set { lineSpacing.Value = (decimal)value; }
         }
 
         public string TextEntText
         {
             get { return text.Text; }
-            set { text.Text = value; }
         }
 
         /// <summary>Файл изображения для нового объекта-изображения</summary>
         public string FileName
         {
             get { return fileName.Text; }
-            set { fileName.Text = value; }
         }
 
         /// <summary>Шрифты и цвета страниц многострочного текста</summary>

@@ -5,16 +5,12 @@ namespace CADImport.CGM
     /// </summary>
     public class SegmentRecord
     {
-        private readonly byte[] bytes;
-        private readonly short lineVisibility;
-        private readonly short edgeVisibility;
-
         public SegmentRecord(bool isReferenced, byte[] bytes, short lineVisibility, short edgeVisibility)
         {
             IsReferenced = isReferenced;
-            this.bytes = bytes;
-            this.lineVisibility = lineVisibility;
-            this.edgeVisibility = edgeVisibility;
+            Bytes = bytes;
+            LineVisibility = lineVisibility;
+            EdgeVisibility = edgeVisibility;
         }
 
         /// <summary>
@@ -22,19 +18,10 @@ namespace CADImport.CGM
         /// </summary>
         public bool IsReferenced { get; set; }
 
-        public byte[] Bytes
-        {
-            get { return bytes; }
-        }
+        public byte[] Bytes { get; }
 
-        public short LineVisibility
-        {
-            get { return lineVisibility; }
-        }
+        public short LineVisibility { get; }
 
-        public short EdgeVisibility
-        {
-            get { return edgeVisibility; }
-        }
+        public short EdgeVisibility { get; }
     }
 }

@@ -8,23 +8,14 @@ namespace CADImport.DXF
     /// </summary>
     internal class DXFReference
     {
-        private readonly CADEntity entity;
-        private readonly ulong handle;
-
         public DXFReference(CADEntity entity, ulong handle)
         {
-            this.entity = entity;
-            this.handle = handle;
+            Entity = entity;
+            Handle = handle;
         }
 
-        public CADEntity Entity
-        {
-            get { return entity; }
-        }
+        public CADEntity Entity { get; }
 
-        public ulong Handle
-        {
-            get { return handle; }
-        }
+        public ulong Handle { get; }
     }
 }

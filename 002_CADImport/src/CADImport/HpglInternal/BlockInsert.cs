@@ -5,15 +5,9 @@ namespace CADImport.HpglInternal
     /// </summary>
     internal class BlockInsert : CADInsert
     {
-        private DRect clipBox = DRect.BadRect;
-
         /// <summary>
         /// Окно отсечения в координатах чертежа
         /// </summary>
-        public DRect ClipBox
-        {
-            get { return clipBox; }
-            set { clipBox = value; }
-        }
+        public DRect ClipBox { get; set; } = DRect.BadRect;
     }
 }

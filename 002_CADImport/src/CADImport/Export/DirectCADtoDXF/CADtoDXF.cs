@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
+using System.Linq;
 using CADImport.Export.SimpleCADtoDXF;
 
 namespace CADImport.Export.DirectCADtoDXF
@@ -253,15 +253,7 @@ namespace CADImport.Export.DirectCADtoDXF
                         export.Hatch(lines == null ? "SOLID" : pattern.HatchName, hatch.Boundaries.Count, () =>
                         {
                             foreach (CADCollection<CAD2DPoint> loop in hatch.Boundaries)
-                            {
-                                List<double> xy = new List<double>();
-                                foreach (CAD2DPoint p in loop)
-                                {
-                                    xy.Add(p.X);
-                                    xy.Add(p.Y);
-                                }
-                                export.PolyLoop(xy);
-                            }
+                                export.PolyLoop(loop.SelectMany(p => new[] { p.X, p.Y }).ToList());
                         }, lines);
                     });
                     break;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace CADImport.Export.SimpleCADtoDXF
@@ -48,8 +49,7 @@ namespace CADImport.Export.SimpleCADtoDXF
             DXFData d = data.Clone();
             Add(() =>
             {
-                Start("LINE", d, true);
-                G(100, "AcDbLine");
+                Start("LINE", "AcDbLine", d, true);
                 P(10, d.point1);
                 P(11, d.point);
             });
@@ -60,8 +60,7 @@ namespace CADImport.Export.SimpleCADtoDXF
             DXFData d = data.Clone();
             Add(() =>
             {
-                Start("CIRCLE", d, true);
-                G(100, "AcDbCircle");
+                Start("CIRCLE", "AcDbCircle", d, true);
                 P(10, d.point);
                 L(40, d.radius);
             });
@@ -80,8 +79,7 @@ namespace CADImport.Export.SimpleCADtoDXF
             }
             Add(() =>
             {
-                Start("ARC", d, true);
-                G(100, "AcDbCircle");
+                Start("ARC", "AcDbCircle", d, true);
                 P(10, d.point);
                 L(40, d.radius);
                 G(100, "AcDbArc");
@@ -112,8 +110,7 @@ namespace CADImport.Export.SimpleCADtoDXF
             DXFData d = data.Clone();
             Add(() =>
             {
-                Start("TEXT", d, false);
-                G(100, "AcDbText");
+                Start("TEXT", "AcDbText", d, false);
                 P(10, d.point);
                 L(40, d.height);
                 G(1, d.text);
@@ -127,8 +124,7 @@ namespace CADImport.Export.SimpleCADtoDXF
             DXFData d = data.Clone();
             Add(() =>
             {
-                Start("MTEXT", d, false);
-                G(100, "AcDbMText");
+                Start("MTEXT", "AcDbMText", d, false);
                 P(10, d.point);
                 L(40, d.height);
                 G(71, 1);
@@ -186,27 +182,16 @@ namespace CADImport.Export.SimpleCADtoDXF
             }
             Add(() =>
             {
-                Start("HATCH", d, false);
-                if (d.selfType == 0)
+                Entity("HATCH", "0", d.color, null);
+                List<ArrayList> loops = d.selfType == 0 ? Figures(d.points, 0) : null;
+                Hatch(lines == null ? "SOLID" : "USER", loops == null ? 1 : loops.Count, () =>
                 {
-                    List<ArrayList> loops = Figures(d.points, 0);
-                    Hatch(lines == null ? "SOLID" : "USER", loops.Count, () =>
+                    if (loops != null)
                     {
                         foreach (ArrayList loop in loops)
-                        {
-                            List<double> xy = new List<double>();
-                            foreach (DXFPoint p in loop)
-                            {
-                                xy.Add(p.X);
-                                xy.Add(p.Y);
-                            }
-                            PolyLoop(xy);
-                        }
-                    }, lines);
-                    return;
-                }
-                Hatch(lines == null ? "SOLID" : "USER", 1, () =>
-                {
+                            PolyLoop(loop.Cast<DXFPoint>().SelectMany(p => new double[] { p.X, p.Y }).ToList());
+                        return;
+                    }
                     G(92, 1);
                     G(93, 1);
                     G(72, d.selfType == 1 ? 2 : 3);
@@ -232,16 +217,16 @@ namespace CADImport.Export.SimpleCADtoDXF
             });
         }
 
-        private int Start(string type, DXFData d, bool lineType)
+        private void Start(string type, string subclass, DXFData d, bool lineType)
         {
-            return Entity(type, "0", d.color, lineType ? d.text : null);
+            Entity(type, "0", d.color, lineType ? d.text : null);
+            G(100, subclass);
         }
 
         private void WriteEllipse(DXFData d, double start, double end)
         {
             double[] e = NormEllipse(d.point1.X, d.point1.Y, d.radius, start, end);
-            Start("ELLIPSE", d, true);
-            G(100, "AcDbEllipse");
+            Start("ELLIPSE", "AcDbEllipse", d, true);
             P(10, d.point);
             V(11, e[0], e[1], 0);
             G(40, e[2]);
@@ -276,8 +261,7 @@ namespace CADImport.Export.SimpleCADtoDXF
 
         private void WritePolyline(DXFData d, ArrayList points, bool closed)
         {
-            Start("LWPOLYLINE", d, true);
-            G(100, "AcDbPolyline");
+            Start("LWPOLYLINE", "AcDbPolyline", d, true);
             G(90, points.Count);
             G(70, closed ? 1 : 0);
             if (d.thickness > 1)
@@ -295,8 +279,7 @@ namespace CADImport.Export.SimpleCADtoDXF
                 if (n == 0)
                     return;
             }
-            Start("SPLINE", d, true);
-            G(100, "AcDbSpline");
+            Start("SPLINE", "AcDbSpline", d, true);
             G(70, 8);
             G(71, 3);
             G(72, n + 4);
