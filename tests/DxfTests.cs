@@ -34,14 +34,6 @@ public class DxfTests
         return ms.ToArray();
     }
 
-    private static byte[] Dxf(Encoding encoding, params object[] pairs)
-    {
-        StringBuilder s = new StringBuilder();
-        for (int i = 0; i < pairs.Length; i += 2)
-            s.Append(pairs[i]).Append('\n').Append(Convert.ToString(pairs[i + 1], CultureInfo.InvariantCulture)).Append('\n');
-        return encoding.GetBytes(s.ToString());
-    }
-
     [Fact]
     public void LoadsDxfDrawings()
     {

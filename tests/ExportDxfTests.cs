@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text;
 using CADImport;
 using CADImport.Export.DirectCADtoDXF;
 using CADImport.Export.MetaExport;
@@ -74,6 +75,40 @@ public class ExportDxfTests
         CADLWPolyLine poly = back.Converter.ModelLayout.Entities.OfType<CADLWPolyLine>().Single();
         Assert.Equal(1, ((CADVertex)poly.Vertexes[0]).Bulge, 9);
         Assert.Equal(img.Extents.right, back.Extents.right, 6);
+    }
+
+    [Fact]
+    public void DimensionsAttributesWidthsAndPaperSpaceGoOutAndLoadBack()
+    {
+        CADImage img = Load(".dxf", Dxf(Encoding.ASCII, 0, "SECTION", 2, "BLOCKS",
+            0, "BLOCK", 8, "0", 2, "*D1", 70, 1, 10, 0, 20, 0, 30, 0,
+            0, "LINE", 8, "0", 10, 0, 20, -30, 30, 0, 11, 60, 21, -30, 31, 0, 0, "ENDBLK", 8, "0",
+            0, "BLOCK", 8, "0", 2, "TAG", 70, 2, 10, 0, 20, 0, 30, 0, 0, "CIRCLE", 8, "0", 10, 0, 20, 0, 30, 0, 40, 3,
+            0, "ATTDEF", 8, "0", 10, 0, 20, -5, 30, 0, 40, 1, 1, "?", 3, "Number", 2, "NUM", 70, 0, 0, "ENDBLK", 8, "0", 0, "ENDSEC",
+            0, "SECTION", 2, "ENTITIES",
+            0, "DIMENSION", 8, "0", 2, "*D1", 10, 60, 20, -30, 30, 0, 11, 30, 21, -29, 31, 0, 70, 33, 13, 0, 23, 0, 33, 0, 14, 60, 24, 0, 34, 0,
+            0, "INSERT", 8, "0", 66, 1, 2, "TAG", 10, 100, 20, 50, 30, 0,
+            0, "ATTRIB", 8, "0", 10, 100, 20, 45, 30, 0, 40, 1, 1, "42", 2, "NUM", 70, 0, 0, "SEQEND", 8, "0",
+            0, "LWPOLYLINE", 8, "0", 90, 2, 70, 0, 43, 2, 10, 0, 20, 80, 10, 40, 20, 80,
+            0, "LINE", 8, "0", 67, 1, 10, 0, 20, 0, 30, 0, 11, 297, 21, 210, 31, 0, 0, "ENDSEC", 0, "EOF"));
+        string file = Temp(".dxf");
+        new CADtoDXF(img).SaveToFile(file);
+        CADImage back = Load(file);
+
+        Assert.Equal(new[] { "Model", "Layout1" }, Enumerable.Range(0, back.LayoutsCount).Select(i => back.Layouts[i].Name));
+        Assert.Equal(new[] { 3, 1 }, new[] { img.Layouts[0].Entities.Count, img.Layouts[1].Entities.Count });
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Equal(img.Layouts[i].Entities.Count, back.Layouts[i].Entities.Count);
+            Assert.Equal(Box(img.Layouts[i].Box), Box(back.Layouts[i].Box));
+        }
+        Assert.Equal(81, back.Layouts[0].Box.top, 6);
+        Assert.Equal(-30, back.Layouts[0].Box.bottom, 6);
+        CADEntityCollection model = back.Layouts[0].Entities;
+        Assert.Equal(EntityType.Insert, model[0].EntType);
+        Assert.Equal("42", ((CADAttrib)((CADInsert)model[1]).Attribs.Cast<CADEntity>().Single()).Value);
+        Assert.Equal("NUM", back.Converter.BlockByName("TAG").Entities.OfType<CADAttdef>().Single().Tag);
+        Assert.Equal(2, ((CADLWPolyLine)model[2]).GlobalWidth);
     }
 
     [Fact]

@@ -1,11 +1,13 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using CADImport;
 
 /// <summary>
 /// What the test classes share: the repository's files (the root is found from the test assembly's folder up),
-/// loading a drawing, a box rounded for comparison and an entity added to a drawing built in code
+/// loading a drawing, DXF text, a box rounded for comparison and an entity added to a drawing built in code
 /// </summary>
 internal static class Helpers
 {
@@ -59,6 +61,15 @@ internal static class Helpers
         CADImage image = CADImage.CreateImageByExtension("x" + extension);
         image.LoadFromStream(new MemoryStream(data));
         return image;
+    }
+
+    /// <summary>DXF text of code, value pairs</summary>
+    internal static byte[] Dxf(Encoding encoding, params object[] pairs)
+    {
+        StringBuilder s = new StringBuilder();
+        for (int i = 0; i < pairs.Length; i += 2)
+            s.Append(pairs[i]).Append('\n').Append(Convert.ToString(pairs[i + 1], CultureInfo.InvariantCulture)).Append('\n');
+        return encoding.GetBytes(s.ToString());
     }
 
     /// <summary>left, bottom, right, top rounded to digits</summary>

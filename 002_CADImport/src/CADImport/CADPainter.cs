@@ -779,34 +779,12 @@ namespace CADImport
         /// </summary>
         private void DrawFlat(FlatEntity flat)
         {
-            List<CADCollection<DPoint>> loops = new List<CADCollection<DPoint>>();
-            int k = 0;
-            FlatHatch hatch = flat as FlatHatch;
-            for (int i = 0; i < flat.Counts.Count; i++)
-            {
-                int n = flat.Counts[i];
-                if (hatch != null)
-                {
-                    for (int j = 0; j < n; j++)
-                        loops.Add(FlatPoints(flat, ref k, flat.Counts[i + 1 + j]));
-                    i += n + 1;
-                }
-                else
-                    loops.Add(FlatPoints(flat, ref k, n));
-            }
-            if (hatch != null && hatch.Filled)
+            List<CADCollection<DPoint>> loops = flat.Loops();
+            if (flat.IsFilled())
                 Fill(loops, l => l);
             else
                 foreach (CADCollection<DPoint> l in loops)
                     Polyline(l, false);
-        }
-
-        private static CADCollection<DPoint> FlatPoints(FlatEntity flat, ref int start, int count)
-        {
-            CADCollection<DPoint> res = new CADCollection<DPoint>(count);
-            for (int j = 0; j < count; j++)
-                res.Add(flat.GetXY(start++));
-            return res;
         }
 
         /// <summary>

@@ -90,6 +90,32 @@ namespace CADImport
 		{
 			return false;
 		}
+		///<summary>Figures as point lists (a hatch's counts: loops number, a skipped value, then each loop's count)</summary>
+		internal List<CADCollection<DPoint>> Loops()
+		{
+			List<CADCollection<DPoint>> loops = new List<CADCollection<DPoint>>();
+			int k = 0;
+			for (int i = 0; i < counts.Count; i++)
+			{
+				int n = counts[i];
+				if (this is FlatHatch)
+				{
+					for (int j = 0; j < n; j++)
+						loops.Add(LoopPoints(ref k, counts[i + 1 + j]));
+					i += n + 1;
+				}
+				else
+					loops.Add(LoopPoints(ref k, n));
+			}
+			return loops;
+		}
+		private CADCollection<DPoint> LoopPoints(ref int start, int count)
+		{
+			CADCollection<DPoint> res = new CADCollection<DPoint>(count);
+			for (int j = 0; j < count; j++)
+				res.Add(GetXY(start++));
+			return res;
+		}
 	}
 
 	///<summary>Flat Polygon Object</summary>

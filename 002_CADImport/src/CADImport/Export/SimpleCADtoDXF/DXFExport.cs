@@ -18,17 +18,23 @@ namespace CADImport.Export.SimpleCADtoDXF
     {
         public float UnitSize = 1f;
         public int fOffset = 0x20;
+        /// <summary>
+        /// $TILEMODE: 1 - the model space is active, 0 - the paper space
+        /// </summary>
+        public int TileMode = 1;
 
         private readonly List<KeyValuePair<string, double[]>> lTypes = new List<KeyValuePair<string, double[]>>();
         private readonly List<object[]> layers = new List<object[]>();
         private readonly List<string[]> styles = new List<string[]>();
         private readonly List<object[]> blocks = new List<object[]>();
+        private readonly Stack<object[]> openBlocks = new Stack<object[]>();
+        private readonly List<string[]> layouts = new List<string[]>();
         private readonly List<Action> entities = new List<Action>();
         private List<Action> target;
         private StringBuilder sb;
         private string result;
-        private int handle, owner;
-        private bool inEntities;
+        private int handle, owner, model, paper;
+        private bool inEntities, inPaperSpace;
         private double minX, minY, maxX, maxY;
         private static int[] palette;
         private static readonly CultureInfo inv = CultureInfo.InvariantCulture;
@@ -368,17 +374,37 @@ namespace CADImport.Export.SimpleCADtoDXF
         }
 
         /// <summary>
-        /// Entities added until EndBlock go into the block
+        /// Entities added until EndBlock go into the block; a block begun inside another is written before it
         /// </summary>
         internal void BeginBlock(string name, double x, double y, double z)
         {
-            target = new List<Action>();
-            blocks.Add(new object[] { name, new[] { x, y, z }, target, 0 });
+            openBlocks.Push(new object[] { name, new[] { x, y, z }, target = new List<Action>(), 0 });
         }
 
         internal void EndBlock()
         {
-            target = entities;
+            blocks.Add(openBlocks.Pop());
+            target = openBlocks.Count > 0 ? (List<Action>)openBlocks.Peek()[2] : entities;
+        }
+
+        /// <summary>
+        /// Entities added after this go to the paper space (group 67 = 1) or back to the model space
+        /// </summary>
+        internal void PaperSpace(bool on)
+        {
+            Add(() =>
+            {
+                inPaperSpace = on;
+                owner = on ? paper : model;
+            });
+        }
+
+        /// <summary>
+        /// A LAYOUT object for the block written under blockName (*Model_Space, *Paper_Space or a block added before)
+        /// </summary>
+        internal void AddLayout(string name, string blockName)
+        {
+            layouts.Add(new[] { name, blockName });
         }
 
         internal void Add(Action writer)
@@ -396,6 +422,8 @@ namespace CADImport.Export.SimpleCADtoDXF
             G(5, h);
             G(330, owner);
             G(100, "AcDbEntity");
+            if (inPaperSpace)
+                G(67, 1);
             G(8, string.IsNullOrEmpty(layer) ? "0" : layer);
             if (!string.IsNullOrEmpty(lType) && lTypes.Exists(t => string.Equals(t.Key, lType, StringComparison.OrdinalIgnoreCase)))
                 G(6, lType);
@@ -612,7 +640,10 @@ namespace CADImport.Export.SimpleCADtoDXF
             handle = Math.Max(fOffset, 1);
             minX = minY = double.MaxValue;
             maxX = maxY = double.MinValue;
-            int recTable = handle++, model = handle++, paper = handle++, dict = handle++, groups = handle++;
+            int recTable = handle++;
+            model = handle++;
+            paper = handle++;
+            int dict = handle++, groups = handle++;
             foreach (object[] b in blocks)
                 b[3] = handle++;
             WriteTables(recTable, model, paper);
@@ -629,10 +660,12 @@ namespace CADImport.Export.SimpleCADtoDXF
             inEntities = true;
             foreach (Action a in entities)
                 a();
-            inEntities = false;
+            inEntities = inPaperSpace = false;
             G(0, "ENDSEC");
             G(0, "SECTION");
             G(2, "OBJECTS");
+            int layoutDict = handle++, layout = handle;
+            handle += layouts.Count;
             G(0, "DICTIONARY");
             G(5, dict);
             G(330, 0);
@@ -640,11 +673,37 @@ namespace CADImport.Export.SimpleCADtoDXF
             G(281, 1);
             G(3, "ACAD_GROUP");
             G(350, groups);
+            G(3, "ACAD_LAYOUT");
+            G(350, layoutDict);
             G(0, "DICTIONARY");
             G(5, groups);
             G(330, dict);
             G(100, "AcDbDictionary");
             G(281, 1);
+            G(0, "DICTIONARY");
+            G(5, layoutDict);
+            G(330, dict);
+            G(100, "AcDbDictionary");
+            G(281, 1);
+            for (int i = 0; i < layouts.Count; i++)
+            {
+                G(3, layouts[i][0]);
+                G(350, layout + i);
+            }
+            for (int i = 0; i < layouts.Count; i++)
+            {
+                object[] b = blocks.Find(k => (string)k[0] == layouts[i][1]);
+                G(0, "LAYOUT");
+                G(5, layout + i);
+                G(330, layoutDict);
+                G(100, "AcDbPlotSettings");
+                G(1, string.Empty);
+                G(100, "AcDbLayout");
+                G(1, layouts[i][0]);
+                G(70, 1);
+                G(71, i);
+                G(330, b != null ? (int)b[3] : layouts[i][1] == "*Model_Space" ? model : paper);
+            }
             G(0, "ENDSEC");
             G(0, "EOF");
             if (minX > maxX)
@@ -656,6 +715,8 @@ namespace CADImport.Export.SimpleCADtoDXF
             G(1, "AC1015");
             G(9, "$DWGCODEPAGE");
             G(3, "ANSI_1252");
+            G(9, "$TILEMODE");
+            G(70, TileMode);
             G(9, "$HANDSEED");
             G(5, handle);
             G(9, "$EXTMIN");
