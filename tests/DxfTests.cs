@@ -91,6 +91,25 @@ public class DxfTests
     }
 
     [Fact]
+    public void TablesArcDimensionsAndOleFramesLoad()
+    {
+        CADImage image = Load(".dxf", Dxf(Encoding.ASCII, 0, "SECTION", 2, "BLOCKS", 0, "BLOCK", 8, "0", 2, "*T1", 70, 1, 10, 0, 20, 0,
+            0, "LINE", 8, "0", 10, 0, 20, 0, 11, 60, 21, 0, 0, "LINE", 8, "0", 10, 0, 20, -20, 11, 60, 21, -20,
+            0, "TEXT", 8, "0", 10, 2, 20, -8, 40, 5, 1, "Cell", 0, "ENDBLK", 8, "0",
+            0, "BLOCK", 8, "0", 2, "*D1", 70, 1, 10, 0, 20, 0, 0, "ARC", 8, "0", 10, -50, 20, 50, 40, 35, 50, 0, 51, 90, 0, "ENDBLK", 8, "0",
+            0, "ENDSEC", 0, "SECTION", 2, "ENTITIES", 0, "LINE", 8, "0", 10, 0, 20, 0, 11, 10, 21, 10,
+            0, "ACAD_TABLE", 8, "0", 100, "AcDbBlockReference", 2, "*T1", 10, 100, 20, 100, 100, "AcDbTable", 11, 1, 21, 0, 91, 2, 92, 2, 1, "Cell",
+            0, "ARC_DIMENSION", 8, "0", 2, "*D1", 10, -50, 20, 50, 70, 37, 100, "AcDbArcDimension", 13, -15, 23, 50, 14, -50, 24, 85, 40, 0, 41, 1.57,
+            0, "OLE2FRAME", 8, "0", 70, 2, 10, 20, 20, 60, 11, 60, 21, 30, 71, 2, 90, 4, 310, "01020304", 1, "OLE", 0, "ENDSEC", 0, "EOF"));
+        Assert.Equal("CADLine CADAcadTable CADDimensionArc CADOLE2Frame", Names(image.Layouts[0].Entities));
+        CADAcadTable table = (CADAcadTable)image.Layouts[0].Entities[1];
+        Assert.Equal("CADLine CADLine CADText", Names(table.Block.Entities));
+        Assert.Equal(new double[] { 100, 80, 160, 100 }, Box(table.Box));
+        Assert.Equal(new double[] { 20, 30, 60, 60 }, Box(image.Layouts[0].Entities[3].Box));
+        Assert.Equal(new double[] { -50, 0, 160, 100 }, Box(image.Extents));
+    }
+
+    [Fact]
     public void HeaderCodePageDecodesText()
     {
         CADImage image = Load(".dxf", Dxf(Encoding.GetEncoding(1251), 0, "SECTION", 2, "HEADER", 9, "$DWGCODEPAGE", 3, "ANSI_1251", 9, "$CLAYER", 8, "СТЕНЫ",

@@ -387,6 +387,13 @@ namespace CadLoading
                 case "MTEXT": return New(new MTextLoader(), new CADMText());
                 case "INSERT": return New(new InsertReader(), new CADInsert());
                 case "DIMENSION": return New(new DimensionReader(), new CADDimension());
+                case "ARC_DIMENSION": return New(new DimensionReader(), new CADDimensionArc());
+                case "LARGE_RADIAL_DIMENSION": return New(new RadialDimensionReader(), new CADDimensionRadialLarge());
+                case "ACAD_TABLE": return New(new InsertReader(), new CADAcadTable());
+                case "OLE2FRAME": return New(new Ole2FrameLoader(), new CADOLE2Frame());
+                case "PDFUNDERLAY":
+                case "DWFUNDERLAY":
+                case "DGNUNDERLAY": return New(new NonDrawnReader(), new CADInsert());
                 case "HATCH": return New(new HatchLoader(), new CADHatch());
                 case "MPOLYGON": return New(new HatchLoader(), new CADMPolygon());
                 case "IMAGE": return New(new WipeoutReferenceLoader(), new CADImageEnt());
