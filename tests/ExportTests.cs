@@ -43,6 +43,21 @@ public class ExportTests
     }
 
     [Fact]
+    public void CgmKeepsABlockEdgeLyingOnTheDrawingsBorder()
+    {
+        CADImage image = Load(".dxf", Dxf(Encoding.ASCII, 0, "SECTION", 2, "BLOCKS", 0, "BLOCK", 8, "0", 2, "SQ", 10, 0, 20, 0,
+            0, "LINE", 8, "0", 10, 0, 20, 0, 11, 7.3, 21, 0, 0, "LINE", 8, "0", 10, 7.3, 20, 0, 11, 7.3, 21, 7.3,
+            0, "LINE", 8, "0", 10, 7.3, 20, 7.3, 11, 0, 21, 7.3, 0, "LINE", 8, "0", 10, 0, 20, 7.3, 11, 0, 21, 0, 0, "ENDBLK", 0, "ENDSEC",
+            0, "SECTION", 2, "ENTITIES", 0, "LINE", 8, "0", 10, 0.1, 20, 0.3, 11, 10.7, 21, 3.1,
+            0, "INSERT", 8, "0", 2, "SQ", 10, 13.1, 20, 1.7, 41, 2, 42, 2, 43, 1, 0, "ENDSEC", 0, "EOF"));
+        string file = Temp(".cgm");
+        new CADtoCGM(image).SaveToFile(file);
+        CADImage cgm = Load(file);
+        Assert.Equal(5, cgm.CurrentLayout.Entities.Count);
+        Assert.Contains(cgm.CurrentLayout.Entities.Cast<CADEntity>(), e => Math.Round(e.Box.left) == 32767 && Math.Round(e.Box.right) == 32767);
+    }
+
+    [Fact]
     public void HpglIsReadBackAtTheDrawingsSize()
     {
         string file = Temp(".plt");

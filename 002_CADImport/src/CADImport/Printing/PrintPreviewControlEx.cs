@@ -19,6 +19,23 @@ namespace CADImport.Printing {
     [DefaultProperty("Document")]
     public class PrintPreviewControlEx : Control {
 
+        /// <summary>
+        /// Pages previewed in the orientation they print: Mono's PreviewPrintController gives every page the paper's
+        /// portrait size, so each page is drawn here on a bitmap of the paper turned for landscape
+        /// </summary>
+        private class OrientedPreviewController : PreviewPrintController {
+            internal readonly System.Collections.Generic.List<PreviewPageInfo> Pages = new System.Collections.Generic.List<PreviewPageInfo>();
+
+            public override Graphics OnStartPage(PrintDocument document, PrintPageEventArgs e) {
+                PaperSize paper = e.PageSettings.PaperSize;
+                Size size = e.PageSettings.Landscape ? new Size(paper.Height, paper.Width) : new Size(paper.Width, paper.Height);
+                Pages.Add(new PreviewPageInfo(new Bitmap(size.Width, size.Height), size));
+                Graphics graphics = Graphics.FromImage(Pages[Pages.Count - 1].Image);
+                graphics.Clear(Color.White);
+                return graphics;
+            }
+        }
+
         private int columns;
         private bool ctlAntiAlias;
         private Point pagesOffset;
@@ -255,12 +272,12 @@ namespace CADImport.Printing {
                 this.pageInfo = new PreviewPageInfo[0];
             } else {
                 PrintController printController = this.printDoc.PrintController;
-                PreviewPrintController printController2 = new PreviewPrintController();
+                OrientedPreviewController printController2 = new OrientedPreviewController();
                 printController2.UseAntiAlias = this.ctlAntiAlias;
                 this.printDoc.PrintController = printController2;
                 try {
                     this.printDoc.Print();
-                    this.pageInfo = printController2.GetPreviewPageInfo();
+                    this.pageInfo = printController2.Pages.ToArray();
                     this.printDoc.PrintController = printController;
                 } catch {
                     this.Text = "Error on create document";

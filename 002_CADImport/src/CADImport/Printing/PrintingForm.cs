@@ -108,6 +108,10 @@ namespace CADImport.Printing
         internal int printableOffsetY;
         internal int pageWidthPixels;
         internal int pageHeightPixels;
+        /// <summary>
+        /// Поле страницы из диалога (numBoundsPage, дюймы) в точках устройства
+        /// </summary>
+        private int pageMargin;
         private CADImport.CADImportForms.LayerForm _layerForm;
         private bool _skipPagePaint;
         private Pen pnBorderPen;
@@ -404,8 +408,9 @@ namespace CADImport.Printing
             int iRx = GDIApi.GetDeviceCaps(hdc, 112);
             int iRy = GDIApi.GetDeviceCaps(hdc, 113);
             ev.Graphics.ReleaseHdc(hdc);
-            szs.Height = wR;
-            szs.Width = hR;
+            pageMargin = (int)((double)numBoundsPage.Value * ev.Graphics.DpiX);
+            szs.Height = wR - 2 * pageMargin;
+            szs.Width = hR - 2 * pageMargin;
             printableOffsetX = iRx;
             printableOffsetY = iRy;
             pageWidthPixels = hR;
@@ -589,16 +594,16 @@ namespace CADImport.Printing
             if (isPixel)
             {
                 return new RectangleF(
-                    LeftImagePos - _rSizePix.Left + printableOffsetX,
-                    TopImagePos - _rSizePix.Top + printableOffsetY,
+                    LeftImagePos - _rSizePix.Left + printableOffsetX + pageMargin,
+                    TopImagePos - _rSizePix.Top + printableOffsetY + pageMargin,
                     width,
                     height);
             }
             else
             {
                 return new RectangleF(
-                    LeftImagePos - _rSizePix.Left,
-                    TopImagePos - _rSizePix.Top,
+                    LeftImagePos - _rSizePix.Left + pageMargin,
+                    TopImagePos - _rSizePix.Top + pageMargin,
                     width,
                     height);
             }
