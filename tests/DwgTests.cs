@@ -37,7 +37,11 @@ public class DwgTests
         Assert.Equal("BLOCK1", ((CADInsert)image.CurrentLayout.Entities[6]).Block.Name);
         Assert.Equal(3, ((CADPolyLine)image.CurrentLayout.Entities[10]).Entities.Count);
         Assert.Equal(9.0, image.Converter.ActiveVPort.ViewHeight);
-        Assert.Equal(new[] { 0.929, 0, 9.091, 9.276 }, Box(image.Extents));
+        Assert.Equal(new[] { 0.929, 0, 9.091, 9.127 }, Box(image.Extents));
+        // the dimension is drawn from the block the file holds, as the same drawing's DXF draws it
+        Func<CADImage, string> dimension = i => string.Join(" ", ((CADInsert)i.CurrentLayout.Entities.Cast<CADEntity>().Last()).Block.Entities
+            .Cast<CADEntity>().Select(e => e.GetType().Name + Box(e.Box, 2).Sum()));
+        Assert.Equal(dimension(Helpers.Load(Dwg("r11_entities-2d.dxf"))), dimension(image));
     }
 
     [Fact]

@@ -99,6 +99,19 @@ public class WebCADCommandTests
     }
 
     [Fact]
+    public void PlanViewAfterAFlatFrontViewIsFittedAgain()
+    {
+        string id = Open("sample.dxf");
+        Json("fittowindow", id);
+        Json("view", id, "mode=2");
+        // the drawing (200 x 120, centre (100, 60)) at about the fitted scale and place, not a dot
+        double[] m = Matrix(Json("view", id, "mode=0")).Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Assert.InRange(m[0], 3.9, 4.0);
+        Assert.InRange(100 * m[0] + m[12], 390, 410);
+        Assert.InRange(60 * m[5] + m[13], 290, 310);
+    }
+
+    [Fact]
     public void LayersAreSwitchedOffAndRecoloured()
     {
         string id = Open("sample.dxf");

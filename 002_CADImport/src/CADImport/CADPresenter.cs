@@ -247,8 +247,13 @@ namespace CADImport
         private void SetRotation(CADMatrix value)
         {
             rotation = value;
-            if (!DRect.IsBadRect(ccb))
-                ApplyScale((RectangleF)ccb, ref cbw.matrix);
+            DRect area = ccb;
+            double side = Math.Max(area.Width, area.Height);
+            // плоский вид (ребром) не занимает области: берется квадрат с его стороной
+            if (Math.Min(area.Width, area.Height) < 1.0)
+                area.Inflate((side - area.Width) / 2.0, (side - area.Height) / 2.0);
+            if (!DRect.IsBadRect(area))
+                ApplyScale((RectangleF)area, ref cbw.matrix);
             DoDrawMatrixChanged(this);
         }
 

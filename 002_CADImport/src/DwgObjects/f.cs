@@ -62,6 +62,11 @@ namespace DwgObjects
 			{
 				dim.TextRotation = Reader.ReadAngle();
 			}
+			// блок размера есть в файле: размер выводится им (32), а не строится заново
+			if (dim.Block != null)
+			{
+				dim.Flags |= 32;
+			}
 		}
 	}
 }
