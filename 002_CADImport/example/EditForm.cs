@@ -45,7 +45,13 @@ namespace Example
             creator.GetRealPointEvent += (x, y, snap) => image.GetCADCoords(x, y);
             trim = new TrimTool(image, box);
             ToolsSettings.SingleTrim = true;
-            grid.PropertyValueChanged += (s, e) => box.Invalidate();
+            grid.PropertyValueChanged += (s, e) =>
+            {
+                // the grips follow the edited entity
+                image.ClearMarkers();
+                image.Selector.DoSelectEntities(image.SelectedEntities);
+                box.Invalidate();
+            };
             ToolStrip tools = new ToolStrip();
             tools.Items.Add("Line", null, (s, e) => creator.EnableCreator(CreatorType.Line));
             tools.Items.Add("Circle", null, (s, e) => creator.EnableCreator(CreatorType.Circle));

@@ -979,6 +979,7 @@ namespace CADImport
                     ApplyMaterial();
                 }
                 DrawEnt("CAD Import .NET - evaluation only");
+                DrawMarkers();
                 AfterDraw(drawRect);
 
             }
@@ -995,6 +996,25 @@ namespace CADImport
 
         internal override void SetClipRectangle(DRect rect, RectangleF clipRect)
         {
+        }
+
+        /// <summary>
+        /// Grips of the selected entities over the drawing: squares of 8 device points, as Marker.Paint draws them with GDI+
+        /// (its picture lies under the OpenGL window)
+        /// </summary>
+        private void DrawMarkers()
+        {
+            GL.glDisable(EnableCap.DepthTest);
+            foreach (CADCollection<Professional.Marker> markers in cbo.Selector.Markers.Values)
+                foreach (Professional.Marker marker in markers)
+                {
+                    Vector3d p = GetPoint(marker.Point);
+                    Vector3d[] square = { new Vector3d(p.X - 4, p.Y - 4, p.Z), new Vector3d(p.X + 4, p.Y - 4, p.Z),
+                        new Vector3d(p.X + 4, p.Y + 4, p.Z), new Vector3d(p.X - 4, p.Y + 4, p.Z) };
+                    DrawVertexArray(square, BeginMode.Quads, BeginMode.Undefined, new Color4(marker.Selected ? Color.Tomato : Color.Yellow));
+                    DrawVertexArray(square, BeginMode.LineLoop, BeginMode.Undefined, new Color4(Color.Blue));
+                }
+            GL.glEnable(EnableCap.DepthTest);
         }
 
         /// <summary>

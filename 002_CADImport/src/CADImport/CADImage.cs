@@ -257,6 +257,7 @@ namespace CADImport
             get { return painter; }
             set
             {
+                (value ?? gdiPainter).IsDrawOnBitMap = painter.IsDrawOnBitMap;
                 painter = value ?? gdiPainter;
                 painter.cbo = this;
             }
@@ -286,6 +287,13 @@ namespace CADImport
             if (!SkipMMtoPixel)
                 SetNewMMToPixel(g);
             painter.Draw(g, rect, null);
+            if (painter != gdiPainter)
+            {
+                // выбор, маркеры и привязка идут через рисовальщик GDI+: ему передаются g и вид рисовальщика (ось Y вниз)
+                gdiPainter.DrawTarget = g;
+                gdiPainter.DrawMatrix = painter.DrawMatrix * new CADMatrix(new DPoint(1, -1, -1),
+                    new DPoint(0, painter.viewportRect.top + painter.viewportRect.bottom, 0));
+            }
             DrawSelection(g);
         }
 

@@ -33,7 +33,7 @@ namespace App.Registration
                 p.picker = picker;
                 p.cbo = image;
                 p.cbi = image.Painter.Settings;
-                p.cbw.matrix = (CADMatrix)image.Painter.DrawMatrix.Clone();
+                p.cbw.matrix = (CADMatrix)image.CAD2DPainter.DrawMatrix.Clone();
                 p.caf = picker.Graph;
                 p.viewportRect = new DRect(0.0, picker.Size.Height, picker.Size.Width, 0.0);
                 p.SetSpecialparameters();
