@@ -294,17 +294,8 @@ namespace CADImport.Export.DirectCADtoDXF
                                 l.AddRange(d.lines);
                             return l.ToArray();
                         }).ToArray();
-                    export.Add(() =>
-                    {
-                        int color = DXFExport.ColorToDXF(e.Color);
-                        export.Entity("HATCH", e.Layer == null ? "0" : e.Layer.Name, color, null);
-                        export.TrueColor(e.Color, color);
-                        export.Hatch(lines == null ? "SOLID" : pattern.HatchName, hatch.Boundaries.Count, () =>
-                        {
-                            foreach (CADCollection<CAD2DPoint> loop in hatch.Boundaries)
-                                export.PolyLoop(loop.SelectMany(p => new[] { p.X, p.Y }).ToList());
-                        }, lines);
-                    });
+                    Hatch(e, lines == null ? "SOLID" : pattern.HatchName,
+                        hatch.Boundaries.Select(loop => loop.SelectMany(p => new[] { p.X, p.Y }).ToList()).ToList(), lines);
                     break;
                 default:
                     if (e is CADInsert)
@@ -437,20 +428,24 @@ namespace CADImport.Export.DirectCADtoDXF
         {
             List<CADCollection<DPoint>> loops = flat.Loops();
             if (flat.IsFilled())
-                export.Add(() =>
-                {
-                    int color = DXFExport.ColorToDXF(flat.Color);
-                    export.Entity("HATCH", flat.Layer == null ? "0" : flat.Layer.Name, color, null);
-                    export.TrueColor(flat.Color, color);
-                    export.Hatch("SOLID", loops.Count, () =>
-                    {
-                        foreach (CADCollection<DPoint> loop in loops)
-                            export.PolyLoop(loop.SelectMany(p => new[] { p.X, p.Y }).ToList());
-                    }, null);
-                });
+                Hatch(flat, "SOLID", loops.Select(loop => loop.SelectMany(p => new[] { p.X, p.Y }).ToList()).ToList(), null);
             else
                 foreach (CADCollection<DPoint> loop in loops)
                     Polyline(flat, loop, false);
+        }
+
+        /// <summary>
+        /// HATCH in e's colour on e's layer: the pattern (null lines: solid) over the boundary loops of x, y pairs
+        /// </summary>
+        private void Hatch(CADEntity e, string pattern, List<List<double>> loops, double[][] lines)
+        {
+            export.Add(() =>
+            {
+                int color = DXFExport.ColorToDXF(e.Color);
+                export.Entity("HATCH", e.Layer == null ? "0" : e.Layer.Name, color, null);
+                export.TrueColor(e.Color, color);
+                export.Hatch(pattern, loops.Count, () => loops.ForEach(export.PolyLoop), lines);
+            });
         }
 
         /// <summary>
