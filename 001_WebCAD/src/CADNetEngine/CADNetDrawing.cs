@@ -306,7 +306,7 @@ namespace CADNetEngine
 
         public override void GetBox(out double[] min, out double[] max)
         {
-            DRect box = cadImage.CurrentLayout.Box;
+            DRect box = cadImage.CurrentLayout == null ? cadImage.Extents : cadImage.CurrentLayout.Box;
             min = new double[] { box.left, box.bottom, box.z1 };
             max = new double[] { box.right, box.top, box.z2 };
         }
