@@ -254,6 +254,8 @@ namespace WebCAD
             }
             set
             {
+                if (EntLayer == null && value != null)
+                    this.EntLayer = new SGXMLLayer();
                 if (EntLayer != null)
                     this.EntLayer.EntName = value;
             }
