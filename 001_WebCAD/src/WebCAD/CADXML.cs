@@ -78,6 +78,9 @@ namespace WebCAD
                     writer.WriteStartElement(i.Value.Name);
                 //attrs
                 foreach (KeyValuePair<String, Object> first in i.Value.Attr)
+                    if (!(first.Value is IXmlSerializable))
+                        writer.WriteAttributeString(first.Key, Convert.ToString(first.Value));
+                foreach (KeyValuePair<String, Object> first in i.Value.Attr)
                 {
                     if (first.Value is IXmlSerializable)
                     {
@@ -85,8 +88,6 @@ namespace WebCAD
                         (first.Value as IXmlSerializable).WriteXml(writer);
                         writer.WriteEndElement();
                     }
-                    else
-                        writer.WriteAttributeString(first.Key, Convert.ToString(first.Value));
                 }
                 //nodes   
                 i.Value.WriteXml(writer);
@@ -283,7 +284,7 @@ namespace WebCAD
             if (!String.IsNullOrEmpty(xml))
             {
                 XmlNode node = GetDocumentNode(xml, "bradedor/Results/Result/Output/@Result");
-                return node.InnerText;
+                return node != null ? node.InnerText : null;
             }
             return null;
         }
