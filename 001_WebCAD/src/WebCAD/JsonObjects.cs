@@ -237,7 +237,7 @@ namespace WebCAD
 
       // simple nodes
       if (this.Text != null || this.font != null)
-        if (!this.Text.Contains("\n"))
+        if (this.Text == null || !this.Text.Contains("\n"))
             return JsonCADObjectClass.Text;
         else
             return JsonCADObjectClass.MText;

@@ -330,7 +330,7 @@ namespace CADImport.Export.DirectCADtoDXF
             Head(attdef == null ? "TEXT" : attdef is CADAttrib ? "ATTRIB" : "ATTDEF", "AcDbText", text);
             export.P(10, text.Point);
             export.L(40, text.Height);
-            export.G(1, text.Text);
+            export.G(1, text.Text ?? string.Empty);
             export.G(50, text.Rotation);
             if (text.XScale != 0 && text.XScale != 1)
                 export.G(41, text.XScale);
