@@ -256,7 +256,7 @@ namespace WebCAD
     public string Layer 
     { 
       get { return (EntLayer == null) ? null : EntLayer.Name; } 
-      set { if (EntLayer != null) EntLayer.Name = value;  }
+      set { if (EntLayer == null && value != null) EntLayer = new SGXMLLayer(); if (EntLayer != null) EntLayer.Name = value;  }
     }
 
     /// <summary>
@@ -486,7 +486,7 @@ namespace WebCAD
     public string Layer 
     { 
       get { return (EntLayer == null) ? null : EntLayer.Name; } 
-      set { if (EntLayer != null) EntLayer.Name = value;  }
+      set { if (EntLayer == null && value != null) EntLayer = new SGXMLLayer(); if (EntLayer != null) EntLayer.Name = value;  }
     }
 
     /// <summary>
@@ -505,7 +505,11 @@ namespace WebCAD
     /// Getter and Setter of TextStyleName attribute value 
     /// </summary>
     [XmlAttribute("StyleName")]
-    public string TextStyleName { get { return this.pStyle.StyleName; } set { this.pStyle.StyleName = value; } }
+    public string TextStyleName
+    {
+      get { return (this.pStyle == null) ? null : this.pStyle.StyleName; }
+      set { if (this.pStyle == null) this.pStyle = new SGXMLStyle(); this.pStyle.StyleName = value; }
+    }
 
     /// <summary>
     /// Exporting MText entity to CADImport entity.
@@ -606,7 +610,7 @@ namespace WebCAD
     public string Layer 
     {
       get { return (EntLayer == null) ? null : EntLayer.Name; } 
-      set { if (EntLayer != null) EntLayer.Name = value;  }
+      set { if (EntLayer == null && value != null) EntLayer = new SGXMLLayer(); if (EntLayer != null) EntLayer.Name = value;  }
     }
 
     /// <summary>
@@ -668,7 +672,11 @@ namespace WebCAD
     /// Getter and Setter of TextStyleName attribute value 
     /// </summary>
     [XmlAttribute("StyleName")]
-    public string TextStyleName { get { return this.pStyle.StyleName; } set { this.pStyle.StyleName = value; } }
+    public string TextStyleName
+    {
+      get { return (this.pStyle == null) ? null : this.pStyle.StyleName; }
+      set { if (this.pStyle == null) this.pStyle = new SGXMLStyle(); this.pStyle.StyleName = value; }
+    }
 
     /// <summary>
     /// Exporting Text entity to CADImport entity.
@@ -685,6 +693,10 @@ namespace WebCAD
       txt.Text = Text;
       txt.Height = Height;
       txt.Point = new DPoint(EntPoint.X, EntPoint.Y, EntPoint.Z);
+      txt.Point1 = new DPoint(EntPoint1.X, EntPoint1.Y, EntPoint1.Z);
+      txt.Rotation = (float)Rotation;
+      txt.HAlign = (byte)HAlign;
+      txt.VAlign = (byte)VAlign;
       loader.LoadAndAddEntity(txt);
     }
 
@@ -834,9 +846,18 @@ namespace WebCAD
     {
       pStyleList.Clear();
       pEntities.Clear();
+      _assignEntities(newEntities);
+    }
+
+    /// <summary>
+    /// Gathering entities from given list without clearing stored ones
+    /// </summary>
+    /// <param name="newEntities">List of entities.</param>
+    private void _assignEntities(List<SGXMLEntity> newEntities)
+    {
       foreach (SGXMLEntity ent in newEntities)
         if (ent is SGXMLGroup)
-          assignFormEntitiesList(((SGXMLGroup)ent).getSubEntities());
+          _assignEntities(((SGXMLGroup)ent).getSubEntities());
         else if (ent is SGXMLStyle)
           pStyleList.Add((SGXMLStyle)ent);
         else
