@@ -110,7 +110,11 @@ namespace WebCAD
             }
             finally
             {
-                push_wrap(wrap);
+                lock (m_pool_locker)
+                {
+                    if (m_pool.Count == 0)
+                        push_wrap(wrap);
+                }
             }
         }
         public void UpdateStream(sgStreamWrapper wrapper,
