@@ -96,7 +96,10 @@ namespace WebCAD
             bool firstLine = true;
             do
             {
-                sLine = this.m_reader.ReadLine().Trim();
+                sLine = this.m_reader.ReadLine();
+                if (sLine == null)
+                    break;
+                sLine = sLine.Trim();
                 if (!String.IsNullOrEmpty(sLine))
                 {
                     if (firstLine && sLine.StartsWith("[MESSAGEBEGIN]"))
