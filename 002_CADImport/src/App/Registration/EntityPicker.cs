@@ -67,7 +67,7 @@ namespace App.Registration
 			get	{ return transparent_searchAreaRadius; }
 			set
 			{
-				if (value < 0)
+				if (value >= 0)
 					transparent_searchAreaRadius = value;
 				else
 					transparent_searchAreaRadius = 6;
@@ -222,8 +222,8 @@ namespace App.Registration
 		/// </summary>
 		protected void CopyRegion(System.Drawing.Point target, System.Drawing.Point size, System.Drawing.Point source)
 		{
-			Rectangle srcRect = new Rectangle(source.X, source.Y, source.X + size.X, source.Y + size.Y);
-			Rectangle destRect = new Rectangle(target.X, target.Y, target.X + size.X, target.Y + size.Y);
+			Rectangle srcRect = new Rectangle(source.X, source.Y, size.X, size.Y);
+			Rectangle destRect = new Rectangle(target.X, target.Y, size.X, size.Y);
 			Graph.DrawImage(bitmap, destRect, srcRect, GraphicsUnit.Pixel);
 		}
 		#endregion
@@ -510,6 +510,8 @@ namespace App.Registration
 				for (lx = x - transparent_searchAreaRadius; lx <= xr; lx++)
 					for (ly = y - transparent_searchAreaRadius; ly <= yr; ly++)
 					{
+						if (lx < 0 || ly < 0 || lx >= bitmap.Width || ly >= bitmap.Height)
+							continue;
 						int ind = ColorToIndex(bitmap.GetPixel(lx, ly));
 						if (ind > -1 && ind < entitiesArray.Count)
 						{
