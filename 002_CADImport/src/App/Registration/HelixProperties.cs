@@ -21,7 +21,7 @@ namespace App.Registration
 
         private void OnStartPointChanged(Point3D point)
         {
-            ((CADHelix)entity).Point = new DPoint(point.X, point.Y, point.Z);
+            ((CADHelix)entity).Start = new DPoint(point.X, point.Y, point.Z);
             ApplyChanges();
         }
 
@@ -61,7 +61,7 @@ namespace App.Registration
         {
             get
             {
-                return new Point3D(((CADHelix)entity).Start);
+                return startPoint;
             }
         }
 
