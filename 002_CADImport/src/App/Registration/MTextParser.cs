@@ -1948,10 +1948,13 @@ namespace App.Registration
 
         private void ApplyLevelFont(CADText text, int level)
         {
-            CADText levelText = (CADText) this.dest.Entities[level];
-            if ((this.levels.Count > 0) && (levelText != null))
+            if (this.levels.Count > 0)
             {
                 level = (int) this.levels[this.levels.Count - 1];
+            }
+            CADText levelText = ((level > -1) && (level < this.dest.Count)) ? (CADText) this.dest.Entities[level] : null;
+            if ((this.levels.Count > 0) && (levelText != null))
+            {
                 text.BaseHeight = levelText.BaseHeight;
                 text.FontNameRaw = levelText.FontNameRaw;
                 text.ajw.X = levelText.ajw.X;
@@ -2322,7 +2325,7 @@ namespace App.Registration
             }
             string s = this.stringVal.Substring(this.index + 1, end - this.index - 1);
             int last = s.Length - 1;
-            if (!char.IsDigit(s[last]))
+            if ((last >= 0) && !char.IsDigit(s[last]))
             {
                 s = s.Remove(last, 1);
             }
