@@ -54,7 +54,8 @@ namespace App.Registration
             vertices[3].RoundCoordinates();
             for (int i = 0; i < 4; i++)
             {
-                vertices[i].ChangeValue += new PointValueChange(OnVertexChanged);
+                short index = (short)i;
+                vertices[i].ChangeValue += new PointValueChange(delegate(Point3D p) { currentVertex = index; OnVertexChanged(p); });
             }
         }
 
