@@ -228,7 +228,7 @@ namespace App.Registration
 			int j;
 			int k;
 			int startKnotInd;
-			double[,] Q = new double[9,9];
+			double[,] Q = new double[10,10];
 			double[] static_knot_buffer = new double[18];
 
 			startKnotInd = startKnotIndex - degree + 1;
