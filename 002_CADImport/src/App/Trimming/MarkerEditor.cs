@@ -808,7 +808,7 @@ namespace App.Trimming
             RedoClass rc = (RedoClass)RedoCollection[index];
 
             RedoClass rcc = null;
-            if (IsInsertRecord(RedoCollection, index, ref rcc))
+            if (index > 0 && IsInsertRecord(RedoCollection, index, ref rcc))
             {
                 RedoRecord(rcc, index);
                 RedoClass rcc2 = (RedoClass)RedoCollection[index - 1];
