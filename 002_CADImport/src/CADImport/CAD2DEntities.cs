@@ -286,6 +286,7 @@ namespace CADImport
             var res = new CAD2DEllipse();
             res.CopyFrom(this);
             res.majorAxisEnd = majorAxisEnd;
+            res.BuildPoints();
             return res;
         }
         internal override double NormalizeParam(double value)
