@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.Drawing;
+using System.Globalization;
 
 namespace CADImport {
 	#region CADACISEntity
@@ -459,8 +460,7 @@ namespace CADImport {
 				this.token = this.buffer.Substring(this.position, this.separatorPos - this.position);
 				this.position = this.separatorPos + 1;
 			} while ((this.token.Length == 0) && (this.position < this.buffer.Length));
-			value = this.ParseDouble(this.token, -1);
-			if (value == -1) {
+			if (!Double.TryParse(this.token, NumberStyles.Float | NumberStyles.AllowThousands, CADConst.bno, out value)) {
 				value = 0;
 				return 1;
 			}
@@ -537,7 +537,7 @@ namespace CADImport {
 					do {
 						count = 0;
 						this.controlPoint = new DPoint();
-						for (value = 0; (count < 3) && (0 == this.NextNumber(ref value)); count++, value = this.controlPoint[count]) {
+						for (value = 0; (count < 3) && (0 == this.NextNumber(ref value)); count++) {
 							this.controlPoint[count] = value;
 						}
 						if (count < 3) {
