@@ -399,7 +399,7 @@ namespace CADImport
 		this.BuildBoundaryPoints( j );
 
 		j = 0;
-		while ((j < this.boundaryData.Count) && ((this.boundaryData[ j ] != null) && (this.boundaryData[ j ].Count > 0)))
+		while ((j < this.boundaryData.Count) && (this.boundaryData[ j ] != null))
 		{
 			this.currentBoundary = this.boundaryData[ j ];
 			if (this.currentBoundary.IsNotUse || this.currentBoundary.Count == 0)
