@@ -397,7 +397,7 @@ namespace CADImport
 				{
 					outsideHorizontal = true;
 				}
-				else
+				else if (value == 0)
 				{
 					insideHorizontal = true;
 					outsideHorizontal = true;
@@ -650,6 +650,11 @@ namespace CADImport
 			{
 				CADDimension dimension = source as CADDimension;
 				this.overrides = dimension.overrides;
+				if (dimension.overrideStyle != null)
+				{
+					this.overrideStyle = new CADDimensionStyle();
+					this.overrideStyle.AssignEntity(dimension.overrideStyle);
+				}
 				this.defPoint = dimension.defPoint;
 				this.style = dimension.style;
 				this.flags = dimension.flags;
@@ -926,9 +931,16 @@ namespace CADImport
 				{
 					angle = 6.283185307179586 - angle;
 				}
-				else if (dx < 0 && dy > 0)
+				else if (dx > 0 && dy < 0)
 				{
 					angle = 3.141592653589793 - angle;
+				}
+				else if (dx > 0 && dy > 0)
+				{
+					angle = 3.141592653589793 + angle;
+				}
+				else if (dx < 0 && dy < 0)
+				{
 				}
 				else
 				{
@@ -1628,7 +1640,7 @@ namespace CADImport
 			}
 			if (value < -1E-06)
 			{
-				return 1;
+				return -1;
 			}
 			return -1;
 		}

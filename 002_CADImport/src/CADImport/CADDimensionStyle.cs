@@ -233,6 +233,7 @@ namespace CADImport
             {
                 CADDimensionStyle asource = source as CADDimensionStyle;
                 Name = asource.Name;
+                dimStyleVars = asource.dimStyleVars;
                 ArrowSize = asource.ArrowSize;
                 ExtLineOffset = asource.ExtLineOffset;
                 ExtLineExt = asource.ExtLineExt;
