@@ -258,7 +258,7 @@ namespace CADImport
                 Bitmap bmp = img.Picture as Bitmap;
                 Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
 
-                BitmapData bitmapData = bmp.LockBits(rect, ImageLockMode.ReadOnly, bmp.PixelFormat);
+                BitmapData bitmapData = bmp.LockBits(rect, ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
                 GL.glTexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgb8, bitmapData.Width, bitmapData.Height, 0,
                     OpenGL.PixelFormat.Bgr, OpenGL.PixelType.UnsignedByte, bitmapData.Scan0);
@@ -279,6 +279,8 @@ namespace CADImport
                 GL.glTexCoord2d(0.0, 0.0);
                 GL.glEnd();
                 bmp.UnlockBits(bitmapData);
+                GL.glDeleteTextures(1, textureNames);
+                GL.glDisable(EnableCap.Texture2D);
             }
         }
 
@@ -798,8 +800,8 @@ namespace CADImport
             if (Ratio > 1)
             {
                 double centerY = (box.top + box.bottom) / 2;
-                box.top = centerY + box.Width * sizeRatio / 2;
-                box.bottom = centerY - box.Width * sizeRatio / 2;
+                box.top = centerY + box.Width / sizeRatio / 2;
+                box.bottom = centerY - box.Width / sizeRatio / 2;
             }
             else
             {
@@ -879,8 +881,8 @@ namespace CADImport
                 projectionChanged = false;
                 GL.glLightModelfv(LightModelParameter.LightModelAmbient, globalAmbientLight);
                 GL.glLightModelf(LightModelParameter.LightModelLocalViewer, 0.3f);
-                float[] light1Position = new float[3] { (float)(cbo.abd.X - ((2 * radius) / 3.0)), (float)(cbo.abd.Y + ((2 * radius) / 3.0)), (float)(cbo.abd.Z - 2 * radius) };
-                float[] light2Position = new float[3] { (float)(cbo.abd.X - radius), (float)(cbo.abd.Y + radius), (float)(cbo.abd.Z - 2 * radius) };
+                float[] light1Position = new float[4] { (float)(cbo.abd.X - ((2 * radius) / 3.0)), (float)(cbo.abd.Y + ((2 * radius) / 3.0)), (float)(cbo.abd.Z - 2 * radius), 1f };
+                float[] light2Position = new float[4] { (float)(cbo.abd.X - radius), (float)(cbo.abd.Y + radius), (float)(cbo.abd.Z - 2 * radius), 1f };
                 //ambient, diffuse and specular coefficients of the light
                 GL.glLightfv(LightName.Light0, LightParameter.Ambient, ambientLight);
                 GL.glLightfv(LightName.Light0, LightParameter.Specular, specularLight);

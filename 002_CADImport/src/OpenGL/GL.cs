@@ -51,6 +51,7 @@ namespace OpenGL
         [DllImport(OpenGL32)] public static extern void glGetDoublev(GetPName pname, [Out] double[] data);
         [DllImport(OpenGL32)] public static extern void glGenTextures(int n, [Out] uint[] textures);
         [DllImport(OpenGL32)] public static extern void glBindTexture(TextureTarget target, uint texture);
+        [DllImport(OpenGL32)] public static extern void glDeleteTextures(int n, [In] uint[] textures);
         [DllImport(OpenGL32, EntryPoint = "glTexParameterf")] public static extern void glTexParameter(TextureTarget target, TextureParameterName pname, float param);
         [DllImport(OpenGL32)] public static extern void glTexImage2D(TextureTarget target, int level, PixelInternalFormat internalformat, int width, int height, int border, PixelFormat format, PixelType type, IntPtr pixels);
         [DllImport(OpenGL32)] public static extern void glBegin(BeginMode mode);
