@@ -474,7 +474,7 @@ namespace CADImport
                 else
                     distStart = (float)Norm(pt2, basePt);
 
-                if (basePt.X > start.X || basePt.Y > pt2.Y)
+                if (basePt.X > start.X || basePt.X > pt2.X)
                 {
                     steps = SGLines.ToInt(distStart / patternLen) + 1;
                     basePt.X = basePt.X - patternLen * steps;
@@ -755,9 +755,11 @@ namespace CADImport
                         if (Os.Count != 0)
                         {
                             I = (int)Math.Floor(patternDataItems[iii].lineAngle / 360f);
+                            CADCollection<double> dashLines = patternDataItems[iii].lines;
                             if (((patternDataItems[iii].lineAngle) - (I * 360)) >= 180)
                             {
-                                patternDataItems[iii].lines.Reverse();
+                                dashLines = (CADCollection<double>)dashLines.Clone();
+                                dashLines.Reverse();
                             }
 
                             p1.Z = 0;
@@ -776,7 +778,7 @@ namespace CADImport
 
                                 if (patternDataItems[iii].lines.Count > 1)
                                 {
-                                    HatchLine(patternDataItems[iii].lines, p1, p2, ptBase, SingPts);
+                                    HatchLine(dashLines, p1, p2, ptBase, SingPts);
                                     IncLinesLimit(24 * SingPts.Count);
                                     for (k = 0; k < SingPts.Count; k++)
                                     {
