@@ -438,10 +438,10 @@ namespace CADImport
 				Flags = EE.Flags;
 				Justify = EE.Justify;
 				sla.Clear();
-				for (int i = 0; i < EE.Count; i++)
+				for (int i = 0; i < EE.Items.Count; i++)
 				{
 					MVertex vert = new MVertex();
-					vert.AssignEntity(EE.Entities[i]);
+					vert.AssignEntity(EE.Items[i]);
 					AddEntity(vert);
 				}
 			}
