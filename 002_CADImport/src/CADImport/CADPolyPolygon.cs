@@ -42,6 +42,10 @@ namespace CADImport
 			CADPolyPolygon polyPolygon = (CADPolyPolygon) source;
 			this.CurrentBox = polyPolygon.CurrentBox;
 			this.fillColor = polyPolygon.fillColor;
+			this.FillHatchesEnabled = polyPolygon.FillHatchesEnabled;
+			this.HasNonCollinearPoints = polyPolygon.HasNonCollinearPoints;
+			if (polyPolygon.BoundaryIds != null)
+				this.BoundaryIds = new System.Collections.Generic.List<int>(polyPolygon.BoundaryIds);
 			if (polyPolygon.BoundaryLoops != null)
 				this.BoundaryLoops = ( CADCollection<CADCollection<CAD2DPoint>> ) polyPolygon.BoundaryLoops.Clone();
 			this.NormalizedBox = polyPolygon.NormalizedBox;
