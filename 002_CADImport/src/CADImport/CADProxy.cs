@@ -245,7 +245,7 @@ namespace CADImport
 			if (source is CADOLE2Frame)
 			{
 				CADOLE2Frame lw = source as CADOLE2Frame;
-				this.metafile = lw.metafile;
+				this.metafile = lw.metafile == null ? null : (Metafile)lw.metafile.Clone();
 				this.Oleasp = lw.Oleasp;
 				if (lw.storedBytes != null) {storedBytes.AddRange(lw.storedBytes);}
 				if (lw.rawBytes != null) {rawBytes.AddRange(lw.rawBytes);}
@@ -313,18 +313,18 @@ namespace CADImport
 				}
 				if (!C.gw.Succeeded(C.gw.StgOpenStorageOnILockBytes(lockBytes, null, C.gw.STGM_READWRITE | C.gw.STGM_SHARE_EXCLUSIVE, IntPtr.Zero, 0, out strg)))
 				{
-					Marshal.FreeHGlobal(ptr);
+					ReleaseComObjects();
 					return;
 				}
 				if (!C.gw.Succeeded(C.gw.OleLoad(strg, ref gd, site, out oleObject )))
 				{
-					Marshal.FreeHGlobal(ptr);
+					ReleaseComObjects();
 					return;
 				}
 			}
 			catch (System.Exception )
 			{
-				Marshal.FreeHGlobal(ptr);
+				if (lockBytes == null) Marshal.FreeHGlobal(ptr); else ReleaseComObjects();
 				return;
 			}
 			if (oleObject == null) {return;}
@@ -348,15 +348,17 @@ namespace CADImport
 		}
 		private void Release(object ao1)
 		{
-			if (oleObject != null) 
-				Marshal.ReleaseComObject(oleObject);
-			oleObject = null;
+			if (ao1 != null) 
+				Marshal.ReleaseComObject(ao1);
 		}
 		internal void ReleaseComObjects()
 		{
 			Release(oleObject);
+			oleObject = null;
 			Release(strg);
+			strg = null;
 			Release(lockBytes);
+			lockBytes = null;
 		}
 
 	}
