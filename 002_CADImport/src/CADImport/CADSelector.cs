@@ -211,7 +211,7 @@ namespace CADImport
             ProcessSelect(clearSelCollection);
             
             CADEntity e;
-            for(int i=0; i<image.model.Entities.Count; i++)
+            for(int i=0; i<image.CurrentLayout.Entities.Count; i++)
             {
                 e = image.CurrentLayout.Entities[i];
                 if((e is TextEntity) == false)
@@ -359,7 +359,7 @@ namespace CADImport
             CADEntity ent = null;
             if (entityCollection ==null) 
                 return null;
-            Region allReg = new Region();
+            Region allReg = new Region(Rectangle.Empty);
             for(int i =0; i< entityCollection.Count; i++)
             {
                 ent = entityCollection[i];
@@ -379,7 +379,7 @@ namespace CADImport
             CADEntity ent = null;
             if (entityCollection ==null) 
                 return null;
-            Region allReg = new Region();
+            Region allReg = new Region(Rectangle.Empty);
             for(int i =0; i< entityCollection.Count; i++)
             {
                 ent = (CADEntity)entityCollection.GetByIndex(i);
