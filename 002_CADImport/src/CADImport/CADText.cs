@@ -346,18 +346,10 @@ namespace CADImport
 		{
 			set
 			{
-				if ((value & FontStyle.Bold) != 0)
-				{
-					IsBold = true;
-				}
-				if ((value & FontStyle.Italic) != 0)
-				{
-					IsItalic = true;
-				}
-				if ((value & FontStyle.Underline) != 0)
-				{
-					IsUnderline = true;
-				}
+				IsBold = (value & FontStyle.Bold) != 0;
+				IsItalic = (value & FontStyle.Italic) != 0;
+				IsUnderline = (value & FontStyle.Underline) != 0;
+				IsStrikeout = (value & FontStyle.Strikeout) != 0;
 			}
 			get
 			{
@@ -1046,7 +1038,7 @@ namespace CADImport
 			double num3 = Math.Sin(num);
 			double num4 = 0.5 * (1.0 / Center.bulge - Center.bulge);
 			double x = (Center.x + End.x - num4 * (Center.y - End.y)) * 0.5;
-			double y = (Center.y + End.y - num4 * (Center.x - End.x)) * 0.5;
+			double y = (Center.y + End.y + num4 * (Center.x - End.x)) * 0.5;
 			double x2 = End.x;
 			double y2 = End.y;
 			SHXVertex SourcePoint = default(SHXVertex);
@@ -1113,11 +1105,15 @@ namespace CADImport
 				matr *= SHXMatrix;
 				matr *= secondTransMatr;
 				bool pos2D = lineDist == null;
+				aLst = new CADCollection<DPoint>();
+				ALstLst.Add(aLst);
 				if (pos2D)
 				{
-					aLst = new CADCollection<DPoint>();
-					ALstLst.Add(aLst);
 					AddTransformedPoint(aLst, matr, CADCollection2[0].pos);
+				}
+				else
+				{
+					AddTransformedPoint(aLst, matr, CADCollection2[0]);
 				}
 				for (int i = 1; i < CADCollection2.Count; i++)
 				{
@@ -2007,14 +2003,14 @@ namespace CADImport
 				}
 				break;
 			}
-			if (aWidth > 0f && horizontalAlign > 2 && horizontalAlign < 6)
+			if (aWidth > 0f && (horizontalAlign == 3 || horizontalAlign == 5))
 			{
 				point = ajw;
 				DPoint aSource2D = new DPoint(InsertionPoint.X - ajw.X, InsertionPoint.Y - ajw.Y, InsertionPoint.Z - ajw.Z);
 				float num = (float)Math.Sqrt(CADMath.Sqr(aSource2D.X) + CADMath.Sqr(aSource2D.Y)) / aWidth;
 				if (horizontalAlign == 3)
 				{
-					about *= num;
+					BaseHeight *= num;
 					about *= num;
 				}
 				WidthScale *= num;
