@@ -77,7 +77,7 @@ namespace CADImport
 			TreeNode node = new TreeNode();
 			node.Tag = tag;
 			node.Name = name;
-			node.Checked = true;
+			node.Checked = visible;
 			node.Text = text;
 
 			parent.Nodes.Add(node);
@@ -87,7 +87,7 @@ namespace CADImport
 		private void refreshEntitiesTree(CADImage image)
 		{
 			TreeNodeCollection tnc = entityTree.Nodes[0].Nodes;
-			tnc.Clear(); //clear all data
+			Invoke(new MethodInvoker(tnc.Clear)); //clear all data
 
 			if (image == null || image is CADRasterImage) return;
 
@@ -167,7 +167,7 @@ namespace CADImport
                 if (block.Name.ToUpper() == CADConst.bmr ||
                     block.Name.ToUpper() == CADConst.bmt)
                 {
-					node.ForeColor = Color.Red;
+					Invoke(new MethodInvoker(delegate { node.ForeColor = Color.Red; }));
 				};
 
 				if (block.Entities != null && block.Entities.Count > 0)
@@ -263,7 +263,7 @@ namespace CADImport
 					{
 						for (int i = 0; i < image.Converter.Blocks.Count; i++)
 						{
-							updateBlockNodesVisibility(image.Converter.Blocks[i] as CADBlock, node.Nodes[0], node.Checked);
+							updateBlockNodesVisibility(image.Converter.Blocks[i] as CADBlock, node.Nodes[0].Nodes[i], node.Checked);
 						}
 
 						updateEntityNodesVisibility(image.Converter.Entities, node.Nodes[1], 0, node.Checked);
