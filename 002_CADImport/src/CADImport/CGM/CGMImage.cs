@@ -1009,12 +1009,12 @@ namespace CADImport.CGM
             try
             {
                 int start;
-                int end = 0;
+                int end = -1;
                 int length = fonts.Length;
                 while (end < length)
                 {
                     start = IndexOfChar('"', fonts, end + 1);
-                    if (start < 1)
+                    if (start < 0)
                     {
                         break;
                     }
@@ -1341,7 +1341,7 @@ namespace CADImport.CGM
             DPoint center = default(DPoint);
             ReadPoint(ref center);
             ReadToken();
-            double radius = CADConst.StrToIntDef(token, 0);
+            double radius = ParseDouble(token);
             CADCircle circle = new CADCircle();
             circle.Point = center;
             circle.Radius = radius;
@@ -1504,8 +1504,9 @@ namespace CADImport.CGM
             double height = Math.Sqrt(radius * radius - chordSquare * 0.25);
             double dx = first.X - second.X;
             double dy = first.Y - second.Y;
-            double offsetX = height / Math.Sqrt(1d + CADMath.Sqr(dx / dy));
-            double offsetY = -offsetX * dx / dy;
+            double chordLength = Math.Sqrt(dx * dx + dy * dy);
+            double offsetX = height * Math.Abs(dy) / chordLength;
+            double offsetY = -height * dx * (dy < 0d ? -1d : 1d) / chordLength;
             if (IsCenterOnLeft(first, second, third))
             {
                 return new DPoint(middleX - offsetX, middleY - offsetY, 0d);
@@ -1789,7 +1790,7 @@ namespace CADImport.CGM
 
         private int IndexOfChar(char symbol, string text, int startIndex)
         {
-            int index = text.IndexOf(symbol);
+            int index = text.IndexOf(symbol, startIndex);
             if (index == -1)
             {
                 return -1;
@@ -3492,7 +3493,7 @@ namespace CADImport.CGM
             int result = 0;
             for (int i = 0; i < byteCount; i++)
             {
-                result <<= 8 * i;
+                result <<= 8;
                 result += ReadByte(position);
                 position++;
             }
@@ -4289,7 +4290,7 @@ namespace CADImport.CGM
             byte textLength = ReadByte(position);
             bool isEven = textLength == textLength >> 1 << 1;
             string text = string.Empty;
-            for (int i = 1; i < textLength; i++)
+            for (int i = 0; i < textLength; i++)
             {
                 position++;
                 if (position >= dataLength)
