@@ -84,7 +84,12 @@ namespace CADImport.Export
         public CADImage Image
         {
             get { return FImage; }
-            set { FImage = value; }
+            set
+            {
+                FImage = value;
+                FImage.GetExtents();
+                FImageExtents = FImage.Extents;
+            }
         }
 
         /// <summary>Gets or sets the number of decimal places in the coordinates.</summary>
@@ -772,11 +777,20 @@ namespace CADImport.Export
 
                     case EntityType.Circle:
                     case EntityType.Ellipse:
-                        CircleTo(pi as CADCircle);
+                        var circ = pi as CADCircle;
+                        CircleTo(circ);
+                        pt = circ.EntType == EntityType.Circle ? circ.PolyPoints[0] : circ.PolyPoints[circ.PolyPoints.Count - 1];
+                        lastPt = pt;
                         break;
 
                     case EntityType.Helix:
-                        HelixTo(pi as CADHelix);
+                        var hx = pi as CADHelix;
+                        HelixTo(hx);
+                        if (hx.IsByAngles && hx.FitCount > 0)
+                        {
+                            pt = hx.Fit[hx.Fit.Count - 1];
+                            lastPt = pt;
+                        }
                         break;
 
                     case EntityType.Solid:
