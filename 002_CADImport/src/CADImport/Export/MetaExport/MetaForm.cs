@@ -37,6 +37,7 @@ namespace CADImport.Export.MetaExport
 		bool flag_16bit;
 		int brushType;
 		PathObject pathRecord;
+		DrawImageRecord imageRecord = new DrawImageRecord();
 
 		internal float containerSrcX;
 		internal float containerDestX;
@@ -75,6 +76,7 @@ namespace CADImport.Export.MetaExport
 			if( mfStream != null ) mfStream.Dispose();
 			if( graphics != null ) graphics.Dispose();
 			if( metafile != null ) metafile.Dispose();
+			if( imageRecord != null ) imageRecord.Dispose();
 		}
 
 		public DXFExport Exporter => dxfExport;
@@ -185,7 +187,6 @@ namespace CADImport.Export.MetaExport
 		bool Form_PlayEmfRecord(EmfPlusRecordType recordType, int flags, int recordDataSize, IntPtr recordData, PlayRecordCallback callbackData)
 		{
 			TypeObject typeObject;
-			DrawImageRecord imageRecord = new DrawImageRecord();
 			try
 			{
   				byte[] data = new byte[recordDataSize];
@@ -225,6 +226,7 @@ namespace CADImport.Export.MetaExport
 								Set_Path( data );
  								break;
 							case TypeObject.Image:
+								imageRecord.Dispose();
 								imageRecord.SplitImageData( data );
  								break;
 						}
@@ -400,7 +402,7 @@ namespace CADImport.Export.MetaExport
                         worldTransform = TransformRecordReader.ReadRecord(data, EmfTypeRecords.Emf);
 						break;
 					case EmfPlusRecordType.EmfSetWorldTransform:
-						worldTransform = null;
+						worldTransform = TransformRecordReader.ReadRecord(data, EmfTypeRecords.Emf);
 						break;
 					case EmfPlusRecordType.EmfSetStretchBltMode:
 						stretchBltMode = RecordUtils.GetStretchBltMode( data, EmfTypeRecords.Emf );
@@ -426,7 +428,6 @@ namespace CADImport.Export.MetaExport
 			catch
 			{
 			}
-			imageRecord.Dispose();
 			return true;
 		}
 
@@ -853,9 +854,9 @@ namespace CADImport.Export.MetaExport
 			{
 				pt = ( PointF ) Path.points[ i ];
 
-				if( pt == prevPT )
+				if( i > 0 && pt == prevPT )
 				{
-					break;
+					continue;
 				}
 				prevPT = pt;
 
@@ -1246,7 +1247,7 @@ namespace CADImport.Export.MetaExport
 		
 		internal void ApplyTextStyle( int Style )
 		{
-			currentFont.fontName = currentFont.fontName.Replace( RecordReader.EmptyString, "" );
+			string fontName = currentFont.fontName.Replace( RecordReader.EmptyString, "" );
 
 			string StyleText = dxfData.text;
 			if( Style == 4 )
@@ -1256,9 +1257,8 @@ namespace CADImport.Export.MetaExport
 			else StyleText = @"|b0" + StyleText;
 			if( Style == 2 ) StyleText = @"|i1" + StyleText;
 			else StyleText = @"|i0" + StyleText;
-			StyleText = @"{\f" + currentFont.fontName + @StyleText + "}";
+			StyleText = @"{\f" + fontName + @StyleText + "}";
 			dxfData.text = StyleText;
-			currentFont.fontName = "";
 		}
 
 		private void Set_DrawEllipse( float X, float Y, float width, float height, float startAngle, float sweepAngle )
