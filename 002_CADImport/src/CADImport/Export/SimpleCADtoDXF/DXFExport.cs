@@ -500,6 +500,7 @@ namespace CADImport.Export.SimpleCADtoDXF
             G(93, xy.Count / 2);
             for (int i = 0; i + 1 < xy.Count; i += 2)
                 P2(10, xy[i], xy[i + 1]);
+            G(97, 0);
         }
 
         internal void MText(string text)
