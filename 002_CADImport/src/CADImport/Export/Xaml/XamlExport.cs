@@ -202,6 +202,13 @@ namespace XamlExport
         /// <param name="closed"></param>
         public override void DrawPolyline(PointF[] points, bool closed)
         {
+            if (closed && points.Length > 0)
+            {
+                PointF[] closedPts = new PointF[points.Length + 1];
+                Array.Copy(points, closedPts, points.Length);
+                closedPts[points.Length] = points[0];
+                points = closedPts;
+            }
             DrawPenPolyline(points);
 
             //write polyline closing tag
@@ -230,6 +237,22 @@ namespace XamlExport
         /// <param name="allClosed">Determine whether all the figures in the pointer array is closed</param>
         public override void DrawPolyPolyLine(PointF[] intPoints, int[] counts, bool allClosed)
         {
+            if (allClosed)
+            {
+                PointF[] closedPts = new PointF[intPoints.Length + counts.Length];
+                int[] closedCounts = new int[counts.Length];
+                int src = 0, dst = 0;
+                for (int i = 0; i < counts.Length; i++)
+                {
+                    Array.Copy(intPoints, src, closedPts, dst, counts[i]);
+                    closedPts[dst + counts[i]] = intPoints[src];
+                    closedCounts[i] = counts[i] + 1;
+                    src += counts[i];
+                    dst += counts[i] + 1;
+                }
+                intPoints = closedPts;
+                counts = closedCounts;
+            }
             this.DrawPenFig(intPoints, counts);
 
             //write path closing tag
