@@ -857,11 +857,11 @@ namespace CADImport.FaceModule
                     }
                     return cur + 5;
                 case SB_PAGEDOWN:
-                    if( cur <=10 )
+                    if( cur >= size - 10 )
                     {
-                        return 0;
+                        return size;
                     }
-                    return cur - 10;
+                    return cur + 10;
                 case SB_THUMBPOSITION:
                 case SB_THUMBTRACK:
                     return position;                                   
@@ -982,6 +982,7 @@ namespace CADImport.FaceModule
             if( !multieselect )
             {
                 Deselect();
+                Invalidate();
             }            
             if( fullItem )
             {
