@@ -69,6 +69,7 @@ namespace CADImport.FaceModule
             item._txtInVisible = _txtInVisible;
             item.imageRect = imageRect;
             item.drawColorRectF = drawColorRectF;
+            item.imageIndex = imageIndex;
             return item;
         }
 		/// <summary>
