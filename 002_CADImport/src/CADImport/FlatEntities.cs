@@ -168,10 +168,10 @@ namespace CADImport
 				Points.Add((float) pt2.X);
 				Points.Add((float) pt2.Y);
 			}
-			if ((Closed) && (Points.Count > 1))
+			if ((Closed) && (count > 0))
 			{
-				Points.Add(Points[0]);
-				Points.Add(Points[1]);
+				Points.Add((float) points[0].X);
+				Points.Add((float) points[0].Y);
 				count++;
 			}
 			Counts.Add(count);
