@@ -214,8 +214,8 @@ namespace CADImport
                 {
                     upper = upper.Replace(TtfExtension.ToUpper(), string.Empty);
                     int length = upper.Length;
-                    char c = upper[length - 1];
-                    char c2 = upper[length - 2];
+                    char c = length > 0 ? upper[length - 1] : '\0';
+                    char c2 = length > 1 ? upper[length - 2] : '\0';
                     if (c == 'I' || c == 'B')
                     {
                         if (!upper.Contains("UNI"))
@@ -421,7 +421,10 @@ namespace CADImport
         {
             this.shxSearchPaths = null;
             CADConst.DisposeObject(this.shxFonts);
-            CADConst.DisposeObject(this.defaultSHXTTFFont);
+            if (!CADConst.bnt.ContainsValue(this.defaultSHXTTFFont))
+            {
+                CADConst.DisposeObject(this.defaultSHXTTFFont);
+            }
             this.shxFonts = null;
             this.defaultSHXTTFFont = null;
         }
