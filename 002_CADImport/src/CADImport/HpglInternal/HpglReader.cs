@@ -1666,11 +1666,11 @@ namespace CADImport.HpglInternal
                     do
                     {
                         t = GetChar();
-                        if (t != '"')
+                        if ((t != '"') && (t != (char)0))
                             this.title += t.ToString();
-                    } while (t != '"');
+                    } while ((t != '"') && (t != (char)0));
                 }
-                done = (t == ';') | ((byte)t > 64) & ((byte)t < 91);
+                done = (t == ';') | (t == (char)0) | ((byte)t > 64) & ((byte)t < 91);
             }
             Position--;
             StartPage();
@@ -1864,7 +1864,7 @@ namespace CADImport.HpglInternal
                 b = (byte)Math.Round((double)parameters[3]);
                 pens[ps].Color = Color.FromArgb(r, g, b);
             }
-            if ((r == 0) && (g == 0) && (b == 0))
+            if ((parameters.Count > 1) && (r == 0) && (g == 0) && (b == 0))
                 pens[ps].Color = CADConst.clNone;
         }
         private void PlotSize()
