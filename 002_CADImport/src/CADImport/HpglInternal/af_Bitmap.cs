@@ -142,7 +142,10 @@ namespace CADImport.HpglInternal
             PaletteNode p = new PaletteNode();
             p.previous = pushpop_list;
             p.Data = mBitParams;
-            p.Pal = pal;
+            Palette copy = new Palette();
+            copy.PalVersion = pal.PalVersion;
+            Array.Copy(pal.palEntry, copy.palEntry, pal.palEntry.Length);
+            p.Pal = copy;
             pushpop_list = p;
         }
         private void pop_tact()
@@ -176,6 +179,7 @@ namespace CADImport.HpglInternal
                 x += mBitParams.BitsNdx;
                 if (buffer.Count > maxwidth) maxwidth = buffer.Count;
             }
+            RemoveRange(y, Count - y);
         }
 
         private void write_raster(ArrayList target, byte[] column)
@@ -240,7 +244,7 @@ namespace CADImport.HpglInternal
                 line_count = 0;
                 while (lv > 0)
                 {
-                    if (len > lv) len = lv;
+                    if (len > lv || len <= 0) len = lv;
                     for_value(len);
                     lv -= len;
                 }
@@ -999,20 +1003,22 @@ namespace CADImport.HpglInternal
             if (width > 3000)
                 x = width/3000;
             if (height > 3000)
-                y = width/3000;
+                y = height/3000;
 
             int wx = width - x*3000;
-            if (wx != 0)
+            if (wx > 0)
             {    
                 x++;
-                wx = Math.Abs(wx);
             }
-            int wy = width - y*3000;
-            if (wy != 0)
+            else
+                wx += 3000;
+            int wy = height - y*3000;
+            if (wy > 0)
             {
                 y++;
-                wy = Math.Abs(wy);
             }
+            else
+                wy += 3000;
             int w, h;
             Bitmap[,] rtn = new Bitmap[x, y];
             for (int i = 0; i < x; i++)
@@ -1031,7 +1037,7 @@ namespace CADImport.HpglInternal
                 }
             }
             row = x;
-            col = x;
+            col = y;
             return rtn;
         }
 
