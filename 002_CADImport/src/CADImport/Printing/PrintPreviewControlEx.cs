@@ -142,11 +142,11 @@ namespace CADImport.Printing {
 
                         rectangleArray[hitPageNumber] = new Rectangle(num5, num6, pageOffset.Width, pageOffset.Height);
                         if (checkWindow(rectangleArray[pageNumber - this.StartPage], posX, posY)) {
-                            if (_deselectedPages.IndexOf(hitPageNumber) != -1) {
-                                _deselectedPages.Remove(hitPageNumber);
+                            if (_deselectedPages.IndexOf(pageNumber) != -1) {
+                                _deselectedPages.Remove(pageNumber);
                                 Invalidate(rectangleArray[hitPageNumber]);
                             } else {
-                                _deselectedPages.Add(hitPageNumber);
+                                _deselectedPages.Add(pageNumber);
                                 Invalidate(rectangleArray[hitPageNumber]);
                             }
                             
@@ -280,6 +280,8 @@ namespace CADImport.Printing {
                     this.pageInfo = printController2.Pages.ToArray();
                     this.printDoc.PrintController = printController;
                 } catch {
+                    this.printDoc.PrintController = printController;
+                    this.printError = true;
                     this.Text = "Error on create document";
                     return;
                 }
@@ -296,6 +298,7 @@ namespace CADImport.Printing {
 
         public void InvalidatePreview() {
             pageInfo = null;
+            printError = false;
             InvalidateLayout();
         }
 
@@ -396,7 +399,7 @@ namespace CADImport.Printing {
                             {
                                 return;
                             }
-                            if(_deselectedPages.IndexOf(k) != -1)
+                            if(_deselectedPages.IndexOf(k + this.StartPage) != -1)
                             {
                                 e.Graphics.FillRectangle(PRIMARY_BRUSH, rect);
                             }
