@@ -281,13 +281,13 @@ namespace CADImport.Printing
         /// <param name="e"></param>
         private void PrintingForm_Load(object sender, System.EventArgs e)
         {
-            _oldSettings.Assign(cad_image.Painter.Settings);
-            _oldLayout = cad_image.CurrentLayoutIndex;
             multiLang.RestoreLanguage(this.Controls, null);
             this.Text = "Custom Print Preview...";
             this.Text = multiLang.SetLanguage(this.Controls, null, this.Text);
             if (cad_image == null)
                 return;
+            _oldSettings.Assign(cad_image.Painter.Settings);
+            _oldLayout = cad_image.CurrentLayoutIndex;
             printPrevCnt.Columns = 3;
             printPrevCnt.Rows = 3;
             printPrevCnt.Document = Print(false);
@@ -504,6 +504,11 @@ namespace CADImport.Printing
             if (_pages == null)
                 _pages = CalculatePageBounds(drawingArea);
             ApplyImagePosition();
+            if (_pages == null)
+            {
+                _showDPSize = PrintPreparePage(ev);
+                _pages = CalculatePageBounds(drawingArea);
+            }
             if (_pages.Count != 0)
                 PaintPage(ev);
             cad_image.Painter.Settings.RestoreParams();
@@ -979,8 +984,8 @@ namespace CADImport.Printing
             if (numTop.Focused)
                 cbDrawPos.SelectedIndex = 9;
         }
-        public int LeftImagePos { get { return (int)((double)(double)numLeft.Value / cad_image.MMToPixelX / (isMm ? 1f : 0.03937f)); } set { numLeft.Value = value; } }
-        public int TopImagePos { get { return (int)((double)(double)numTop.Value / cad_image.MMToPixelX / (isMm ? 1f : 0.03937f)); } set { numTop.Value = value; } }
+        public int LeftImagePos { get { return (int)((double)(double)numLeft.Value / cad_image.MMToPixelX / (isMm ? 1f : 0.03937f)); } set { numLeft.Value = (decimal)(value * cad_image.MMToPixelX * (isMm ? 1f : 0.03937f)); } }
+        public int TopImagePos { get { return (int)((double)(double)numTop.Value / cad_image.MMToPixelX / (isMm ? 1f : 0.03937f)); } set { numTop.Value = (decimal)(value * cad_image.MMToPixelX * (isMm ? 1f : 0.03937f)); } }
         /// <summary>
         /// Перемещает изображение в заданную позицию
         /// </summary>
@@ -1011,7 +1016,8 @@ namespace CADImport.Printing
         }
         private void PrintingForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            cad_image.Painter.Settings.Assign(_oldSettings);
+            if (cad_image != null)
+                cad_image.Painter.Settings.Assign(_oldSettings);
         }
         #endregion
         #endregion
