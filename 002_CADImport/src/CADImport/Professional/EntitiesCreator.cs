@@ -430,9 +430,11 @@ namespace CADImport.Professional
 			switch (entityType)
 			{
 				case CreatorType.Text :
+                    EndNewEntity();
                     StartText(x, y);
 					return;
 				case CreatorType.MText:
+                    EndNewEntity();
                     NewEntity(x, y);
                     StartMText(x, y);
 					return;
