@@ -40,7 +40,7 @@ namespace CADImport
         public double Scale
         {
             get { return scale; }
-            set { scale = value; }
+            set { scale = value; dashes = null; }
         }
 
         public void Add(LTypeElementStruct element)
