@@ -174,7 +174,7 @@ namespace CADImport
         {
             bool returnValue = false;
 
-            if (j != String.Empty) j.ToUpper();
+            if (j != String.Empty) j = j.ToUpper();
             if (i == 0 && numShapes == 1) i = 1;
 
             for (int counter = 0; counter < this.NumChars; ++counter)
@@ -245,7 +245,7 @@ namespace CADImport
                         if (fontName != String.Empty)
                         {
                             temp = Path.GetFileName(shxFont.Name).ToUpper();
-                            if (temp.Substring(0, temp.IndexOf(".SHX")) == fontName.Substring(0, temp.IndexOf(".SHX")))
+                            if (Path.GetFileNameWithoutExtension(temp) == Path.GetFileNameWithoutExtension(fontName))
                             {
                                 returnValue = shxFont.FindShapeInAnonSHX(ref shapeNumber, ref shapeName);
                             }
@@ -428,7 +428,7 @@ namespace CADImport
                             double x = 0;
                             double y = 0;
                             polys = new CADCollection<SHXVertex>();
-                            if (!shx.ParsePrimShape((ushort)ptr, x, y, vertical, false, underline, overline, isShape, polys, ref x, ref y))
+                            if (!shx.ParsePrimShape(shape.shapeNumber, x, y, vertical, false, underline, overline, isShape, polys, ref x, ref y))
                             {
                                 Clear(polys);
                                 continue;
@@ -533,7 +533,7 @@ namespace CADImport
                             double x = 0;
                             double y = 0;
                             polys = new CADCollection<SHXVertex>();
-                            if (!shx.ParsePrimShape((ushort)Ptr, x, y, vertical, false, underline, overline, isShape, polys, ref x, ref y))
+                            if (!shx.ParsePrimShape(shape.shapeNumber, x, y, vertical, false, underline, overline, isShape, polys, ref x, ref y))
                             {
                                 Clear(polys);
                                 continue;
@@ -1549,18 +1549,18 @@ namespace CADImport
                         case PushPositionCode:
                             if (!skip)
                             {
-                                stackPtr++;
                                 stack[stackPtr, 1] = px + addXoff;
                                 stack[stackPtr, 2] = py + addYoff;
+                                stackPtr++;
                             }
                             break;
 
                         case PopPositionCode:
                             if (!skip && stackPtr > 0)
                             {
+                                stackPtr--;
                                 px = stack[stackPtr, 1];
                                 py = stack[stackPtr, 2];
-                                stackPtr--;
                                 AddPenUpPoint(points, px, py);
                             }
                             break;
@@ -1786,7 +1786,7 @@ namespace CADImport
                                 {
                                     AddBulgePoint(px, py, bulge, points, penDown);
                                 }
-                            } while (!result);
+                            } while (true);
                             break;
 
                         case VerticalOnlyCode:
@@ -2247,7 +2247,7 @@ namespace CADImport
                     int i = 0;
                     while (i < count)
                     {
-                        if (bigShx.IsCodeInRange((byte)primaryText[i]) && i < count)
+                        if (bigShx.IsCodeInRange((byte)primaryText[i]) && i + 1 < count)
                         {
                             number = (ushort)(256 * primaryText[i] + primaryText[i + 1]);
                             i += 2;
@@ -2794,6 +2794,8 @@ namespace CADImport
                 shapeParams.shapeBytes += ((char)b[i]).ToString();
             }
             shapeParams.defBytes += (ushort)(shapeName.Length + 1);
+            shapes.Add(shapeParams);
+            numShapes++;
         }
 
         internal static string ResolveTextCodes(SHXFont shapeFile, SHXFont bigShapeFile, string primaryText, string secondaryText, ref bool useBigFont, List<SHXSymbolType> PrimaryMapping)
@@ -2826,7 +2828,7 @@ namespace CADImport
                     i = 0;
                     while (i < count)
                     {
-                        if (bigShapeFile.IsCodeInRange((byte)textToParse[i]))
+                        if (bigShapeFile.IsCodeInRange((byte)textToParse[i]) && i + 1 < count)
                         {
                             int unicodeChar = (256 * textToParse[i] + textToParse[i + 1]);
                             returnValue += "1" + ((char)unicodeChar).ToString();
