@@ -59,8 +59,8 @@ namespace CadDrawing
         public void ThreeToTwo(Byte value1, Byte value2, Byte value3)
         {
             parameters.Parametrs = 0;
-            parameters.Param1 = (byte)((((value1 << 8) + (value2 << 1)) << 4));
-            parameters.Param2 = (byte)((((value2 << 8) + (value3 << 3)) << 5));
+            parameters.Param1 = (byte)((((value1 << 8) + (value2 << 1)) << 4) >> 8);
+            parameters.Param2 = (byte)((((value2 << 8) + (value3 << 3)) << 5) >> 8);
         }
 
     }
