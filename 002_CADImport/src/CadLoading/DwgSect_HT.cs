@@ -153,7 +153,7 @@ namespace CadLoading
             if (forceText > 0) dim.ForceText = forceText;
             if (dimasz > 0) dim.ArrowSize = dimasz;
             if (dimtxt > 0) dim.TextHeight = dimtxt;
-            if (precision > 0) dim.Precision = precision;
+            if (precision >= 0) dim.Precision = precision;
             if (offset > 0) dim.MeasurementsScale = offset;
             if (t1006 > 0) dim.TextStyle = T.TextStyleByHandle(t1006);
             if (t1007 > 0) dim.ArrowType1 = (byte)T.GetArrowTypeByHandle(t1007);
