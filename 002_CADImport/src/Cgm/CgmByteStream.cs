@@ -93,6 +93,8 @@ namespace Cgm
 
 					var combined = new Int32Bytes(this[count - 1] | shifted);
 
+					this.RemoveAt(count - 1);
+
 					this.Add(combined[0]);
 
 					this.Add(combined[1]);
