@@ -199,7 +199,7 @@ namespace Cgm
 				count -= chunkSize;
 			}
 
-			if (closed)
+			if (closed && chunks > 0)
 			{
 				Q(first.X);
 				Q(first.Y);
