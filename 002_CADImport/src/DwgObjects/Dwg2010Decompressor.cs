@@ -46,7 +46,7 @@ namespace DwgObjects
                     return;
                 }
 
-                if (destPosition > total_written)
+                if (destPosition - destStart > total_written)
                 {
                     throw new Exception("Error decode DWG2010");
                 }
