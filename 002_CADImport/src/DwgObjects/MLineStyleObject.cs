@@ -69,6 +69,8 @@ namespace DwgObjects
 		internal override void ResolveReferences(DwgHandleReader objDwg)
 		{
 			CADMLineStyle mlsh = this.Entity as CADMLineStyle;
+			if (mlsh == null)
+				return;
 			mlsh.styleData.OwnerHandle = OwnerHandle;
 			mlsh.styleData.OwnedHandles = ownedHandles;
 			if (mlsh != null && mlsh.Count > 0)
