@@ -445,6 +445,9 @@ namespace DwgObjects {
                         DPoint secondPoint = Read3RD( mStream, ref pointer );
                         DPoint thirdPoint = Read3RD( mStream, ref pointer );
                         if ( AddArcThroughPoints( circleLine, firstPoint, secondPoint, thirdPoint, 47, true ) ) {
+                            foreach ( CADVertex vertex in circleLine.Vertexes ) {
+                                vertex.Point = GetTransformPoint( vertex.Point, dMatrices );
+                            }
                             AddEntityToProxy( proxy, circleLine, ref subEntityProps, conv );
                         }
                         continue;
@@ -476,6 +479,9 @@ namespace DwgObjects {
                         DPoint thirdPoint = Read3RD( mStream, ref pointer );
                         ReadInt32( mStream, ref pointer );
                         if ( AddArcThroughPoints( arcLine, firstPoint, secondPoint, thirdPoint, 47, false ) ) {
+                            foreach ( CADVertex vertex in arcLine.Vertexes ) {
+                                vertex.Point = GetTransformPoint( vertex.Point, dMatrices );
+                            }
                             AddEntityToProxy( proxy, arcLine, ref subEntityProps, conv );
                         }
                         continue;
@@ -570,7 +576,7 @@ namespace DwgObjects {
                                     }
                                 }
                             }
-                            entryIndex += faceSize + 1;
+                            entryIndex += Math.Abs( faceSize ) + 1;
                             shellLine.AddEntity( faceVertex );
                         }
                         AddFilledPolyToProxy( proxy, shellLine, ref subEntityProps, conv, filling && shellLine.Count == shellLine.meshMCount );
@@ -887,7 +893,7 @@ namespace DwgObjects {
             }
             double angle = 0;
             double step = sweep / segments;
-            for ( int i = 0; i < segments; i++) {
+            for ( int i = 0; i <= segments; i++) {
                 CADVertex vertex = new CADVertex();
                 vertex.Point = new DPoint( 
                     center.X + radius * ( xAxis.X * Math.Cos( angle ) + yAxis.X * Math.Sin( angle ) ), 
