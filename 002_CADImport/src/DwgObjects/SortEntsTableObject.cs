@@ -20,7 +20,7 @@ namespace DwgObjects {
             if ((int)this.Version >= 8) {
                 ee.ReadHandle(ref ee.pointer, ref b, this.Handle, this);
                 this.ReadOwnerHandles(ee);
-                for (var i = 0L; i < num; i += 1L) {
+                for (var i = 0L; i <= num; i += 1L) {
                     if (!this.HasRemaining(this.limitMinY, this.limitMaxY, 4))
                         break;
                     if (i == 0L)
