@@ -35,8 +35,11 @@ namespace GdsElements
 			res.AssignEntity(base.ToCADEntity(conv));
 			res.NumCols = (ushort)columns;
 			res.NumRows = (ushort)rows;
-			res.ColSpacing = units * (colrow[1].X - xy.X) / columns;
-			res.RowSpacing = units * (colrow[2].Y - xy.Y) / rows;
+			double a = CADMath.Radian(angle);
+			res.ColSpacing = units * ((colrow[1].X - xy.X) * Math.Cos(a) + (colrow[1].Y - xy.Y) * Math.Sin(a)) / columns;
+			res.RowSpacing = units * ((colrow[2].Y - xy.Y) * Math.Cos(a) - (colrow[2].X - xy.X) * Math.Sin(a)) / rows;
+			if (yFlipped)
+				res.RowSpacing = -res.RowSpacing;
 			res.Loaded(conv);
 
 			return res;
