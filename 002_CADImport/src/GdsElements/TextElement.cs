@@ -20,9 +20,9 @@ namespace GdsElements
 
         void ApplyAlignment(short value)
 		{
-			if (value > 7)
+			if ((value & 12) == 8)
 				vAlign = 2;
-			else if (value > 3)
+			else if ((value & 12) == 4)
 				vAlign = 1;
 			hAlign = (byte)(value % 4);
 		}
