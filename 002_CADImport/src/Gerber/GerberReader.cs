@@ -100,7 +100,11 @@ namespace Gerber
                     }
                     if (line[0] == '%')
                     {
-                        this.ReadParameter(line);
+                        string[] parameters = line.Trim('%').Split(new char[] { '*' }, StringSplitOptions.RemoveEmptyEntries);
+                        for (int i = 0; i < parameters.Length; i++)
+                        {
+                            this.ReadParameter("%" + parameters[i] + "*%");
+                        }
                     }
                     else
                     {
@@ -653,7 +657,10 @@ namespace Gerber
                                             this.ApplyMode(GCommand.G75);
                                             break;
                                         default:
-                                            this.CurrentGCode = GCommand.G01;
+                                            if (code != 4 && code != 54)
+                                            {
+                                                this.CurrentGCode = GCommand.G01;
+                                            }
                                             break;
                                     }
                                     break;
@@ -766,7 +773,6 @@ namespace Gerber
                     this.AddPolygonAreaFill();
                     if (this.regionBoundary != null)
                     {
-                        this.regionBoundary.Clear();
                         this.regionBoundary = null;
                         return;
                     }
@@ -1133,6 +1139,21 @@ namespace Gerber
             polygon.BoundaryData.Add(boundary);
             boundary.BoundaryType = 1;
             CAD2DPoint center = new CAD2DPoint(this.PreviousX + this.ArcOffsetI, this.PreviousY + this.ArcOffsetJ);
+            if (!this.multiQuadrant)
+            {
+                if (this.PreviousY <= this.CurrentY && this.PreviousX > this.CurrentX)
+                {
+                    center.X -= 2.0 * this.ArcOffsetI;
+                }
+                else if (this.PreviousY >= this.CurrentY && this.PreviousX > this.CurrentX)
+                {
+                    center.Y -= 2.0 * this.ArcOffsetJ;
+                }
+                else if (this.PreviousY < this.CurrentY && this.PreviousX <= this.CurrentX)
+                {
+                    center.X -= 2.0 * this.ArcOffsetI;
+                }
+            }
             double halfWidth = (double)this.CurrentAperture.values[0] / 2.0;
             CAD2DPoint start = new CAD2DPoint(this.PreviousX, this.PreviousY);
             CAD2DPoint end = new CAD2DPoint(this.CurrentX, this.CurrentY);
