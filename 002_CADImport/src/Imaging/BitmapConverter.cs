@@ -136,7 +136,7 @@ namespace Imaging
             {
                 return 0;
             }
-            for (byte i = 0; i<(palette.Entries.Length-1); i++)
+            for (byte i = 0; i<palette.Entries.Length; i++)
             {
                 byte test = GetColorDistance(color, palette.Entries[i]);
                 if (test<Result)
