@@ -69,9 +69,10 @@ namespace MetaRecords
         {
             Image trivalImage = null;
             MemoryStream bmpStr = new MemoryStream();
-            int imSize = arr.Length - 15;
+            int imSize = arr.Length - 16;
 
-            bmpStr.Write(arr, 15, imSize);
+            bmpStr.Write(arr, 16, imSize);
+            bmpStr.Position = 0;
             trivalImage = Image.FromStream(bmpStr);
 
             bmpStr.Close();
@@ -93,6 +94,7 @@ namespace MetaRecords
             {
                 MemoryStream bmpStr = new MemoryStream();
                 bmpStr.Write(arr, 28, imSize);
+                bmpStr.Position = 0;
                 trivalImage = Image.FromStream(bmpStr);
 
                 bmpStr.Close();
@@ -209,8 +211,8 @@ namespace MetaRecords
             BrushInfo p = new BrushInfo();
 
             p.PenStyle = RecordReader.ReadInt16(arr, 0);
-            p.PenWidth = RecordReader.ReadInt32(arr, 8);
-            p.PenColor = DXFExport.ColorToDXF(RecordReader.ReadColor(arr, 16));
+            p.PenWidth = RecordReader.ReadInt16(arr, 2);
+            p.PenColor = DXFExport.ColorToDXF(RecordReader.ReadColor(arr, 6));
 
             return p;
         }
@@ -331,7 +333,7 @@ namespace MetaRecords
             font.m_bUnderlined = RecordReader.ReadByte(arr, 11) != 0;
             font.m_bStrikeout = RecordReader.ReadByte(arr, 12) != 0;
             font.m_weight = RecordReader.ReadInt16(arr, 8);
-            font.m_escapement = RecordReader.ReadInt16(arr, 12);
+            font.m_escapement = RecordReader.ReadInt16(arr, 4);
 
             byte[] subarr = RecordReader.ReadBytes(arr, 18, 32);
             font.fontName = CADImport.CADConst.unicode.GetString(subarr);
@@ -634,74 +636,71 @@ namespace MetaRecords
             int penSize = GetTypeObjectInt(val, 12);
             int cn = 0x14;
 
-            switch (penAli)
+            if ((penAli & 0x01) != 0)
             {
-                case 0x01:
-                    cn += 0x18;
-                    break;
-                case 0x02:
-                    cn += 4;
-                    break;
-                case 0x04:
-                    cn += 4;
-                    break;
-                case 0x08:
-                    cn += 4;
-                    break;
-                case 0x03:
-                    break;
+                cn += 0x18;
             }
-            switch (penJon)
+            if ((penAli & 0x02) != 0)
             {
-                case 0x01:
-                    cn += 4;
-                    break;
-                case 0x02:
-                    cn += 4;
-                    break;
-                case 0x04:
-                    cn += 4;
-                    break;
-                case 0x08:
-                    cn += 4;
-                    break;
-                case 0x03:
-                    break;
+                cn += 4;
             }
-            switch (penDa)
+            if ((penAli & 0x04) != 0)
             {
-                case 0x01:
-                    int arr1 = 0;
-                    if (cn + 4 <= arr.Length)
-                    {
-                        arr1 = GetInt32Value(arr, cn);
-                    }
-                    cn += 4;
-                    cn += arr1 * 4;
-                    break;
-                case 0x02:
-                    cn += 4;
-                    break;
-                case 0x04:
-                    int arr2 = 0;
-                    if (cn + 4 <= arr.Length)
-                    {
-                        arr2 = GetInt32Value(arr, cn);
-                    }
-                    cn += 4;
-                    cn += arr2 * 4;
-                    break;
-                case 0x08:
-                    int arr3 = 0;
-                    if (cn + 4 <= arr.Length)
-                    {
-                        arr3 = GetInt32Value(arr, cn);
-                    }
-                    cn += 4;
-                    cn += arr3;
-                    break;
-                case 0x03:
-                    break;
+                cn += 4;
+            }
+            if ((penAli & 0x08) != 0)
+            {
+                cn += 4;
+            }
+            if ((penJon & 0x01) != 0)
+            {
+                cn += 4;
+            }
+            if ((penJon & 0x02) != 0)
+            {
+                cn += 4;
+            }
+            if ((penJon & 0x04) != 0)
+            {
+                cn += 4;
+            }
+            if ((penJon & 0x08) != 0)
+            {
+                cn += 4;
+            }
+            if ((penDa & 0x01) != 0)
+            {
+                int arr1 = 0;
+                if (cn + 4 <= arr.Length)
+                {
+                    arr1 = GetInt32Value(arr, cn);
+                }
+                cn += 4;
+                cn += arr1 * 4;
+            }
+            if ((penDa & 0x02) != 0)
+            {
+                cn += 4;
+            }
+            if ((penDa & 0x04) != 0)
+            {
+                int arr2 = 0;
+                if (cn + 4 <= arr.Length)
+                {
+                    arr2 = GetInt32Value(arr, cn);
+                }
+                cn += 4;
+                cn += arr2 * 4;
+            }
+            if ((penDa & 0x08) != 0)
+            {
+                int arr3 = 0;
+                if (cn + 4 <= arr.Length)
+                {
+                    arr3 = GetInt32Value(arr, cn);
+                }
+                cn += 4;
+                cn += arr3;
             }
             if (penSize == 1)
             {
