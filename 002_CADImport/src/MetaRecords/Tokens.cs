@@ -643,7 +643,7 @@ namespace MetaRecords
 			textOptions = options;
 			textOrigin = new Point(x, y);
 			int textOffset = 8;
-			if ((options & 4) == 4)
+			if ((options & 6) != 0)
 			{
 				textBounds = RecordReader.ReadRectangle16(arr, 8);
 				textOffset += 8;
@@ -993,6 +993,8 @@ namespace MetaRecords
 
 			mf.dxfData.Clear();
 			mf.dxfData.points = new ArrayList();
+			mf.dxfData.color = mf.currentBrush.fin;
+			mf.dxfData.thickness = mf.currentBrush.fim;
 			int pointIndex = 0;
 			int currIdx = -1;
 			int posCount = 0;
