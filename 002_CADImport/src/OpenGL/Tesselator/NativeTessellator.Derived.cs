@@ -22,6 +22,10 @@ namespace OpenGL.Tesselator
         /// The coordinates of every contour of the polygon to tesselate.
         /// </summary>
         private double[][][] contours;
+        /// <summary>
+        /// Vertices created by the combine callback, kept pinned until the tesselation ends.
+        /// </summary>
+        private System.Collections.Generic.List<GCHandle> combinePinned = new System.Collections.Generic.List<GCHandle>();
 
         #region IDisposable Members
 
@@ -166,10 +170,11 @@ namespace OpenGL.Tesselator
         /// <summary>
         /// Initializes all the callback function wrappers.
         /// </summary>
-        private void InitializeCallbacks()
+        private unsafe void InitializeCallbacks()
         {
             this.callBackBeginNative = new GluInterop.BeginCallback(this.OnBegin);
             this.callBackVertexNative = new GluInterop.VertexCallback(this.OnVertex);
+            this.callBackCombineNative = new GluInterop.CombineCallback(this.OnCombine);
             this.callBackEndNative = new GluInterop.EndCallback(this.OnEnd);
             this.callBackErrorNative = new GluInterop.ErrorCallback(this.OnError);
             this.callBackEdgeFlagNative = new GluInterop.EdgeFlagCallback(this.OnEdgeFlag);
@@ -244,6 +249,8 @@ namespace OpenGL.Tesselator
             {
                 source[i] = new double[3];
                 numPtr = vertexData[i];
+                if (numPtr == null)
+                    continue;
                 for (int j = 0; j < source[i].Length; j++)
                 {
                     source[i][j] = numPtr[j];
@@ -255,10 +262,9 @@ namespace OpenGL.Tesselator
                 data[i] = weight[0] * source[0][i - 3] + weight[1] * source[1][i - 3] + weight[2] * source[2][i - 3];
             }
 
-            fixed (double* numPtr2 = &data[0])
-            {
-                outData[0] = numPtr2;
-            }
+            GCHandle dataHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            this.combinePinned.Add(dataHandle);
+            outData[0] = (double*)dataHandle.AddrOfPinnedObject();
         }
 
         /// <summary>
@@ -335,6 +341,9 @@ namespace OpenGL.Tesselator
                 GluInterop.DeleteTessObject();
                 foreach (GCHandle handle in pinned)
                     handle.Free();
+                foreach (GCHandle handle in this.combinePinned)
+                    handle.Free();
+                this.combinePinned.Clear();
             }
         }
     }
