@@ -210,7 +210,7 @@ namespace OpenGL.Tesselator
             /// <param name="weight">an array of 4 floats representing the weight of each of the source vertices in the creation of the new vertex</param>
             /// <param name="outData">an array of 1 pointer to the data of the new point being generated</param>
             [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-            public unsafe delegate void CombineCallback([In, MarshalAs(UnmanagedType.LPArray, SizeConst = 3)]double[] coordinates, [In]double*[] vertexData, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]float[] weight, [Out]double*[] outData);
+            public unsafe delegate void CombineCallback([In, MarshalAs(UnmanagedType.LPArray, SizeConst = 3)]double[] coordinates, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]double*[] vertexData, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]float[] weight, [Out, MarshalAs(UnmanagedType.LPArray, SizeConst = 1)]double*[] outData);
 
             /// <summary>
             /// The following callback is invoked when the tesselator needs to combine multiple points (for instance when removing intersections).
@@ -240,7 +240,7 @@ namespace OpenGL.Tesselator
             /// <param name="weight">an array of 4 floats representing the weight of each of the source vertices in the creation of the new vertex</param>
             /// <param name="outData">an array of 1 pointer representing the new point being generated</param>
             [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-            public delegate void CombineNativeCallback([In, MarshalAs(UnmanagedType.LPArray, SizeConst = 3)]double[] coordinates, [In]IntPtr[] vertexData, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]float[] weight, [Out]IntPtr[] outData);
+            public delegate void CombineNativeCallback([In, MarshalAs(UnmanagedType.LPArray, SizeConst = 3)]double[] coordinates, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]IntPtr[] vertexData, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]float[] weight, [Out]IntPtr[] outData);
 
             /// <summary>
             /// The following callback is invoked when the tesselator needs to combine multiple points (for instance when removing intersections).
@@ -256,7 +256,7 @@ namespace OpenGL.Tesselator
             /// <param name="outData">an array of 1 pointer representing the new point being generated</param>
             /// <param name="polygonData">user data associated with the polygon/tesselator relationship, considered global for all tesselations performed</param>
             [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-            public delegate void CombineWithDataCallback([In, MarshalAs(UnmanagedType.LPArray, SizeConst = 3)]double[] coordinates, [In]IntPtr[] vertexData, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]float[] weight, [Out]IntPtr[] outData, [In]IntPtr polygonData);
+            public delegate void CombineWithDataCallback([In, MarshalAs(UnmanagedType.LPArray, SizeConst = 3)]double[] coordinates, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]IntPtr[] vertexData, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]float[] weight, [Out]IntPtr[] outData, [In]IntPtr polygonData);
 
             [UnmanagedFunctionPointer(CallingConvention.StdCall)]
             public delegate void BeginCallback(int type);
