@@ -403,10 +403,8 @@ namespace Snapping
 							size = flatPoly.Counts[i];
 							for (int j = 0; j < size - 1; j++)
 							{
-								PaintEntityPoints(img, new DPoint(flatPoly.Points[startIndex + j],
-									flatPoly.Points[startIndex + 1], 0),
-									new DPoint(flatPoly.Points[startIndex + j + 2],
-									flatPoly.Points[startIndex + j + 3], 0),
+								PaintEntityPoints(img, flatPoly.GetXY(startIndex + j),
+									flatPoly.GetXY(startIndex + j + 1),
 									point, ref pointRes, box, ref minDist, pI);
 							}
 							startIndex += size;
@@ -531,6 +529,7 @@ namespace Snapping
 		{
 			if (!snapSettings.OptionActive(snap))
 			{
+				points.Clear();
 				return false;
 			}
 			for (int i = 0; i < points.Count; i++)
