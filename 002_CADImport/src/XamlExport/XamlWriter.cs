@@ -258,7 +258,7 @@ namespace XamlExport
         /// </summary>
         internal static string FormatColorAttribute(string propertyName, System.Drawing.Color valuesToConvert)
         {
-            return GeneratePropertyValue(propertyName, valuesToConvert.ToKnownColor().ToString());
+            return GeneratePropertyValue(propertyName, valuesToConvert.IsKnownColor ? valuesToConvert.ToKnownColor().ToString() : string.Format("#{0:X8}", valuesToConvert.ToArgb()));
         }
 
         /// <summary>
