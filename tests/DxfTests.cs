@@ -110,6 +110,23 @@ public class DxfTests
     }
 
     [Fact]
+    public void DegreeNineSplinesAndEmptyMTextCodesLoad()
+    {
+        // a spline of the highest degree the builder takes (9: ten control points, twenty knots); an MText width code "\W;" with no number
+        object[] spline = { 0, "SPLINE", 8, "0", 70, 8, 71, 9, 72, 20, 73, 10 };
+        for (int i = 0; i < 20; i++)
+            spline = spline.Concat(new object[] { 40, i < 10 ? 0 : 1 }).ToArray();
+        for (int i = 0; i < 10; i++)
+            spline = spline.Concat(new object[] { 10, i * 10, 20, i % 2 * 10, 30, 0 }).ToArray();
+        CADImage image = Load(".dxf", Dxf(Encoding.ASCII, new object[] { 0, "SECTION", 2, "ENTITIES" }.Concat(spline)
+            .Concat(new object[] { 0, "MTEXT", 8, "0", 10, 0, 20, 30, 40, 2.5, 1, "\\W;Hi", 0, "ENDSEC", 0, "EOF" }).ToArray()));
+        Assert.Equal("CADSpline CADMText", Names(image.Layouts[0].Entities));
+        Assert.NotEmpty(((CADSpline)image.Layouts[0].Entities[0]).PolyPoints);
+        Assert.Equal(90, image.Layouts[0].Entities[0].Box.right, 6);
+        Assert.Equal(0, image.Layouts[0].Entities[1].Box.left, 1);
+    }
+
+    [Fact]
     public void HeaderCodePageDecodesText()
     {
         CADImage image = Load(".dxf", Dxf(Encoding.GetEncoding(1251), 0, "SECTION", 2, "HEADER", 9, "$DWGCODEPAGE", 3, "ANSI_1251", 9, "$CLAYER", 8, "СТЕНЫ",

@@ -126,6 +126,20 @@ public class ExportDxfTests
         Assert.Equal(ents[1].Box.top - 80, ents[2].Box.bottom, 6);
         Assert.Equal(ents[1].Box.top - 20, ents[3].Box.top, 6);
         Assert.Equal(ents[1].Box.top - 34, ents[4].Box.top, 6);
+        // the same picture with an identity EMR_SETWORLDTRANSFORM and an EMR_POLYDRAW line (10,50)-(190,50) before the move
+        MemoryStream added = new MemoryStream();
+        BinaryWriter w = new BinaryWriter(added);
+        w.Write(35); w.Write(32);
+        foreach (float v in new[] { 1f, 0, 0, 1, 0, 0 }) w.Write(v);
+        foreach (int v in new[] { 56, 48, 10, 50, 190, 50, 2, 10, 50, 190, 50, 0x0206 }) w.Write(v);
+        byte[] emf = File.ReadAllBytes(Data("small.emf"));
+        emf = emf.Take(156).Concat(added.ToArray()).Concat(emf.Skip(156)).ToArray();
+        BitConverter.GetBytes(emf.Length).CopyTo(emf, 48);
+        BitConverter.GetBytes(BitConverter.ToInt32(emf, 52) + 2).CopyTo(emf, 52);
+        string source = Temp(".emf");
+        File.WriteAllBytes(source, emf);
+        Assert.True(MetaForm.Splitting(source, file));
+        Assert.Equal(3, Load(file).Converter.ModelLayout.Entities.Cast<CADEntity>().Count(e => e.EntType == EntityType.Line));
     }
 
     [Fact]

@@ -36,6 +36,18 @@ public class OpenGLTests
         }
         Assert.Equal(100 - 16, area, 6);
         tesselator.Dispose();
+        // a bow tie: its edges cross at (5,5), where the combine callback makes the vertex
+        contours = new CADCollection<CADCollection<CAD2DPoint>>();
+        contours.Add(Loop(0, 0, 10, 10, 10, 0, 0, 10));
+        tesselator = new OpenGLTesselator(contours);
+        tesselator.TessWindingRule = TessWinding.TessWindingOdd;
+        tesselator.Tesselate();
+        v = tesselator.vertexTess.GetBuffer();
+        area = 0;
+        for (int i = 0; i + 2 < v.Length; i += 3)
+            area += Math.Abs(Vector3d.Cross(v[i + 1] - v[i], v[i + 2] - v[i]).Z) / 2;
+        Assert.Equal(50, area, 6);
+        tesselator.Dispose();
     }
 
     [Fact]

@@ -193,5 +193,13 @@ public class WebCADCommandTests
         Assert.Contains("<cstVertex Point=\"190,110,0\" />", xml);
         Assert.Contains("{\"Name\":\"markup\"", Ask("layers", "id=" + id));
         Assert.Equal(8, ((object[])Json("entities", id)).Length);
+        // a text turned 90 degrees, and a text object with a font but no text yet
+        entities = "[{\"entity\":{\"Text\":\"Up\",\"font\":{\"height\":5,\"style\":{}},\"HAlign\":0,\"VAlign\":0,\"Rotation\":90,"
+            + "\"Point\":{\"x\":100,\"y\":50,\"z\":0},\"Point1\":{\"x\":100,\"y\":50,\"z\":0}}},"
+            + "{\"entity\":{\"font\":{\"height\":5,\"style\":{}},\"HAlign\":0,\"VAlign\":0,\"Rotation\":0,\"Point\":{\"x\":1,\"y\":1,\"z\":0}}}]";
+        Json("rlsave", id, "entities=" + HttpUtility.UrlEncode(entities));
+        object box = Field(((object[])Json("entities", id))[8], "box");
+        Assert.True(Convert.ToDouble(Field(box, "Top")) - Convert.ToDouble(Field(box, "Bottom")) > Convert.ToDouble(Field(box, "Right")) - Convert.ToDouble(Field(box, "Left")));
+        Assert.EndsWith(".dxf", (string)Json("saveasdxf", id));
     }
 }
