@@ -10,7 +10,7 @@ using CADImport.Professional;
 using Xunit;
 
 /// <summary>
-/// Editing (issue 13): selection and hit test, grips with undo and redo, entity creation, trim, snap, property grid.
+/// Editing: selection and hit test, grips with undo and redo, entity creation, trim, snap, property grid.
 /// The drawing is Helpers.SampleDxf.
 /// </summary>
 public class EditingTests

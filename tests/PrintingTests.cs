@@ -11,7 +11,7 @@ using Xunit;
 using static Helpers;
 
 /// <summary>
-/// Print dialog with preview, tree view, list view (issue 13). The print tests need a printer (CUPS with a queue,
+/// Print dialog with preview, tree view, list view. The print tests need a printer (CUPS with a queue,
 /// e.g. cups-pdf), as PrintDocument does on any system.
 /// </summary>
 public class PrintingTests
