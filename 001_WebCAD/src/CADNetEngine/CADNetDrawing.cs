@@ -245,7 +245,7 @@ namespace CADNetEngine
                             return;
                         }
 
-                        var res = cadImage.GetVPortExtents((double)(int)size.Height);
+                        var res = cadImage.GetVPortExtents((int)size.Height);
                         this.ApplyWindow(Rectangle.Round((RectangleF)res), null);
                     }
                 }

@@ -486,7 +486,7 @@ namespace CADImport.Printing
             cad_image.Painter.Settings.SaveParams();
             ev.Graphics.PageUnit = System.Drawing.GraphicsUnit.Pixel;
             cad_image.SetNewMMToPixel(ev.Graphics);
-            cad_image.NullWidth = (float)((double)(double)NullWidth / cad_image.ach);
+            cad_image.NullWidth = (float)((double)NullWidth / cad_image.ach);
             // Подготовка страниц
             if (_showDPSize == SizeF.Empty)
                 _showDPSize = PrintPreparePage(ev);
@@ -984,8 +984,8 @@ namespace CADImport.Printing
             if (numTop.Focused)
                 cbDrawPos.SelectedIndex = 9;
         }
-        public int LeftImagePos { get { return (int)((double)(double)numLeft.Value / cad_image.MMToPixelX / (isMm ? 1f : 0.03937f)); } set { numLeft.Value = (decimal)(value * cad_image.MMToPixelX * (isMm ? 1f : 0.03937f)); } }
-        public int TopImagePos { get { return (int)((double)(double)numTop.Value / cad_image.MMToPixelX / (isMm ? 1f : 0.03937f)); } set { numTop.Value = (decimal)(value * cad_image.MMToPixelX * (isMm ? 1f : 0.03937f)); } }
+        public int LeftImagePos { get { return (int)((double)numLeft.Value / cad_image.MMToPixelX / (isMm ? 1f : 0.03937f)); } set { numLeft.Value = (decimal)(value * cad_image.MMToPixelX * (isMm ? 1f : 0.03937f)); } }
+        public int TopImagePos { get { return (int)((double)numTop.Value / cad_image.MMToPixelX / (isMm ? 1f : 0.03937f)); } set { numTop.Value = (decimal)(value * cad_image.MMToPixelX * (isMm ? 1f : 0.03937f)); } }
         /// <summary>
         /// Перемещает изображение в заданную позицию
         /// </summary>
