@@ -1638,10 +1638,6 @@ namespace CADImport
 			{
 				return 1;
 			}
-			if (value < -1E-06)
-			{
-				return -1;
-			}
 			return -1;
 		}
 

@@ -73,7 +73,7 @@ namespace DwgObjects
 				return;
 			mlsh.styleData.OwnerHandle = OwnerHandle;
 			mlsh.styleData.OwnedHandles = ownedHandles;
-			if (mlsh != null && mlsh.Count > 0)
+			if (mlsh.Count > 0)
 			{
 				for (int i = 0; i < mlsh.Count; i++)
 				{

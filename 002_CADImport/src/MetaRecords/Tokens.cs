@@ -1017,8 +1017,6 @@ namespace MetaRecords
 				pointIndex++;
 			}
 
-			mf.dxfData.color = mf.currentBrush.fin;
-			mf.dxfData.thickness = mf.currentBrush.fim;
 			mf.dxfExport.AddPolyLine(mf.dxfData);
 		}
 	}
