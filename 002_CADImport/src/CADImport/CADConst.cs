@@ -24,7 +24,7 @@ namespace CADImport
 
 		public static double Radian(double Angle)
 		{
-			return Angle * 3.1415926535897931 / 180.0;
+			return Angle * Math.PI / 180.0;
 		}
 
 		public static void SwapDouble(ref double A, ref double B)

@@ -929,15 +929,15 @@ namespace CADImport
 				angle = System.Math.Asin(System.Math.Abs(dy) / length);
 				if (dx < 0 && dy > 0)
 				{
-					angle = 6.283185307179586 - angle;
+					angle = 2 * Math.PI - angle;
 				}
 				else if (dx > 0 && dy < 0)
 				{
-					angle = 3.141592653589793 - angle;
+					angle = Math.PI - angle;
 				}
 				else if (dx > 0 && dy > 0)
 				{
-					angle = 3.141592653589793 + angle;
+					angle = Math.PI + angle;
 				}
 				else if (dx < 0 && dy < 0)
 				{
@@ -1661,7 +1661,7 @@ namespace CADImport
 					{
 						if (lines[1].avg.Equals(lines[1].ajh))
 						{
-							angle = GetAngle(lines[2].avg, lines[2].ajh) - 1.5707963267948966;
+							angle = GetAngle(lines[2].avg, lines[2].ajh) - Math.PI / 2;
 						}
 						else
 						{
@@ -1924,14 +1924,14 @@ namespace CADImport
 					{
 						angle = this.GetLineAngle(lines[1].ajh, lines[0].ajh);
 					}
-					if (angle > 6.283185307179586)
+					if (angle > 2 * Math.PI)
 					{
-						angle -= 6.283185307179586;
+						angle -= 2 * Math.PI;
 					}
 					for (int index = 0; index < 2; index++)
 					{
-						if ((angle >= 1.5707963267948966 && angle <= 3.141592653589793)
-							|| (angle >= 4.71238898038469 && angle <= 6.283185307179586))
+						if ((angle >= Math.PI / 2 && angle <= Math.PI)
+							|| (angle >= 3 * Math.PI / 2 && angle <= 2 * Math.PI))
 						{
 							if (this.middlePoint.X > def.X && this.middlePoint.Y < def.Y)
 							{
@@ -2164,7 +2164,7 @@ namespace CADImport
 			}
 			if (num2 < 0 && !flipped)
 			{
-				angle += 3.141592653589793;
+				angle += Math.PI;
 			}
 			angle = CADConst.bnx(angle);
 			cADInsert = new CADInsert();

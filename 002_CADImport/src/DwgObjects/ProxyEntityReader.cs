@@ -428,7 +428,7 @@ namespace DwgObjects {
                         else {
                             axis = CADExtrusion.Ort( CADExtrusion.Vector( normal, new DPoint( 1, 0, 0 ) ) );
                         }
-                        if ( AddArcPoints( circleLine, radius, 6.2831853071795862, center, normal, axis, 47 ) ) {
+                        if ( AddArcPoints( circleLine, radius, 2 * Math.PI, center, normal, axis, 47 ) ) {
                             AddEntityToProxy( proxy, circleLine, ref subEntityProps, conv );
                         }
                         else {
@@ -882,7 +882,7 @@ namespace DwgObjects {
             double radius = Math.Sqrt( CADMath.Sqr( startPoint.X - center.X ) + CADMath.Sqr( startPoint.Y - center.Y ) + CADMath.Sqr( startPoint.Z - center.Z ) );
             double sweep;
             if ( fullCircle ) {
-                sweep = 6.2831853071795862;
+                sweep = 2 * Math.PI;
             }
             else {
                 xAxis = CADExtrusion.Ort( new DPoint( startPoint.X - center.X, startPoint.Y - center.Y, startPoint.Z - center.Z ) );

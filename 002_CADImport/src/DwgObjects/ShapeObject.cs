@@ -14,9 +14,9 @@ namespace DwgObjects
 			{
 				shape.Point = r.Read3D(ref r.pointer);
 				shape.Height = r.ReadBD(ref r.pointer);
-				shape.Rotation = (float)(r.ReadBD(ref r.pointer) * 180.0 / 3.141592653589793);
+				shape.Rotation = (float)(r.ReadBD(ref r.pointer) * 180.0 / Math.PI);
 				shape.Scale = (float)r.ReadBD(ref r.pointer);
-				shape.ObliqueAngle = (float)(r.ReadBD(ref r.pointer) * 180.0 / 3.141592653589793);
+				shape.ObliqueAngle = (float)(r.ReadBD(ref r.pointer) * 180.0 / Math.PI);
 				r.ReadBD(ref r.pointer);
 				shape.ShapeNumber = (ushort)r.ReadBS(ref r.pointer);
 				shape.Extrusion = r.Read3D(ref r.pointer);
