@@ -297,7 +297,7 @@ namespace CADImport
                 double ParamRad = CADMath.Radian(value);
                 endY = Math.Sin(ParamRad);
                 startX = Math.Cos(ParamRad);
-                if (Math.Abs(startX) > 1e-6)
+                if (Math.Abs(startX) > CADMath.accuracy)
                 {
                     ACosA = CADConst.bnx(Math.Atan(endY / startX / radiusLength));
                     int N3 = (Convert.ToInt32(endY < 0) << 1) + Convert.ToInt32(startX < 0);

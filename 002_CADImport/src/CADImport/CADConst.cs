@@ -534,7 +534,7 @@ namespace CADImport
 		/// <summary>Равенство чисел с точностью до знаков округления</summary>
 		internal static bool boa(double a, double b)
 		{
-			return Math.Abs(a - b) < 1E-06;
+			return Math.Abs(a - b) < CADMath.accuracy;
 		}
 
 		/// <summary>Округление до целого в пределах Int32</summary>

@@ -827,7 +827,7 @@ namespace CADImport
 			quadrant.Y = Convert.ToInt32(dy < 0);
 			dx = System.Math.Abs(dx);
 			dy = System.Math.Abs(dy);
-			if (dx < 1E-06)
+			if (dx < CADMath.accuracy)
 			{
 				result = 90 + 180 * quadrant.Y;
 			}
@@ -868,7 +868,7 @@ namespace CADImport
 
 		private bool NotParallel(DPoint a1, DPoint a2, DPoint b1, DPoint b2)
 		{
-			return System.Math.Abs((a1.X - a2.X) * (b1.Y - b2.Y) - (a1.Y - a2.Y) * (b1.X - b2.X)) >= 1E-06;
+			return System.Math.Abs((a1.X - a2.X) * (b1.Y - b2.Y) - (a1.Y - a2.Y) * (b1.X - b2.X)) >= CADMath.accuracy;
 		}
 
 		private DPoint ProjectToLine(double slope, double intercept, DPoint point)
@@ -885,7 +885,7 @@ namespace CADImport
 			double slope;
 			double intercept;
 			double dx = lineEnd.X - lineStart.X;
-			bool flag = System.Math.Abs(dx) > 1E-06;
+			bool flag = System.Math.Abs(dx) > CADMath.accuracy;
 			if (flag)
 			{
 				slope = (lineEnd.Y - lineStart.Y) / dx;
@@ -901,7 +901,7 @@ namespace CADImport
 			double intercept;
 			double dx = lineEnd.X - lineStart.X;
 			DPoint result;
-			if (System.Math.Abs(dx) > 1E-06)
+			if (System.Math.Abs(dx) > CADMath.accuracy)
 			{
 				slope = (lineEnd.Y - lineStart.Y) / dx;
 				intercept = lineStart.Y - slope * lineStart.X;
@@ -924,7 +924,7 @@ namespace CADImport
 			dx = start.X - end.X;
 			double length = Distance(start, end);
 			double angle;
-			if (length > 1E-06)
+			if (length > CADMath.accuracy)
 			{
 				angle = System.Math.Asin(System.Math.Abs(dy) / length);
 				if (dx < 0 && dy > 0)
@@ -963,10 +963,10 @@ namespace CADImport
 			double ady = a2.Y - a1.Y;
 			double bdx = b2.X - b1.X;
 			double bdy = b2.Y - b1.Y;
-			double low = -1E-06;
+			double low = -CADMath.accuracy;
 			double high = 1.000001;
 			double denominator = adx * bdy - bdx * ady;
-			if (System.Math.Abs(denominator) > 1E-06)
+			if (System.Math.Abs(denominator) > CADMath.accuracy)
 			{
 				double ox = a1.X - b1.X;
 				double oy = a1.Y - b1.Y;
@@ -1128,10 +1128,10 @@ namespace CADImport
 			leader.Point1 = DPoint.Empty;
 			dx = farPoint.X - nearPoint.X;
 			dy = farPoint.Y - nearPoint.Y;
-			if (System.Math.Abs(dx) < 1E-06)
+			if (System.Math.Abs(dx) < CADMath.accuracy)
 			{
 				length = Distance(farPoint, nearPoint);
-				if (length > 1E-06)
+				if (length > CADMath.accuracy)
 				{
 					angle = System.Math.Asin(System.Math.Abs(dy / length));
 				}
@@ -1460,7 +1460,7 @@ namespace CADImport
 		private void ExtendExtensionLines(int first, int last, CADLine baseLine, CADLine[] lines, ref double angle, CADDimensionStyle dimStyle, ref double length)
 		{
 			length = Distance(baseLine.ajh, baseLine.avg);
-			if (length > 1E-06)
+			if (length > CADMath.accuracy)
 			{
 				angle = (baseLine.ajh.Y - baseLine.avg.Y) / length;
 			}
@@ -1501,7 +1501,7 @@ namespace CADImport
 			double slope;
 			double intercept;
 			double dx = lines[1].ajh.X - lines[0].ajh.X;
-			if (System.Math.Abs(dx) > 1E-06)
+			if (System.Math.Abs(dx) > CADMath.accuracy)
 			{
 				slope = (lines[1].ajh.Y - lines[0].ajh.Y) / dx;
 				intercept = middlePoint.Y - slope * middlePoint.X;
@@ -1524,7 +1524,7 @@ namespace CADImport
 				double x;
 				double y;
 				double dx = lineEnd.X - lineStart.X;
-				if (System.Math.Abs(dx) > 1E-06)
+				if (System.Math.Abs(dx) > CADMath.accuracy)
 				{
 					slope = (lineEnd.Y - lineStart.Y) / dx;
 					intercept = lineStart.Y - slope * lineStart.X;
@@ -1561,7 +1561,7 @@ namespace CADImport
 			double value;
 			double dx = lineEnd.X - lineStart.X;
 			double dy;
-			if (System.Math.Abs(dx) > 1E-06)
+			if (System.Math.Abs(dx) > CADMath.accuracy)
 			{
 				dy = lineEnd.Y - lineStart.Y;
 				value = point.Y - (point.X - lineStart.X) * dy / dx + lineStart.Y;
@@ -1571,11 +1571,11 @@ namespace CADImport
 				value = lineStart.X - point.X;
 			}
 			int result;
-			if (value > 1E-06)
+			if (value > CADMath.accuracy)
 			{
 				result = 1;
 			}
-			else if (value < 1E-06)
+			else if (value < CADMath.accuracy)
 			{
 				result = -1;
 			}
@@ -1590,7 +1590,7 @@ namespace CADImport
 		{
 			text.Rotation = 0;
 			Converter.Loads(text);
-			if (textRotation > 1E-06)
+			if (textRotation > CADMath.accuracy)
 			{
 				text.Rotation = (float)textRotation;
 			}
@@ -1611,7 +1611,7 @@ namespace CADImport
 			this.textFrame[1].X = this.textFrame[2].X;
 			this.textFrame[3] = this.textFrame[2];
 			this.textFrame[3].X = this.textFrame[0].X;
-			if (System.Math.Abs(textRotation) > 1E-06 && lineAngle != 0 && lineAngle != 360)
+			if (System.Math.Abs(textRotation) > CADMath.accuracy && lineAngle != 0 && lineAngle != 360)
 			{
 				DPoint center = DPoint.Middle(this.textFrame[0], this.textFrame[2]);
 				Converter.Loads(text);
@@ -1626,7 +1626,7 @@ namespace CADImport
 		{
 			double dx = lineEnd.X - lineStart.X;
 			double value = 0;
-			if (dx > 1E-06)
+			if (dx > CADMath.accuracy)
 			{
 				value = point.Y - ((point.X - lineStart.X) * (lineEnd.Y - lineStart.Y) / dx + lineStart.Y);
 			}
@@ -1634,7 +1634,7 @@ namespace CADImport
 			{
 				value = lineStart.X - point.X;
 			}
-			if (value > 1E-06)
+			if (value > CADMath.accuracy)
 			{
 				return 1;
 			}
@@ -1695,7 +1695,7 @@ namespace CADImport
 					if (TextPosVert == DimTextPosVert.Above)
 					{
 						distance = DPoint.Distance(line.Point1, line.Point2);
-						if (distance < 1E-06)
+						if (distance < CADMath.accuracy)
 						{
 							distance = 1024;
 						}
@@ -1832,7 +1832,7 @@ namespace CADImport
 			lines[0].Point1 = def;
 			lines[1].Point = point1;
 			cos = this.Distance(def, point2);
-			if (cos > 1E-06)
+			if (cos > CADMath.accuracy)
 			{
 				extLength = this.Distance(lines[0].Point, lines[0].Point1);
 				angle = this.GetAngle(lines[0].Point, lines[0].Point1);
@@ -1856,7 +1856,7 @@ namespace CADImport
 			else if (this.flags == 129)
 			{
 				shiftX = point2.X - point1.X;
-				if (System.Math.Abs(shiftX) > 1E-06)
+				if (System.Math.Abs(shiftX) > CADMath.accuracy)
 				{
 					slope = (point2.Y - point1.Y) / shiftX;
 					intercept = this.middlePoint.Y - this.middlePoint.X * slope;
@@ -1895,9 +1895,9 @@ namespace CADImport
 					length = this.Distance(lines[1].ajh, lines[1].avg);
 					if (this.middlePoint.X < def.X && this.middlePoint.Y < def.Y)
 					{
-						length = 1E-06;
+						length = CADMath.accuracy;
 					}
-					if (length > 1E-06)
+					if (length > CADMath.accuracy)
 					{
 						angle = (lines[1].avg.Y - lines[1].ajh.Y) / length;
 						angle = System.Math.Asin(angle);
@@ -2082,11 +2082,11 @@ namespace CADImport
 			DPoint offset = new DPoint((point.X - start.X), (point.Y - start.Y), 0);
 			double num = direction.X * offset.Y - offset.X * direction.Y;
 			PointClassify result = PointClassify.BETWEEN;
-			if (num > 1E-06)
+			if (num > CADMath.accuracy)
 			{
 				result = PointClassify.LEFT;
 			}
-			else if (num < -1E-06)
+			else if (num < -CADMath.accuracy)
 			{
 				result = PointClassify.RIGHT;
 			}
@@ -2146,10 +2146,10 @@ namespace CADImport
 			array[Convert.ToInt32(flag)] = lines[3].Point;
 			num2 = array[0].X - array[1].X;
 			num3 = array[0].Y - array[1].Y;
-			if (System.Math.Abs(num2) < 1E-06)
+			if (System.Math.Abs(num2) < CADMath.accuracy)
 			{
 				num = Distance(array[0], array[1]);
-				if (num > 1E-06)
+				if (num > CADMath.accuracy)
 				{
 					angle = System.Math.Asin(num3 / num);
 				}

@@ -120,13 +120,13 @@ namespace CADImport
             base.Point = pts[0];
             double num = DPoint.Distance(pts[1], pts[0]);
             double num2 = DPoint.Distance(pts[2], pts[0]);
-            if (Math.Abs(num) < 1E-06)
+            if (Math.Abs(num) < CADMath.accuracy)
             {
-                num = 1E-06;
+                num = CADMath.accuracy;
             }
-            if (Math.Abs(num2) < 1E-06)
+            if (Math.Abs(num2) < CADMath.accuracy)
             {
-                num2 = 1E-06;
+                num2 = CADMath.accuracy;
             }
             DPoint point;
             double num3;

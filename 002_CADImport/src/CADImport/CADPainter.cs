@@ -624,7 +624,7 @@ namespace CADImport
         {
             CADEntityCollection vs = pl.Vertexes;
             int count = vs.Count, parts = Math.Max(4, pl.CircleParts / 4);
-            double elevation = count > 0 && Math.Abs(((CADVertex)vs[0]).Point.Z) < 1E-06 ? pl.elevation : 0.0;
+            double elevation = count > 0 && Math.Abs(((CADVertex)vs[0]).Point.Z) < CADMath.accuracy ? pl.elevation : 0.0;
             DPoint[] join = null, first = null;
             for (int i = 0; i < (pl.Closed ? count : count - 1); i++)
             {

@@ -226,8 +226,8 @@ namespace CADImport
 
 			//  If the first point is not equal to the last point and Boundry has only two points 
 			//  - then add a third point, which is equal to the first one.
-			if((  Math.Abs(p0.X - p1.X) > 1e-6)
-				&&(  Math.Abs(p0.Y - p1.Y) > 1e-6)
+			if((  Math.Abs(p0.X - p1.X) > CADMath.accuracy)
+				&&(  Math.Abs(p0.Y - p1.Y) > CADMath.accuracy)
 				&& Boundry.Count == 2)
 			{
 

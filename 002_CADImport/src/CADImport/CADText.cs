@@ -1280,7 +1280,7 @@ namespace CADImport
 				Metrics.fontParams.right = vs.right * num;
 				Metrics.fontParams.dx = vs.after * num - Metrics.fontParams.right;
 				Metrics.fontParams.dy = Metrics.fontParams.top - Metrics.fontParams.above;
-				if (Metrics.fontParams.dy < 1E-06)
+				if (Metrics.fontParams.dy < CADMath.accuracy)
 				{
 					Metrics.fontParams.dy = 0.0;
 				}
@@ -1555,7 +1555,7 @@ namespace CADImport
 					Metrics.fontParams = dc;
 				}
 				double num7 = BoundsRect.right - BoundsRect.left;
-				if (Math.Abs(WidthScale) > 1E-06)
+				if (Math.Abs(WidthScale) > CADMath.accuracy)
 				{
 					num7 /= (double)WidthScale;
 				}
@@ -2077,7 +2077,7 @@ namespace CADImport
 				Q.X = 0.0 - aWidth;
 				break;
 			}
-			if (aWidth > 1E-06 && (horizontalAlign == 3 || horizontalAlign == 5))
+			if (aWidth > CADMath.accuracy && (horizontalAlign == 3 || horizontalAlign == 5))
 			{
 				P = ajw;
 				DPoint aSource2D = new DPoint(InsertionPoint.X - ajw.X, InsertionPoint.Y - ajw.Y, InsertionPoint.Z - ajw.Z);

@@ -71,7 +71,7 @@ namespace CADImport
 			}
 			set
 			{
-				if (System.Math.Abs(value) > 1e-6)
+				if (System.Math.Abs(value) > CADMath.accuracy)
 				{
 					gap=value;
 				}

@@ -144,7 +144,7 @@ namespace b
             metrics.after = x * sx;
             metrics.dx = metrics.after - metrics.right;
             metrics.dy = metrics.top - metrics.above;
-            if (metrics.dy < 1E-06)
+            if (metrics.dy < CADMath.accuracy)
                 metrics.dy = 0.0;
             return r;
         }

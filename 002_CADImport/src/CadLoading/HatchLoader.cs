@@ -156,7 +156,7 @@ namespace CadLoading
 					memb.GradientValue = ToDegrees(ckj.FloatValue);
 					break;
 				case 461:
-					memb.GradientFlag = (Math.Abs(ckj.FloatValue) < 1E-06);
+					memb.GradientFlag = (Math.Abs(ckj.FloatValue) < CADMath.accuracy);
 					break;
 				case 470:
 					if (UsesSolidGradient)

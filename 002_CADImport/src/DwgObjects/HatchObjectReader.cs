@@ -153,7 +153,7 @@ namespace DwgObjects
 				tempB = Reader.ReadBL(ref Reader.pointer) != 0;
 				Reader.ReadBL(ref Reader.pointer);
 				Polygon.GradientValue = Reader.ReadBD(ref Reader.pointer) * 180 / Math.PI; // rads ->deg
-				Polygon.GradientFlag = Reader.ReadBD(ref Reader.pointer) < 0.000001;
+				Polygon.GradientFlag = Reader.ReadBD(ref Reader.pointer) < CADMath.accuracy;
 				Reader.ReadBL(ref Reader.pointer);
 				Reader.ReadBD(ref Reader.pointer);
 				i = Reader.ReadBL(ref Reader.pointer);

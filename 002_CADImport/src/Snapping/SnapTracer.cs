@@ -790,7 +790,7 @@ namespace Snapping
 			}
 
 			// расчет минимального расстояния от точки до отрезка
-			if (c > 0.000001)
+			if (c > CADMath.accuracy)
 			{
 				double p0 = (a + b + c) / 2;
 				double x = p0 * (p0 - a) * (p0 - b) * (p0 - c);
@@ -845,7 +845,7 @@ namespace Snapping
 			double a, double c)
 		{
 			DPoint pointMove = new DPoint();
-			if (Math.Abs(c) > 0.000001)
+			if (Math.Abs(c) > CADMath.accuracy)
 			{
 				double k = a / c;
 				pointMove.X = point1.X + (point2.X - point1.X) * k;

@@ -1294,7 +1294,7 @@ namespace App.Registration
             }
             else
             {
-                if (subHeight < 1E-06)
+                if (subHeight < CADMath.accuracy)
                 {
                     if (tallest == null)
                     {

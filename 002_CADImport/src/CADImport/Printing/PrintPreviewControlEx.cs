@@ -698,7 +698,7 @@ namespace CADImport.Printing {
                 return this.zoom;
             }
             set {
-                if (value <= 0.000001) {
+                if (value <= CADMath.accuracy) {
                     throw new ArgumentException("PrintPreviewControlZoomNegative");
                 }
                 this.doZoomToWidth = false;
