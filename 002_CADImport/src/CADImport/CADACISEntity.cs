@@ -443,7 +443,7 @@ namespace CADImport {
 			ellipse.Color = this.PenLine.Color;
 			ellipse.LineType = this.PenLine.LineType;
 			ellipse.Layer = Layer;
-			ellipse.ajs = false;
+			ellipse.needsPreExtrusion = false;
 			converter.Loads(ellipse);
 			this.SetReversedFlag(ellipse, this.reversed);
 			aik.Add(ellipse);
@@ -897,12 +897,12 @@ namespace CADImport {
 		public override void Loaded(CADConverter AConverter) {
 			aik.Clear();
 			aia = AConverter;
-			ail = DRect.BadRect;
-			if (aie == null) {
-				aie = PenLine.Layer;
+			this.box = DRect.BadRect;
+			if (this.layer == null) {
+				this.layer = PenLine.Layer;
 			}
-			if (aie == null) {
-				aie = AConverter.LayerByName("0");
+			if (this.layer == null) {
+				this.layer = AConverter.LayerByName("0");
 			}
 			this.length = this.RawData.Length;
 			if (this.length <= 0) {

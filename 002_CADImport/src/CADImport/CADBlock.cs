@@ -31,10 +31,7 @@ namespace CADImport
         #region aliases of the same storage
         internal ref CADEntityCollection m_Entities => ref aik;
         internal ref DRect m_box => ref box;
-        internal ref bool apo => ref m_fDone;
-        internal ref DPoint apq => ref m_offset;
         internal ref DPoint PointP1 => ref m_offset;
-        internal ref int aim => ref tileMode;
         #endregion
 
         internal override string KeyName

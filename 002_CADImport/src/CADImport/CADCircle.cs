@@ -27,9 +27,6 @@ namespace CADImport
         internal bool PrimHard;
 
         internal ref DPoint pointValue => ref avg;
-        internal ref bool ajs => ref needsPreExtrusion;
-        internal ref double ajo => ref normStartParam;
-        internal ref double ajp => ref normEndParam;
         internal CADCollection<DPoint> InsertPoints => pointsPolyLine;
 
         public double Radius

@@ -2387,7 +2387,7 @@ namespace CADImport
                     this.CreateSolidArrowBlock(converter);
 					this.CreateArrowBlock(converter);
 					this.CreateTickBlock(converter);
-					this.aqe.apq = DPoint.Empty;
+					this.aqe.m_offset = DPoint.Empty;
 					this.aqe.Color = CADConst.clByLayer;
 					this.AddDefPoints(converter);
 

@@ -48,8 +48,6 @@ namespace CADImport
         }
 
         #region aliases of the same storage
-        internal ref CADLayer aie => ref layer;
-        internal ref DRect ail => ref box;
         internal ref bool visibility => ref aif;
         internal ref bool visible => ref aif;
         internal ref CADConverter creator => ref aia;
@@ -543,11 +541,6 @@ namespace CADImport
         }
         #endregion
 
-        /// <summary>
-        /// Поле дескриптора (копируется напрямую там, где SetHandle не меняет дескриптор)
-        /// </summary>
-        internal ref ulong aih => ref handle;
-
 
         /// <summary>
         /// Имя, под которым таблица или секция хранит объект в HandlesMap (null - объект хранится без имени)
@@ -557,16 +550,6 @@ namespace CADImport
             get { return null; }
         }
 
-
-        /// <summary>
-        /// Поле признака выбора (свойство Selected)
-        /// </summary>
-        internal ref bool ahj => ref selected;
-
-        /// <summary>
-        /// Поле цвета объекта (свойство Color)
-        /// </summary>
-        internal ref Color ajx => ref color;
 
         /// <summary>
         /// Видимость объекта без учета условий наследников (поле свойства Visibility)

@@ -29,7 +29,6 @@ namespace CADImport
         internal ref DPoint point => ref ajw;
         internal ref DPoint scaleFactor => ref aqf;
         internal ref float rotationAngle => ref aqg;
-        internal ref DPoint aqn => ref extrusion;
         internal ref CADConverter converter => ref aia;
         internal CADConverter aqp
         {

@@ -159,11 +159,11 @@ namespace CADImport
 
         internal Vertex3D(CADVertex vertex)
         {
-            point = new Point3DExt(vertex.apk);
+            point = new Point3DExt(vertex.Point);
             point.RoundCoordinates();
-            bulge = RoundDouble(vertex.apc);
-            startWidth = RoundFloat(vertex.apf);
-            endWidth = RoundFloat(vertex.apd);
+            bulge = RoundDouble(vertex.Bulge);
+            startWidth = RoundFloat(vertex.StartWidth);
+            endWidth = RoundFloat(vertex.EndWidth);
         }
 
         public Vertex3D()

@@ -302,8 +302,8 @@ namespace CADImport
 	{
 		this.aia = AConverter;
 		this.CalcFMatrix();
-		if (aie == null)
-			this.aie = AConverter.LayerByName("0");
+		if (this.layer == null)
+			this.layer = AConverter.LayerByName("0");
 
 		base.Loaded(AConverter);
 		// Make borders

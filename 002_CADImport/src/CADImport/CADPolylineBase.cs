@@ -24,7 +24,6 @@ namespace CADImport
         internal int splineSplitFactor;
 
         internal CADCollection<DPoint> aiq => pointsPolyLine;
-        internal ref DRect ait => ref box;
         internal ref DPoint emptyPoint => ref avg;
         internal ref DPoint virtualPlace => ref avg;
         internal ref DPoint virtualOrth => ref extrusion;

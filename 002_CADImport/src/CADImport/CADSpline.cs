@@ -21,10 +21,6 @@ namespace CADImport
         internal double fitTolerance;
         internal double knotTolerance;
 
-        internal ref double aoj => ref fitTolerance;
-        internal ref double aok => ref controlPointTolerance;
-        internal ref double aol => ref knotTolerance;
-
         public CADCollection<DPoint> Controls
         {
             get { return controls; }

@@ -157,7 +157,7 @@ namespace CADImport
 		{
 			set
 			{
-				ahj = value;
+				this.selected = value;
 				if (MTextFallback != null)
 				{
 					MTextFallback.Selected = value;
@@ -165,7 +165,7 @@ namespace CADImport
 			}
 			get
 			{
-				return ahj;
+				return this.selected;
 			}
 		}
 
@@ -229,7 +229,7 @@ namespace CADImport
 			{
 				Metrics = (FontMetricsHolder)cADText.Metrics.Clone();
 			}
-			ajx = cADText.ajx;
+			this.color = cADText.color;
 			UnicodeContent = cADText.UnicodeContent;
 			HasUnicodeContent = cADText.HasUnicodeContent;
 			UsesShxFont = cADText.UsesShxFont;
@@ -759,7 +759,7 @@ namespace CADImport
 			isMTextPart = false;
 			FontNameRaw = "Arial";
 			BigFontName = string.Empty;
-			ajx = HeadVarStruct.DefaultValue.color;
+			this.color = HeadVarStruct.DefaultValue.color;
 			WidthScale = 1f;
 			InsertionPoint = new DPoint(-9.382356058112E+13, -9.382356058112E+13, 0.0);
 			extrusion = new DPoint(0.0, 0.0, 1.0);
@@ -1332,9 +1332,9 @@ namespace CADImport
 						MTextFallback.ajw = InsertionPoint;
 					}
 					CADExtrusion.DoExtrusion(ref MTextFallback.ajw, extrusion);
-					MTextFallback.aqn = extrusion;
+					MTextFallback.extrusion = extrusion;
 					MTextFallback.aqy(RotationAngle);
-					MTextFallback.Color = ajx;
+					MTextFallback.Color = this.color;
 					MTextFallback.Height = BaseHeight;
 					MTextFallback.linkedText = this;
 					MTextFallback.Align = 10;

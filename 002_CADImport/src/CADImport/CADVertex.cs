@@ -16,14 +16,10 @@ namespace CADImport
         internal byte PrimHard = 1;
 
         internal ref DPoint point => ref ajw;
-        internal ref DPoint apk => ref ajw;
         internal ref DPoint PointValue => ref ajw;
         internal ref DPoint VertexPoint => ref ajw;
         internal ref DPoint virtualPlace => ref ajw;
-        internal ref double apc => ref bulge;
         internal ref double BulgeValue => ref bulge;
-        internal ref float apf => ref startWidth;
-        internal ref float apd => ref endWidth;
         internal ref int vertexFlags => ref flags;
 
         /// <summary>

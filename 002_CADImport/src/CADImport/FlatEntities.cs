@@ -34,7 +34,7 @@ namespace CADImport
 				FlatEntity E = source as FlatEntity;
 				counts = (CADCollection<int>) E.counts.Clone();
 				points = (CADCollection<float>) E.points.Clone();
-				aih = E.aih;
+				this.handle = E.handle;
 				Extents = E.Extents;
 			}
 		}
@@ -140,7 +140,7 @@ namespace CADImport
 				LineWeight = p.LineWeight;
 				Layer = p.Layer;
 			}
-			Extents.Union(p.ait);
+			Extents.Union(p.box);
 			int count = p.DottedSingPoints.Count;
 			for (int k = 0; k < count; k++)
 			{

@@ -9,7 +9,7 @@ namespace CadDrawing
     [Serializable]
     internal class EqualParamArc : CADArc
     {
-        protected override bool paramEq { get => ajo == ajp; }
+        protected override bool paramEq { get => normStartParam == normEndParam; }
 
     }
 

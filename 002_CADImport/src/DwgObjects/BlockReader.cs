@@ -14,7 +14,7 @@ namespace DwgObjects
 		public override void ReadData()
 		{
 			CADBlock cADBlock = (CADBlock)Entity;
-			cADBlock.aim = -1;
+			cADBlock.tileMode = -1;
 			cADBlock.Offset = ReadPoint(false);
 			cADBlock.Name = Reader.NextBlockName();
 			if ((Opts & 6) == 4)

@@ -20,7 +20,7 @@ namespace DwgObjects
             int fit = 0;
             if ((num1 & 2) != 0)
             {
-                spl.aoj = reader.ReadBD(ref reader.pointer);
+                spl.fitTolerance = reader.ReadBD(ref reader.pointer);
                 spl.BeginningTangent = reader.Read3D(ref reader.pointer);
                 spl.EndingTangent = reader.Read3D(ref reader.pointer);
                 fit = reader.ReadBL(ref reader.pointer);
@@ -33,8 +33,8 @@ namespace DwgObjects
                 spl.Flags |= 4 * Convert.ToInt32((reader.ReadBit(ref reader.pointer) != 0 ? true : false));
                 spl.Closed = ((reader.ReadBit(ref reader.pointer) != 0) ? true : false);
                 spl.Flags |= Convert.ToInt32((reader.ReadBit(ref reader.pointer) != 0 ? true : false));
-                spl.aol = reader.ReadBD(ref reader.pointer);
-                spl.aok = reader.ReadBD(ref reader.pointer);
+                spl.knotTolerance = reader.ReadBD(ref reader.pointer);
+                spl.controlPointTolerance = reader.ReadBD(ref reader.pointer);
                 knotsVal = reader.ReadBL(ref reader.pointer);
                 ctrlVal = reader.ReadBL(ref reader.pointer);
                 weightVal = reader.ReadBit(ref reader.pointer) != 0;

@@ -126,7 +126,7 @@ namespace GdsElements
 
         CADVertex CreateVertex(CADConverter conv, DPoint pt, double bulge)
 		{
-            CADVertex res = new CADVertex { Point = pt, apc = bulge };
+            CADVertex res = new CADVertex { Point = pt, Bulge = bulge };
             res.Loaded(conv);
 			return res;
 		}

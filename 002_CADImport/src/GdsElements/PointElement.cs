@@ -60,7 +60,7 @@ namespace GdsElements
 			{
 				CADVertex vertex = new CADVertex
 				{
-					apk = base.GetPoint(point)
+					Point = base.GetPoint(point)
 				};
 				((CADImport.CADPolyLine)entity2).Vertexes.Add(vertex);
 			}

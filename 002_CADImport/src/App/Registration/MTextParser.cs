@@ -2852,7 +2852,7 @@ namespace App.Registration
             if (aDest is CADBlock)
             {
                 ((CADBlock) this.dest).aik.Clear();
-                ((CADBlock) this.dest).apo = false;
+                ((CADBlock) this.dest).m_fDone = false;
             }
             this.stringVal = CADConst.boa(this.source.Text, false);
             this.stringVal = this.stringVal.Replace(CADConst.bkq, string.Empty);
