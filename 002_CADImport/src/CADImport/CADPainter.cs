@@ -429,7 +429,7 @@ namespace CADImport
             {
                 CADCollection<DPoint> p = new CADCollection<DPoint>();
                 p.Add(((CADPoint)e).Point);
-                DrawPoints(p, (jc)drawConverter.HeadStruct.PointDisplayMode);
+                DrawPoints(p, (PointMark)drawConverter.HeadStruct.PointDisplayMode);
             }
             else if (e is CADPolyPolygon)
                 DrawPolyPolygon((CADPolyPolygon)e);
@@ -689,7 +689,7 @@ namespace CADImport
         /// <summary>
         /// Знаки точек вида mode (PDMODE) размером PDSIZE (0 - 5% высоты области вывода, меньше 0 - процент от нее)
         /// </summary>
-        internal virtual void DrawPoints(CADCollection<DPoint> points, CADPresenter.jc mode)
+        internal virtual void DrawPoints(CADCollection<DPoint> points, CADPresenter.PointMark mode)
         {
             int kind = (int)mode & 7;
             double size = (drawConverter ?? cbo.Converter).HeadStruct.PointDisplaySize, h = DRect.IsBadRect(viewportRect) ? 100.0 : viewportRect.Height;
@@ -708,7 +708,7 @@ namespace CADImport
                     if (kind == 3)
                         DrawLine(at(-s, s), at(s, -s));
                 }
-                if (((int)mode & (int)jc.Circle) != 0)
+                if (((int)mode & (int)PointMark.Circle) != 0)
                 {
                     T[] circle = new T[24];
                     for (int i = 0; i < circle.Length; i++)
@@ -718,7 +718,7 @@ namespace CADImport
                     figureLast = circle[circle.Length - 1];
                     CloseFigure();
                 }
-                if (((int)mode & (int)jc.Square) != 0)
+                if (((int)mode & (int)PointMark.Square) != 0)
                     DrawPolyline(new T[] { at(-s, -s), at(s, -s), at(s, s), at(-s, s), at(-s, -s) }, false);
             }
         }

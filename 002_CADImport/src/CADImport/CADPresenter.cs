@@ -27,7 +27,7 @@ namespace CADImport
         /// <summary>
         /// Вид знака точки (системная переменная PDMODE): 0-4 - знак, +32 - окружность, +64 - квадрат
         /// </summary>
-        internal enum jc
+        internal enum PointMark
         {
             Dot = 0,
             None = 1,

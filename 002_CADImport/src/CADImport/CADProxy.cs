@@ -296,7 +296,7 @@ namespace CADImport
 		{
 			base.Loaded(AConverter);
 			ReleaseComObjects();
-			Guid gd = new Guid(C.gw.IOleObject);
+			Guid gd = new Guid(C.Ole32.IOleObject);
 			CADImport.Extensions.WinApiModule.OleApi.IOleClientSite site = null;
 			byte[] bz = rawBytes.ToArray();
 			IntPtr ptr = Marshal.AllocHGlobal(bz.Length);
@@ -306,17 +306,17 @@ namespace CADImport
 				{
 					Marshal.WriteByte(ptr, i, bz[i]);
 				}
-				if (!C.gw.Succeeded(C.gw.CreateILockBytesOnHGlobal(ptr, true, out lockBytes)))
+				if (!C.Ole32.Succeeded(C.Ole32.CreateILockBytesOnHGlobal(ptr, true, out lockBytes)))
 				{
 					Marshal.FreeHGlobal(ptr);
 					return;
 				}
-				if (!C.gw.Succeeded(C.gw.StgOpenStorageOnILockBytes(lockBytes, null, C.gw.STGM_READWRITE | C.gw.STGM_SHARE_EXCLUSIVE, IntPtr.Zero, 0, out strg)))
+				if (!C.Ole32.Succeeded(C.Ole32.StgOpenStorageOnILockBytes(lockBytes, null, C.Ole32.STGM_READWRITE | C.Ole32.STGM_SHARE_EXCLUSIVE, IntPtr.Zero, 0, out strg)))
 				{
 					ReleaseComObjects();
 					return;
 				}
-				if (!C.gw.Succeeded(C.gw.OleLoad(strg, ref gd, site, out oleObject )))
+				if (!C.Ole32.Succeeded(C.Ole32.OleLoad(strg, ref gd, site, out oleObject )))
 				{
 					ReleaseComObjects();
 					return;
@@ -342,7 +342,7 @@ namespace CADImport
 			gr.FillRectangle(SystemBrushes.Window,new Rectangle(new Point(0,0),r2.Size));
 			G = gr.GetHdc();
 			RECT r3 = RECT.FromXYWH(0, 0, r2.Width, r2.Height);
-			C.gw.OleDraw(oleObject,(UInt32) Aspect, G, ref r3);
+			C.Ole32.OleDraw(oleObject,(UInt32) Aspect, G, ref r3);
 			gr.ReleaseHdc();
 			gr.Dispose();
 		}

@@ -442,7 +442,7 @@ namespace Cgm
 		/// <summary>
 		/// Draw points
 		/// </summary>
-		internal override void DrawPoints(CADCollection<DPoint> points, CADPresenter.jc mode)
+		internal override void DrawPoints(CADCollection<DPoint> points, CADPresenter.PointMark mode)
 		{
 		}
 

@@ -387,7 +387,7 @@ namespace DwgObjects {
 				typeof(VertexReader),
 				typeof(LineReader),
 				typeof(Face3dReader),
-				typeof(f)
+				typeof(DimensionEntityReader)
 			};
 			Type[] array2 = new Type[]
 			{

@@ -8,7 +8,7 @@ namespace C
     /// <summary>
     /// Функции ole32 для загрузки и отрисовки внедренных OLE-объектов (только Windows)
     /// </summary>
-    internal static class gw
+    internal static class Ole32
     {
         internal const string IOleObject = "00000112-0000-0000-C000-000000000046";
         internal const int STGM_READWRITE = 0x00000002;

@@ -4,7 +4,7 @@ namespace DwgObjects
     /// <summary>
     /// Размер (DIMENSION) файла R10-R12: блок, точки 10, 11, по битам Opts 12, тип, текст, точки 13-16, длина выноски, углы
     /// </summary>
-    class f : EntityReader
+    class DimensionEntityReader : EntityReader
     {
 		public override void ReadData()
 		{
