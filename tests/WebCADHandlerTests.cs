@@ -1,5 +1,6 @@
 using System.IO;
 using System.Web;
+using System.Web.Hosting;
 using WebCAD;
 using Xunit;
 
@@ -31,6 +32,43 @@ public class WebCADHandlerTests
         DrawingManager.SourcesDir = dir;
         int status;
         Assert.Equal("[\"plan.dxf\"]", Run("sources", "", out status));
+    }
+
+    private class CrossOriginRequest : SimpleWorkerRequest
+    {
+        private readonly string origin;
+        internal string AllowedOrigin;
+        public CrossOriginRequest(string origin) : base("/", Path.GetTempPath(), "draw/isalive", "is_cross=true", new StringWriter())
+        {
+            this.origin = origin;
+        }
+        public override string[][] GetUnknownRequestHeaders()
+        {
+            return new[] { new[] { "Origin", origin } };
+        }
+        public override string GetUnknownRequestHeader(string name)
+        {
+            return name == "Origin" ? origin : null;
+        }
+        public override void SendUnknownResponseHeader(string name, string value)
+        {
+            if (name == "Access-Control-Allow-Origin")
+                AllowedOrigin = value;
+        }
+    }
+
+    [Fact]
+    public void OnlyAllowedSitesReadCrossOrigin()
+    {
+        DrawingManager.CORSOrigins = new[] { "http://viewer.example" };
+        foreach (string origin in new[] { "http://viewer.example", "http://other.example" })
+        {
+            CrossOriginRequest request = new CrossOriginRequest(origin);
+            HttpContext context = new HttpContext(request);
+            new CADHandler().ProcessRequest(context);
+            context.Response.Flush();
+            Assert.Equal(origin == "http://viewer.example" ? origin : null, request.AllowedOrigin);
+        }
     }
 
     [Fact]

@@ -73,7 +73,7 @@ namespace WebCAD
                 string origin = req.Params.Get("HTTP_ORIGIN");
                 if (string.IsNullOrEmpty(origin))
                     origin = req.Url.Authority;
-                if(!string.IsNullOrEmpty(origin))
+                if(!string.IsNullOrEmpty(origin) && (origin == req.Url.Authority || Array.IndexOf(DrawingManager.CORSOrigins, origin) >= 0))
                     res.AddHeader("Access-Control-Allow-Origin", origin);
                 res.AddHeader("Access-Control-Allow-Methods", "GET, PUT, POST, DELETE, OPTIONS");
                 res.AddHeader("Access-Control-Max-Age", "1000");

@@ -8,7 +8,7 @@ namespace WebCAD
 {
     /// <summary>
     /// The open drawings (id -> DrawingState) and the engine settings, read from the appSettings of Web.config:
-    /// EngineType, DrawingsDir, TempDir, SHXSearchPaths, SHXDefaultFont, UseSHXFonts ("~/" paths are in the site)
+    /// EngineType, DrawingsDir, TempDir, SHXSearchPaths, SHXDefaultFont, UseSHXFonts, CORSOrigins ("~/" paths are in the site)
     /// </summary>
     public static class DrawingManager
     {
@@ -31,6 +31,7 @@ namespace WebCAD
             SHXDefaultFont = Setting("SHXDefaultFont", "simplex.shx");
             UseSHXFonts = bool.Parse(Setting("UseSHXFonts", "true"));
             PrintQuality = 0.025;
+            CORSOrigins = Setting("CORSOrigins", "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         private static string Setting(string key, string def)
@@ -69,6 +70,10 @@ namespace WebCAD
         public static string SHXDefaultFont { get; set; }
         public static bool UseSHXFonts { get; set; }
         public static double PrintQuality { get; set; }
+        /// <summary>
+        /// Origins of other sites whose cross-origin requests (is_cross) may read the answers
+        /// </summary>
+        public static string[] CORSOrigins { get; set; }
 
         /// <summary>
         /// A new file name in TempDir with the extension ext; url is how the client reaches it
