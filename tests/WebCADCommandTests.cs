@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Script.Serialization;
+using System.Xml.Serialization;
 using Xunit;
 using static Helpers;
 
@@ -191,6 +192,8 @@ public class WebCADCommandTests
         string entities = "[{\"entity\":{\"color\":\"#ff0000\",\"PolyPoints\":[{\"x\":10,\"y\":10,\"z\":0},{\"x\":190,\"y\":110,\"z\":0}]}}]";
         string xml = (string)Json("rlsave", id, "entities=" + HttpUtility.UrlEncode(entities));
         Assert.Contains("<cstVertex Point=\"190,110,0\" />", xml);
+        var saved = (WebCAD.SGXMLEntitiesSet)new XmlSerializer(typeof(WebCAD.SGXMLEntitiesSet)).Deserialize(new StringReader(xml));
+        Assert.Contains(saved.Entities, e => e is WebCAD.SGXMLLWPolyline);
         Assert.Contains("{\"Name\":\"markup\"", Ask("layers", "id=" + id));
         Assert.Equal(8, ((object[])Json("entities", id)).Length);
         // a text turned 90 degrees, and a text object with a font but no text yet

@@ -1001,10 +1001,10 @@ namespace WebCAD
     [XmlArrayItem("cstInsert", typeof(SGXMLInsert))]
     [XmlArrayItem("cstSectionTables", typeof(SGXMLSectionTables))]
     [XmlArrayItem("cstSectionBlocks", typeof(SGXMLSectionBlocks))]
-    public List<SGXMLEntity> Entities
+    public SGXMLEntity[] Entities
     {
-      get { return commands.getAllEntities(); }
-      set { commands.assignFormEntitiesList(value); }
+      get { return commands.getAllEntities().ToArray(); }
+      set { commands.assignFormEntitiesList(new List<SGXMLEntity>(value)); }
     }
 
     /// <summary>
