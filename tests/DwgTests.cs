@@ -142,6 +142,21 @@ public class DwgTests
     }
 
     [Fact]
+    public void LWPolylineVertexIdCountComesBeforeWidthCount()
+    {
+        Func<double, string> raw = v => string.Concat(BitConverter.GetBytes(v).Select(b => Convert.ToString(b, 2).PadLeft(8, '0')));
+        // flags 1024|32, 1 point, 2 vertex ids, 1 width pair
+        DwgReader r = Bits("00 00100000 00000100" + "01 00000001" + "01 00000010" + "01 00000001" + raw(3) + raw(4)
+            + "10" + "10" + "00" + raw(1.5) + "00" + raw(2.5));
+        LWPolyLineObject obj = new LWPolyLineObject { Entity = new CADLWPolyLine(), Version = DWGVersion.R2010 };
+        obj.ReadEntityFields(r);
+        CADVertex v = (CADVertex)((CADLWPolyLine)obj.Entity).Entities[0];
+        Assert.Equal(new DPoint(3, 4, 0), v.Point);
+        Assert.Equal(1.5f, v.StartWidth);
+        Assert.Equal(2.5f, v.EndWidth);
+    }
+
+    [Fact]
     public void ModularCharsAndShorts()
     {
         DwgReader r = Bits("10000010 00100100" + "01000101" + "11101001 10010111 11100110 00110101" + "00110001 10000000 00000001 00000000");

@@ -392,10 +392,10 @@ namespace DwgObjects
             points = reader.ReadBL(ref reader.pointer);
             if ((flags & 16) != 0)
                 bulgePoints = reader.ReadBL(ref reader.pointer);
-            if ((flags & 32) != 0)
-                numWidths = reader.ReadBL(ref reader.pointer);
             if ((int)Version >= 6 && (flags & 1024) != 0)
                 widths = reader.ReadBL(ref reader.pointer);
+            if ((flags & 32) != 0)
+                numWidths = reader.ReadBL(ref reader.pointer);
 
             for (int i = 0; i < points; i++)
             {
