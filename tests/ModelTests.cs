@@ -123,6 +123,9 @@ public class ModelTests
         CADMatrix.MatOffset(m, DPoint.Empty);
         Assert.Equal(new DPoint(0, 0, 0), m.AffinePtXMat(DPoint.Empty));
         Assert.True(new CADMatrix().IsZero() && !CADMatrix.Identity.IsZero());
+        DRect screen = (DRect)new System.Drawing.RectangleF(0, 0, 10, 5);
+        Assert.False(DRect.IsBadRect(screen));
+        Assert.Equal(5, screen.Height);
     }
 
     [Fact]
