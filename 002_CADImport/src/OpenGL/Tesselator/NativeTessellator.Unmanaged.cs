@@ -216,16 +216,16 @@ namespace OpenGL.Tesselator
             /// The following callback is invoked when the tesselator needs to combine multiple points (for instance when removing intersections).
             /// Arguments received:
             ///    coordinates = an array of 3 double precision floating point numbers representing the X, Y and Z coordinates of the location of the new vertex
-            ///    vertexData = an array of 4 values describing the source vertices that make up the new vertex
+            ///    vertexData = an array of 4 pointers to the source vertices that make up the new vertex
             ///    weight = an array of 4 floats describing the weight of each of the 4 source vertices in the creation of the new vertex
             ///    outData = an array of 1 pointer that represents the actual newly created point
             /// </summary>
             /// <param name="coordinates">an array of 3 doubles representing the coordinates of the new vertex</param>
-            /// <param name="vertexData">an array of 4 values describing the source vertices that spawned the new point</param>
+            /// <param name="vertexData">an array of 4 pointers to the source vertices that spawned the new point</param>
             /// <param name="weight">an array of 4 floats representing the weight of each of the source vertices in the creation of the new vertex</param>
             /// <param name="outData">an array of 1 pointer representing the new point being generated</param>
             [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-            public delegate void CombineDoubleCallback([In, MarshalAs(UnmanagedType.LPArray, SizeConst = 3)]double[] coordinates, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]double[] vertexData, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]float[] weight, [Out]IntPtr[] outData);
+            public delegate void CombineDoubleCallback([In, MarshalAs(UnmanagedType.LPArray, SizeConst = 3)]double[] coordinates, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]IntPtr[] vertexData, [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 4)]float[] weight, [Out]IntPtr[] outData);
 
             /// <summary>
             /// The following callback is invoked when the tesselator needs to combine multiple points (for instance when removing intersections).
