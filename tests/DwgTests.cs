@@ -105,6 +105,11 @@ public class DwgTests
         return r;
     }
 
+    private static string Raw(double v)
+    {
+        return string.Concat(BitConverter.GetBytes(v).Select(b => Convert.ToString(b, 2).PadLeft(8, '0')));
+    }
+
     [Fact]
     public void BitCodesOfShortsLongsAndDoubles()
     {
@@ -117,7 +122,7 @@ public class DwgTests
         Assert.Equal(unchecked((int)0x80000001), r.ReadBL(ref p));
         Assert.Equal(7, r.ReadBL(ref p));
         Assert.Equal(0, r.ReadBL(ref p));
-        r = Bits("01" + "10" + "00" + string.Concat(BitConverter.GetBytes(-2.5).Select(b => Convert.ToString(b, 2).PadLeft(8, '0'))) + "00" + "01 00000001 00000000 00000000 00000000");
+        r = Bits("01" + "10" + "00" + Raw(-2.5) + "00" + "01 00000001 00000000 00000000 00000000");
         p = 0;
         Assert.Equal(1.0, r.ReadBD(ref p));
         Assert.Equal(0.0, r.ReadBD(ref p));
@@ -144,10 +149,9 @@ public class DwgTests
     [Fact]
     public void LWPolylineVertexIdCountComesBeforeWidthCount()
     {
-        Func<double, string> raw = v => string.Concat(BitConverter.GetBytes(v).Select(b => Convert.ToString(b, 2).PadLeft(8, '0')));
         // flags 1024|32, 1 point, 2 vertex ids, 1 width pair
-        DwgReader r = Bits("00 00100000 00000100" + "01 00000001" + "01 00000010" + "01 00000001" + raw(3) + raw(4)
-            + "10" + "10" + "00" + raw(1.5) + "00" + raw(2.5));
+        DwgReader r = Bits("00 00100000 00000100" + "01 00000001" + "01 00000010" + "01 00000001" + Raw(3) + Raw(4)
+            + "10" + "10" + "00" + Raw(1.5) + "00" + Raw(2.5));
         LWPolyLineObject obj = new LWPolyLineObject { Entity = new CADLWPolyLine(), Version = DWGVersion.R2010 };
         obj.ReadEntityFields(r);
         CADVertex v = (CADVertex)((CADLWPolyLine)obj.Entity).Entities[0];
